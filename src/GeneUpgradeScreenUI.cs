@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds no members; all behaviour comes from UpgradeScreenUI.
+/// </summary>
+public class GeneUpgradeScreenUI : UpgradeScreenUI
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks which lobby character an object stands for; WARRIOR unless set.
+/// </summary>
+public class LobbyCharacterUI : MonoBehaviour
+{
+		public LobbyCharacter type = LobbyCharacter.WARRIOR;
+}

@@ -1,0 +1,14 @@
+namespace SelroVan.GameData
+{
+    /// <summary>
+    /// One challenge; ChallengesDB groups challenges by sceneId.
+    /// </summary>
+    public class ChallengeData : AbstractData
+    {
+        [DataAttribute(code = 1, name = "scene_id")]
+        public int sceneId;
+
+        [DataAttribute(code = 2, name = "name")]
+        public string name;
+    }
+}
