@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using SelroVan.GameData;
-using SelroVan.GameData.AccountData;
-using SelroVan.GameData.PacketData;
+using static SelroVan.GameData.AccountData;
 
 /// <summary>
 /// Shows one card with its upgrade levels. In the lobby it is driven by a CardLevelsContainerData

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using UnityPlugin;
 using SelroVan.GameData;
-using SelroVan.GameData.AccountData;
-using SelroVan.GameData.PacketData;
+using static SelroVan.GameData.AccountData;
 
 /// <summary>
 /// _fullCollection holds every card group. _collection is the filtered, ordered list that pages are

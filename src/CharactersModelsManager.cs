@@ -3,13 +3,8 @@ using System.Collections;
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Warhammer;
-using Warhammer.Lobby;
 using SelroVan.GameData;
 using SelroVan;
-using SelroVan.GameData.Attributes;
-using SelroVan.GameData.Warband;
-using SelroVan.GameData.Attributes.Special;
 
 public class CharactersModelsManager : SingletonOneScene<CharactersModelsManager> {
 	public Spawner playerSpawnerPrefab;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 using SelroVan.GameData;
-using WarhammerServer.ServerUnit;
+using static SelroVan.ServerUnit;
 
 public class EquipSlotUI : MonoBehaviour
 {

@@ -7,7 +7,6 @@ using SelroVan.AI;
 using SelroVan.Events;
 using SelroVan.GameEvents;
 using SelroVan.GameOperations;
-using WarhammerServer.LocalGameOperations;
 using SelroVan.Operations;
 using SelroVan.GameData;
 
@@ -77,7 +76,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener, SelroVan
 
     private bool _cameraWasRotatedBySpawner;
 
-    private SelroVan.GameUtils.SavedGameData _savedData;
+    private GameUtils.SavedGameData _savedData;
 
     private bool _firstUnitTurnArrived;
 
@@ -149,7 +148,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener, SelroVan
         {
             Debug.Log("Loading saved game");
             MemoryStream saveStream = new MemoryStream(savedGame);
-            _savedData = SelroVan.GameUtils.LoadSavedGame(new BinaryReader(saveStream), _level);
+            _savedData = GameUtils.LoadSavedGame(new BinaryReader(saveStream), _level);
             saveStream.Close();
             savedGame = null;
         }

@@ -4,11 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using WarhammerServer.Common;
 using SelroVan.GameData;
 using SelroVan.GameEvents;
 using SelroVan.QuestEvents;
-using WarhammerServer.ServerUnit;
+using static SelroVan.ServerUnit;
 
 public class GameUI : MonoBehaviour, QuestEventManager.IQuestListener
 {

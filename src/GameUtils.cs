@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using SelroVan;
 using SelroVan.GameData;
-using WarhammerServer.PersonalServer;
 
 public static class GameUtils
 {

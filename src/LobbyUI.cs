@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using WelrinexServer.GameData;
-using WelrinexServer.Operations;
+using SelroVan.GameData;
+using SelroVan.Operations;
 
 /// <summary>
 /// Lobby scene controller. Only one screen is current at a time, and switching fades out, swaps on

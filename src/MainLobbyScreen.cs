@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
-using WelrinexServer.GameData;
-using WelrinexServer.Operations;
+using SelroVan.GameData;
+using SelroVan.Operations;
 
 /// <summary>
 /// Values are used as indices into per-character arrays, so they must stay contiguous from 0. Names

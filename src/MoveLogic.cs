@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SelroVan.GameData;
 using SelroVan.Events;
 using SelroVan.PathFind;
-using WarhammerServer.ServerUnit;
+using static SelroVan.ServerUnit;
 using SelroVan.Utils; // for UseCardProcessor
 using SelroVan.Operations;
 

@@ -6,72 +6,58 @@ using System.Threading;
 
 using UnityEngine;
 using ExitGames.Client.Photon;
-using EventCode = WelrinexServer.Events.EventCodes;
-using OperationCode = WelrinexServer.Operations.OperationCodes;
-using AccountData = WelrinexServer.GameData.AccountData;
-using MissionData = WelrinexServer.GameData.MissionData;
-using MissionsDB = WelrinexServer.GameData.MissionsDB;
-using LocalUser = WelrinexServer.LocalUser;
-using ServerGameLogic = WelrinexServer.ServerGameLogic;
-using Action = WelrinexServer.GameOperations.Action;
-using ServerUnit = WelrinexServer.ServerUnit;
-using LoginRequest = WelrinexServer.Operations.LoginRequest;
-using LoginResponse = WelrinexServer.Operations.LoginResponse;
-using AuthorizationRequest = WelrinexServer.Operations.AuthorizationRequest;
-using AuthorizationResponse = WelrinexServer.Operations.AuthorizationResponse;
-using UseCardRequest = WelrinexServer.GameOperations.UseCardRequest;
-using DropCardsRequest = WelrinexServer.GameOperations.DropCardsRequest;
-using EndTurnRequest = WelrinexServer.GameOperations.EndTurnRequest;
-using ChangeUnitDirectionRequest = WelrinexServer.GameOperations.ChangeUnitDirectionRequest;
-using GameReadyEvent = WelrinexServer.Events.GameReadyEvent;
-using AbstractEvent = WelrinexServer.Events.AbstractEvent;
-using UnitTurnStartEvent = WelrinexServer.Events.UnitTurnStartEvent;
-using UnitTurnEndEvent = WelrinexServer.Events.UnitTurnEndEvent;
-using CardDealEvent = WelrinexServer.Events.CardDealEvent;
-using EndGameEvent = WelrinexServer.Events.EndGameEvent;
-using UpgradesSelectionEndEvent = WelrinexServer.Events.UpgradesSelectionEndEvent;
-using AbortGameEvent = WelrinexServer.Events.AbortGameEvent;
-using RestartGameEvent = WelrinexServer.Events.RestartGameEvent;
-using MainHeroRevivedResponse = WelrinexServer.GameOperations.MainHeroRevivedResponse;
-using ModifyDeckRequest = WelrinexServer.Operations.ModifyDeckRequest;
-using UnlockUpgradeSlotRequest = WelrinexServer.Operations.UnlockUpgradeSlotRequest;
-using UnlockUpgradeSlotResponse = WelrinexServer.Operations.UnlockUpgradeSlotResponse;
-using AbstractOperation = WelrinexServer.Operations.AbstractOperation;
-using AbstractResponse = WelrinexServer.Operations.AbstractResponse;
-using QueueMatchMakingResponse = WelrinexServer.Operations.QueueMatchMakingResponse;
-using QueueMatchMakingRequest = WelrinexServer.Operations.QueueMatchMakingRequest;
-using OpenBoosterRequest = WelrinexServer.Operations.OpenBoosterRequest;
-using SelectUpgradesRequest = WelrinexServer.Operations.SelectUpgradesRequest;
-using DisassembleCardRequest = WelrinexServer.Operations.DisassembleCardRequest;
-using UpgradeCardsRequest = WelrinexServer.Operations.UpgradeCardsRequest;
-using CraftCardRequest = WelrinexServer.Operations.CraftCardRequest;
-using PurchaseCashRequest = WelrinexServer.Operations.PurchaseCashRequest;
-using StartGameRequest = WelrinexServer.Operations.StartGameRequest;
-using ReconnectGameRequest = WelrinexServer.Operations.ReconnectGameRequest;
-using UnlockArmorRequest = WelrinexServer.Operations.UnlockArmorRequest;
-using UnlockAddonRequest = WelrinexServer.Operations.UnlockAddonRequest;
-using FinishMateRestRequest = WelrinexServer.Operations.FinishMateRestRequest;
-using ConvertCashRequest = WelrinexServer.Operations.ConvertCashRequest;
-using UpgradeMateRequest = WelrinexServer.Operations.UpgradeMateRequest;
-using RedeemPromoCodeRequest = WelrinexServer.Operations.RedeemPromoCodeRequest;
-using GetDailyRewardRequest = WelrinexServer.Operations.GetDailyRewardRequest;
-using AbortMatchMakingRequest = WelrinexServer.Operations.AbortMatchMakingRequest;
-using AbortGameRequest = WelrinexServer.Operations.AbortGameRequest;
-using RestartGameRequest = WelrinexServer.Operations.RestartGameRequest;
-using ReviveMainHeroRequest = WelrinexServer.Operations.ReviveMainHeroRequest;
-using ClientReadyRequest = WelrinexServer.Operations.ClientReadyRequest;
-using PlayerReadyForTurn = WelrinexServer.Operations.PlayerReadyForTurn;
-using ReserveQteTimeRequest = WelrinexServer.GameOperations.ReserveQteTimeRequest;
-using UpdateLegendaryPlaceRequest = WelrinexServer.Operations.UpdateLegendaryPlaceRequest;
-using UpdateLegendaryPlaceResponse = WelrinexServer.Operations.UpdateLegendaryPlaceResponse;
-using AbstractGameOperation = WelrinexServer.GameOperations.AbstractGameOperation;
-using UpdateDiscountsRequest = WelrinexServer.Operations.UpdateDiscountsRequest;
-using DiscountChangedEvent = WelrinexServer.Events.DiscountChangedEvent;
-using ReceiveSuggestionRequest = WelrinexServer.Operations.ReceiveSuggestionRequest;
-using ShowSuggestionRequest = WelrinexServer.Operations.ShowSuggestionRequest;
-using LogEventRequest = WelrinexServer.Operations.LogEventRequest;
+using OperationCode = SelroVan.Operations.OperationCodes;
+using AccountData = SelroVan.GameData.AccountData;
+using MissionData = SelroVan.GameData.MissionData;
+using MissionsDB = SelroVan.GameData.MissionsDB;
+using LocalUser = SelroVan.LocalUser;
+using ServerGameLogic = SelroVan.ServerGameLogic;
+using ServerUnit = SelroVan.ServerUnit;
+using LoginRequest = SelroVan.Operations.LoginRequest;
+using LoginResponse = SelroVan.Operations.LoginResponse;
+using AuthorizationRequest = SelroVan.Operations.AuthorizationRequest;
+using AuthorizationResponse = SelroVan.Operations.AuthorizationResponse;
+using UseCardRequest = SelroVan.GameOperations.UseCardRequest;
+using DropCardsRequest = SelroVan.GameOperations.DropCardsRequest;
+using EndTurnRequest = SelroVan.GameOperations.EndTurnRequest;
+using ChangeUnitDirectionRequest = SelroVan.GameOperations.ChangeUnitDirectionRequest;
+using GameReadyEvent = SelroVan.Events.GameReadyEvent;
+using AbstractEvent = SelroVan.Events.AbstractEvent;
+using ModifyDeckRequest = SelroVan.Operations.ModifyDeckRequest;
+using UnlockUpgradeSlotRequest = SelroVan.Operations.UnlockUpgradeSlotRequest;
+using AbstractOperation = SelroVan.Operations.AbstractOperation;
+using AbstractResponse = SelroVan.Operations.AbstractResponse;
+using OpenBoosterRequest = SelroVan.Operations.OpenBoosterRequest;
+using SelectUpgradesRequest = SelroVan.Operations.SelectUpgradesRequest;
+using DisassembleCardRequest = SelroVan.Operations.DisassembleCardRequest;
+using UpgradeCardsRequest = SelroVan.Operations.UpgradeCardsRequest;
+using CraftCardRequest = SelroVan.Operations.CraftCardRequest;
+using PurchaseCashRequest = SelroVan.Operations.PurchaseCashRequest;
+using StartGameRequest = SelroVan.Operations.StartGameRequest;
+using ReconnectGameRequest = SelroVan.Operations.ReconnectGameRequest;
+using UnlockArmorRequest = SelroVan.Operations.UnlockArmorRequest;
+using UnlockAddonRequest = SelroVan.Operations.UnlockAddonRequest;
+using FinishMateRestRequest = SelroVan.Operations.FinishMateRestRequest;
+using ConvertCashRequest = SelroVan.Operations.ConvertCashRequest;
+using UpgradeMateRequest = SelroVan.Operations.UpgradeMateRequest;
+using RedeemPromoCodeRequest = SelroVan.Operations.RedeemPromoCodeRequest;
+using GetDailyRewardRequest = SelroVan.Operations.GetDailyRewardRequest;
+using AbortMatchMakingRequest = SelroVan.Operations.AbortMatchMakingRequest;
+using AbortGameRequest = SelroVan.Operations.AbortGameRequest;
+using RestartGameRequest = SelroVan.Operations.RestartGameRequest;
+using ReviveMainHeroRequest = SelroVan.Operations.ReviveMainHeroRequest;
+using ClientReadyRequest = SelroVan.Operations.ClientReadyRequest;
+using PlayerReadyForTurn = SelroVan.Operations.PlayerReadyForTurn;
+using ReserveQteTimeRequest = SelroVan.GameOperations.ReserveQteTimeRequest;
+using UpdateLegendaryPlaceRequest = SelroVan.Operations.UpdateLegendaryPlaceRequest;
+using UpdateLegendaryPlaceResponse = SelroVan.Operations.UpdateLegendaryPlaceResponse;
+using AbstractGameOperation = SelroVan.GameOperations.AbstractGameOperation;
+using UpdateDiscountsRequest = SelroVan.Operations.UpdateDiscountsRequest;
+using ReceiveSuggestionRequest = SelroVan.Operations.ReceiveSuggestionRequest;
+using ShowSuggestionRequest = SelroVan.Operations.ShowSuggestionRequest;
+using LogEventRequest = SelroVan.Operations.LogEventRequest;
 
-using WelrinexServer.Utils;
+using SelroVan.Utils;
 
 /// <summary>
 /// Static front for all client requests. While isOfflinePlay is set, requests wait in a local queue
@@ -413,7 +399,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
         { 
             cardIndex = cardIndex, 
             equipSlot = equipSlot,
-            action = reload ? Action.Reload : Action.SetAsActive,
+            action = reload ? UseCardRequest.ACTION_RELOAD : UseCardRequest.ACTION_EQUIP,
         });
     }
 
@@ -424,7 +410,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
             cardIndex = cardIndex,
             targetCellI = i,
             targetCellJ = j,
-            action = asMove ? Action.Move : Action.Use,
+            action = asMove ? UseCardRequest.ACTION_MOVE : UseCardRequest.ACTION_USE,
             qtePercent = qtePercent,
         });
     }
@@ -436,7 +422,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
             cardIndex = cardIndex,
             targetCellI = i,
             targetCellJ = j,
-            action = Action.Move,
+            action = UseCardRequest.ACTION_MOVE,
             qtePercent = -1,
             moveDirection = (int)direction,
         });
@@ -712,7 +698,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
         Execute(request);
     }
 
-    public static void UnlockUpgradeSlot(int slotIndex, WelrinexServer.GameData.UpgradeData.TargetType targetType, int upgradeId)
+    public static void UnlockUpgradeSlot(int slotIndex, SelroVan.GameData.UpgradeData.TargetType targetType, int upgradeId)
     {
         UnlockUpgradeSlotRequest request = new UnlockUpgradeSlotRequest()
         {
@@ -809,7 +795,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
     /// </summary>
     public static void ReconnectGame()
     {
-        missionData = WelrinexServer.GameData.AbstractDB<MissionsDB, MissionData>.Get(account.savedMissionId);
+        missionData = SelroVan.GameData.AbstractDB<MissionsDB, MissionData>.Get(account.savedMissionId);
         ReconnectGameRequest request = new ReconnectGameRequest();
         Execute(request);
     }
@@ -930,7 +916,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
     {
         // Skipped when there is no account or pvpRating is below the requiredRating of PvP group
         // 0.
-        if (account == null || account.pvpRating < WelrinexServer.GameData.AbstractDB<WelrinexServer.GameData.PvpGroupsDB, WelrinexServer.GameData.PvpGroupData>.Get(0).requiredRating)
+        if (account == null || account.pvpRating < SelroVan.GameData.AbstractDB<SelroVan.GameData.PvpGroupsDB, SelroVan.GameData.PvpGroupData>.Get(0).requiredRating)
         {
             return;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using GooglePlayGames;
-using ServerStatic;
 using UnityEngine;
 using SelroVan.Operations;
 

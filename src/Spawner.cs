@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 using SelroVan.AI;
-using WarhammerServer.ServerUnit;
+using static SelroVan.ServerUnit;
 
 using Random = UnityEngine.Random;
 

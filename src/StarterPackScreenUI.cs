@@ -1,7 +1,6 @@
 using UnityEngine;
 using SelroVan.GameData;
 using SelroVan.Operations;
-using WarhammerServer.Logic.Network.Errors;
 
 /// <summary>
 /// Timed starter-pack offer. Every timer and label is optional and checked for null before use.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using SelroVan.GameData;
 using SelroVan.Operations;
-using WarhammerServer.Logic.Network.Errors;
 
 public class UITimer : MonoBehaviour
 {

@@ -1,9 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using WelrinexServer;
-using WelrinexServer.GameData;
-using ServerUnit = WelrinexServer.ServerUnit;
+using SelroVan;
+using SelroVan.GameData;
+using ServerUnit = SelroVan.ServerUnit;
 using Debug = UnityEngine.Debug;
 
 using TurnType = UnitAnimation.TurnType;
@@ -475,7 +475,7 @@ public class Unit : QuestObjects.QuestObject, UnitAnimation.IListener, ServerUni
 		// Example: a 4-card deck gives 4, a 10-card deck gives 6.
 		if (deckId > 0)
 		{
-			var deck = WelrinexServer.GameData.DecksDB.Get(deckId);
+			var deck = SelroVan.GameData.DecksDB.Get(deckId);
 			if (deck.cards.Length < 6)
 				return deck.cards.Length;
 		}
@@ -922,7 +922,7 @@ public class Unit : QuestObjects.QuestObject, UnitAnimation.IListener, ServerUni
 				deck = new CardData[cids.Length];
 				for (int j = 0; j < cids.Length; j++)
 				{
-					deck[j] = WelrinexServer.GameData.CardsDB.Get(cids[j]);
+					deck[j] = SelroVan.GameData.CardsDB.Get(cids[j]);
 				}
 			}
 			else

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Battle;
 
 /// <summary>
 /// Drives Animator parameters for a unit. Actions set bool parameters to true, and Update or

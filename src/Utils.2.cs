@@ -9,7 +9,7 @@ using UnityEngine;
 using SelroVan;
 using SelroVan.GameData;
 using SelroVan.QuestEvents;
-using WarhammerServer.ServerUnit;
+using static SelroVan.ServerUnit;
 
 public static class Utils
 {				

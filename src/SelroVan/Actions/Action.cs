@@ -1,7 +1,6 @@
 using System;
 using SelroVan.GameData;
 using SelroVan.GameEvents;
-using WarhammerServerDll;
 
 namespace SelroVan.Actions
 {

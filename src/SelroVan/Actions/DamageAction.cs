@@ -1,7 +1,6 @@
 using SelroVan.Buffs;
 using SelroVan.GameData;
 using SelroVan.GameEvents;
-using WarhammerServer.StatesMachine;
 
 namespace SelroVan.Actions
 {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using SelroVan.GameData;
-using SelroVan.Phases;
 using SelroVan.Utils;
 using UnityEngine;
 using ExitGames.Client.Photon;
-using Photon;
 using Random = System.Random;
 
 

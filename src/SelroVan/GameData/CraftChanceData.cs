@@ -1,4 +1,3 @@
-using DecalSystem;
 using System;
 using UnityEngine;
 using SelroVan.Utils;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SelroVan.AI;
-using SelroVan.AI.Brain;
 using SelroVan.Events;
 using SelroVan.GameEvents;
 

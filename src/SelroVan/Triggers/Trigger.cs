@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelroVan.Actions;
-using WarhammerServer.Clients;
 using SelroVan.GameData;
 using SelroVan.Utils;
 

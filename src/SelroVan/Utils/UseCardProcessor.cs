@@ -5,7 +5,6 @@ using SelroVan.Actions;
 using SelroVan.Areas;
 using SelroVan.Buffs;
 using SelroVan.GameData;
-using WarhammerServer.Skills;
 using SelroVan.Triggers;
 
 using Action = SelroVan.Actions.Action;
