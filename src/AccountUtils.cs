@@ -540,7 +540,7 @@ public static class AccountUtils {
 		Dictionary<int, int> rulesContent = deckContent;
 		// Devastator owns the account's free card set, but its deck is still filled from the free
 		// deck.
-		if (armorType == AccountData.ArmorType.Devastator) {
+		if (armorType == AccountData.ArmorType.PowerArmor) {
 			rulesContent = DecksDB.GetAccountFreeCards();
 		}
 		// Cards are granted before the deck is filled, so the deck's cards are owned.

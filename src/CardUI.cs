@@ -188,7 +188,7 @@ public class CardUI : MonoBehaviour
 		}
 		if (ammoType != null && !string.IsNullOrEmpty(ammoSpritePrefix))
 		{
-			if (card.weapon != null && card.weapon.ammoType != SelroVan.GameData.CardData.AmmoType.None)
+			if (card.weapon != null && card.weapon.ammoType != SelroVan.GameData.Ammo.None)
 			{
 				// ammoTypeBack must be assigned whenever ammoType and ammoSpritePrefix are set.
 				ammoTypeBack.gameObject.SetActive(true);

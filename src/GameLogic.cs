@@ -372,7 +372,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener, SelroVan
 
         if (_isAiTurn && !_waitingAiTurnEnd)
         {
-            AbstractGameOperation operation = _brain.Think();
+            AbstractGameOperation operation = _brain.Think(false);
             if (operation == null)
             {
                 _isAiTurn = false;

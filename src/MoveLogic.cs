@@ -388,7 +388,7 @@ public class MoveLogic : AbstractLogic {
 			}
 			else {
 				_state = State.WaitingMoveConfirm;
-				ServerRequest.UseCard(_cardIndex, _endCell.i, _endCell.j);
+				ServerRequest.UseCard(_cardIndex, _endCell.i, _endCell.j, true);
 			}
 		}
 	}

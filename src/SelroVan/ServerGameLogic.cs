@@ -853,7 +853,7 @@ namespace SelroVan
 		{
 			foreach (var unit in _level.units.Where(u => u.questObjectId == e.questObjectId && !u.IsDead()))
 			{
-				unit.Damage(e.value);
+				unit.Damage(e.value, null, null);
 			}
 		}
 

@@ -14,14 +14,16 @@ namespace SelroVan.AI
 		{
 			Standing,
 			Agressive,
-			Defensive
+			Defensive,
+			None
 		};
 
 		public enum AgressiveBehaviorType
 		{
 			Normal,
 			RunePriestObelisk,
-			DarkApostle
+			DarkApostle,
+			None
 		};
 
 		public const int MAX_AI_DIFFICULTY = 100;

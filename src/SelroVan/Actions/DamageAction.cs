@@ -120,11 +120,11 @@ namespace SelroVan.Actions
             {
                 var removedDefencePoints = 0;
                 // A barrier halves the whole damage and costs one point, or every point with
-                // RemovesAllBarriers. IgnoresBarriers skips both.
-                if (target.HasDefence() && defenceInteraction != (int)CardData.DefenceInteraction.IgnoresBarriers)
+                // Destroy. Ignore skips both.
+                if (target.HasDefence() && defenceInteraction != (int)CardData.DefenceInteraction.Ignore)
                 {
                     removedDefencePoints = 1;
-                    if (defenceInteraction == (int)CardData.DefenceInteraction.RemovesAllBarriers)
+                    if (defenceInteraction == (int)CardData.DefenceInteraction.Destroy)
                     {
                         removedDefencePoints = target.defencePoints;
                     }

@@ -321,6 +321,8 @@ namespace SelroVan.Events
 
     public class CardUsedEvent : AbstractGameEvent
     {
+        public enum UseType : byte { StatusApplied = 2 }
+
         public CardUsedEvent()
             : base(EventId.CardUsed)
         {

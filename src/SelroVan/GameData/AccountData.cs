@@ -425,7 +425,8 @@ namespace SelroVan.GameData
 			Mate2,
 			Mate3,
 			Scout,
-			Termi
+			Termi,
+			Squad
 		};
 
 

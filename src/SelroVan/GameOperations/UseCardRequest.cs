@@ -187,7 +187,7 @@ namespace SelroVan.GameOperations
             int qtePercent = -1, bool use = true, bool checkKilledUnits = true, bool isOverwatch = false)
         {
             UseCardProcessor useCardProcessor = new UseCardProcessor();
-            useCardProcessor.Setup(unit, card, cardIndex, target, serverLogic.GetLevel(), qtePercent, checkRadius: true);
+            useCardProcessor.Setup(unit, card, cardIndex, target, serverLogic.GetLevel(), qtePercent, shouldCheckTriggerCards: true);
             if (use)
             {
                 useCardProcessor.Use();

@@ -352,7 +352,7 @@ namespace SelroVan.QuestEvents
         /// </summary>
         private bool ProcessKillUnit(GameEvent e)
         {
-            if (e.id != GameEventType.UnitKilled)
+            if (e.id != GameEventType.UnitDied)
                 return false;
 
             var unit = ((GameUnitEvent)e).unit;
@@ -438,7 +438,7 @@ namespace SelroVan.QuestEvents
             // Only creation, death and turn preparation change the count; other events return
             // false even when the condition is met.
             if (e.id != GameEventType.UnitCreated &&
-                e.id != GameEventType.UnitKilled &&
+                e.id != GameEventType.UnitDied &&
                 e.id != GameEventType.UnitPreparedForTurn)
             {
                 return false;

@@ -306,7 +306,7 @@ namespace SelroVan.QuestEvents
 
                 foreach (var reward in rewards)
                 {
-                    if (reward.type == RewardType.FactionAnyCard || reward.type == RewardType.SpecificCard)
+                    if (reward.type == RewardType.RandomCard || reward.type == RewardType.SpecificCard)
                     {
                         hasCards = true;
                         break;
@@ -334,7 +334,7 @@ namespace SelroVan.QuestEvents
 
                 foreach (var reward in rewards)
                 {
-                    if (reward.type == RewardType.FactionAnyCard || reward.type == RewardType.SpecificCard)
+                    if (reward.type == RewardType.RandomCard || reward.type == RewardType.SpecificCard)
                     {
                         cardsNum++;
                     }

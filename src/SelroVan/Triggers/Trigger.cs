@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SelroVan.Actions;
 using SelroVan.GameData;
 using SelroVan.Utils;
+using Action = SelroVan.Actions.Action;
 
 namespace SelroVan.Triggers
 {
@@ -131,7 +132,7 @@ namespace SelroVan.Triggers
 				throw new Exception("Dont' call this method for calculated trigger!");
 
 			_level = level;
-			if (!_card.isTrigger || (_triggerActionTargetType == CardData.AdditionActionTargetType.SelfCard && _actionForSelfUseCreated))
+			if (!_card.isTrigger || (_triggerActionTargetType == CardData.AdditionActionTargetType.Self && _actionForSelfUseCreated))
 				return false;
 
 			if (CheckCondition(_firstCondition, _user, _userCard, targetCell) && CheckCondition(_secondCondition, _user, _userCard, targetCell))
@@ -149,7 +150,7 @@ namespace SelroVan.Triggers
 				}
 
 				if (!_actionForSelfUseCreated && 
-					(_triggerActionTargetType == CardData.AdditionActionTargetType.SelfCard || 
+					(_triggerActionTargetType == CardData.AdditionActionTargetType.Self || 
 					_triggerActionTargetType == CardData.AdditionActionTargetType.SelfAndTargets))
 				{
 					CreateAndAddAction(_cardOwner.GetCell(), cardMutableData);
@@ -158,7 +159,7 @@ namespace SelroVan.Triggers
 
 				// Skipped for the owner's own cell so the owner never receives the target action
 				// as well.
-				if (actTargetCell != _cardOwner.GetCell() && _triggerActionTargetType != CardData.AdditionActionTargetType.SelfCard)
+				if (actTargetCell != _cardOwner.GetCell() && _triggerActionTargetType != CardData.AdditionActionTargetType.Self)
 					CreateAndAddAction(actTargetCell, cardMutableData);
 
 				return true;
@@ -240,7 +241,7 @@ namespace SelroVan.Triggers
 					isTrigger = friendly.HasDefence();
 					break;
 				case Condition.Type.WeaponHandType:
-					isTrigger = userCard.handType == (CardData.Hand)condition.param1 && userCard.IsWeapon();
+					isTrigger = userCard.handType == (CardData.HandType)condition.param1 && userCard.IsWeapon();
 					break;
 				case Condition.Type.IsMelee:
 					// param1 of 1 requires melee and 0 requires non-melee. Other values never

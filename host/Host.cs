@@ -1,0 +1,43 @@
+// The start: does the part of the Unity player that the game's scripts expect, then runs frames.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+static class Host
+{
+	// Scene name -> the game's logic classes at the scene's root (scenes themselves are not shipped).
+	static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
+	{
+		{ "LaunchGameScene", new[] { "ShowLogoLogic" } },
+		{ "ConnectionScene", new[] { "ConnectionLogic" } },
+		{ "DailyRewardScene", new[] { "DailyRewardLogic" } },
+		{ "Lobby", new[] { "LobbyLogic", "LobbyUI" } },
+		{ "LoadingScreen", new[] { "SceneLoaderLogic" } },
+		{ "PvpLoadingScreen", new[] { "SceneLoaderLogic" } },
+	};
+
+	static int Main(string[] args)
+	{
+		int frames = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
+		var game = typeof(ApplicationWrapper).Assembly;
+		EngineLoop.dataFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+		Application.persistentDataPath = Path.Combine(AppContext.BaseDirectory, "persistent");
+		Directory.CreateDirectory(Application.persistentDataPath);
+		// No HD asset bundles ship with the scripts, so the player presents a standard-assets device.
+		SystemInfo.systemMemorySize = 1024;
+		SelroVan.Constants.IS_OFFLINE_BUILD = true;
+
+		foreach (var path in ApplicationWrapper.Scenes.Where(p => p.Contains("/Levels")))
+			SceneRoots[Path.GetFileNameWithoutExtension(path)] = new[] { "GameLogic" };
+		EngineLoop.scenes = new Dictionary<string, Type[]>();
+		foreach (var scene in SceneRoots)
+			EngineLoop.scenes[scene.Key] = scene.Value.Select(n => game.GetType(n)).Where(t => t != null).ToArray();
+
+		new GameObject("BundlesLoader").AddComponent<BundlesLoader>();
+		for (int i = 0; i < frames; i++)
+			EngineLoop.RunFrame();
+		return 0;
+	}
+}

@@ -1,0 +1,45 @@
+// The game's device facts and internet check (missing own type, written from its callers).
+using System;
+using System.Collections;
+using UnityEngine;
+
+public static class DeviceInfo
+{
+	public enum InternetStatus
+	{
+		NoInternet,
+		InternetByWiFi,
+		InternetByCellular
+	}
+
+	const string CHECK_URL = "http://www.google.com";
+
+	public static bool deviceWakeupFromSleep;
+	public static InternetStatus currentInternetStatus;
+
+	public static bool IsConnectedToInternet()
+	{
+		return currentInternetStatus != InternetStatus.NoInternet;
+	}
+
+	public static IEnumerator CheckInternetConnection(Action<InternetStatus, string> callback)
+	{
+		WWW www = new WWW(CHECK_URL);
+		yield return www;
+		currentInternetStatus = string.IsNullOrEmpty(www.error) ? InternetStatus.InternetByWiFi : InternetStatus.NoInternet;
+		if (callback != null)
+		{
+			callback(currentInternetStatus, www.error);
+		}
+	}
+
+	public static bool IsHighDPI()
+	{
+		return Screen.dpi >= 300;
+	}
+
+	public static bool NeedIncreaseUiSize()
+	{
+		return Screen.dpi > 0 && Math.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height) / Screen.dpi < 6f;
+	}
+}

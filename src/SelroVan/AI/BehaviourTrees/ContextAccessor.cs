@@ -1,0 +1,7 @@
+namespace SelroVan.AI.BehaviourTrees
+{
+    public enum ContextAccessor
+    {
+        AttackCards
+    }
+}

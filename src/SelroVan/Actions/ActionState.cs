@@ -1,0 +1,8 @@
+namespace SelroVan.Actions
+{
+    public static class ActionState
+    {
+        // Action.Param.MaxParam: the first parameter slot a subclass may use.
+        public const int MAX_SYSTEM_PARAMETER_INDEX = 4;
+    }
+}

@@ -1,0 +1,29 @@
+namespace SelroVan.Events
+{
+    // Sent as a byte at code 254 of every event; the Serializer picks the event class by it.
+    public enum EventId : byte
+    {
+        EncryptionEstablished,
+        GameReady,
+        GameInterrupted,
+        GameEnded,
+        MissionCompleted,
+        AchievementEvent,
+        MessageFromServer,
+        Spawn,
+        SpawnedUnit,
+        UnitTurn,
+        UnitPassedTurn,
+        UnitChangedDirection,
+        CardUsed,
+        CardsDropped,
+        OverwatchUsed,
+        KillUnits,
+        UnitDied,
+        RemoveStatus,
+        HeroRevived,
+        TurnTimerStarted,
+        TurnTimeEnded,
+        PlayerReservedQteTime
+    }
+}

@@ -1,0 +1,13 @@
+namespace SelroVan.GameData
+{
+    // Server side of a level object that quest events address by its quest object id.
+    public class QuestObjectData
+    {
+        public readonly int questObjectId;
+
+        public QuestObjectData(int questObjectId)
+        {
+            this.questObjectId = questObjectId;
+        }
+    }
+}

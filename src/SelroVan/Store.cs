@@ -1,0 +1,8 @@
+namespace SelroVan
+{
+    public enum Store
+    {
+        Undefined,
+        GooglePlay
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+// A SingletonOneScene that survives scene loads.
+public class SingletonCrossScene<T> : SingletonOneScene<T> where T : MonoBehaviour
+{
+	protected override void OnSingletonInit()
+	{
+		transform.parent = null;
+		DontDestroyOnLoad(gameObject);
+	}
+
+	public virtual void OnApplicationPause(bool paused)
+	{
+	}
+}

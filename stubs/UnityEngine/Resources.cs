@@ -1,0 +1,32 @@
+// Stand-in for UnityEngine's Resources, TextAsset, AssetBundle and Caching (plain replacement written from the game's callers).
+using System.IO;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		public byte[] bytes { get; internal set; }
+	}
+
+	public class AssetBundle : Object
+	{
+	}
+
+	public static class Resources
+	{
+		public static Object Load(string path)
+		{
+			string file = Path.Combine(EngineLoop.dataFolder ?? "", path + ".bytes");
+			if (!File.Exists(file)) return null;
+			return new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
+		}
+
+		public static void UnloadAsset(Object assetToUnload) { }
+		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
+	}
+
+	public static class Caching
+	{
+		public static bool CleanCache() => true;
+	}
+}
