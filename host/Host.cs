@@ -27,7 +27,7 @@ static class Host
 		Directory.CreateDirectory(Application.persistentDataPath);
 		// No HD asset bundles ship with the scripts, so the player presents a standard-assets device.
 		SystemInfo.systemMemorySize = 1024;
-		SelroVan.Constants.IS_OFFLINE_BUILD = true;
+		Constants.IS_OFFLINE_BUILD = true;
 
 		foreach (var path in ApplicationWrapper.Scenes.Where(p => p.Contains("/Levels")))
 			SceneRoots[Path.GetFileNameWithoutExtension(path)] = new[] { "GameLogic" };

@@ -214,9 +214,9 @@ public void Prepare(Unit[] units, bool foeDead = false, bool qte = false)
 
         Weapon weapon = units[0].GetWeapon();
         _animator.SetInteger(_paramWeaponType,
-            weapon != null ? (int) weapon.animationType : (int) Weapon.AnimationType.None_0);
+            weapon != null ? (int) weapon.animationType : (int) Weapon.AnimationType.None);
         _animator.SetInteger(_paramCameraType,
-            weapon != null ? (int) weapon.cameraType : (int) Weapon.CameraType.None_0);
+            weapon != null ? (int) weapon.cameraType : (int) Weapon.CameraType.None);
         _animator.SetBool(_paramFoeDead, foeDead);
         _animator.SetBool(_paramQte, qte);
         if (units[0].GetAnimation() != null)

@@ -77,7 +77,7 @@ public class CardLevelsContainer : MonoBehaviour, CardLevelsContainerData.IListe
         _initialCard = card;
         if (_cardInstance == null)
         {
-            _cardInstance = Utils.InstatiateAndParent<CardUI>(cardPrefab, cardHolder);
+            _cardInstance = Utils.InstatiateAndParent<CardUI>(cardPrefab, cardHolder, true);
             _cardInstance.SetDescriptionVisible(false);
         }
 
@@ -204,7 +204,7 @@ public class CardLevelsContainer : MonoBehaviour, CardLevelsContainerData.IListe
             return;
         }
         // Invalid hides the grid but leaves the dimmer as it was.
-        if (armorType == AccountData.ArmorType.invalid)
+        if (armorType == (AccountData.ArmorType)(-1))
         {
             // don't update
             if (armorTypesGrid.gameObject.activeSelf)
@@ -287,9 +287,9 @@ public class CardLevelsContainer : MonoBehaviour, CardLevelsContainerData.IListe
         return card != null ? card.cardsNum : -1;
     }
 
-    public void SetDimmed(bool isDimmed)
+    public void SetDimmed(bool dimmed)
     {
-        UIUtils.SetActive(dimmer, isDimmed);
+        UIUtils.SetActive(dimmer, dimmed);
     }
 
     public void UpdateUpgradable()
@@ -302,7 +302,7 @@ public class CardLevelsContainer : MonoBehaviour, CardLevelsContainerData.IListe
         UIUtils.SetActive(upgradableHighlight, upgradable);
     }
 
-    public void SetParentForCards(Transform parent, bool activate)
+    public void SetParentForCards(Transform parent, bool activate = false)
     {
         foreach (var card in _cards)
         {

@@ -130,7 +130,7 @@ public class CardsCollectionGrid : UIGrid
 			// A hidden selected group gives index -1, so its cards go in from the first slot.
 			int num = list.IndexOf(_currentSelectedContainer.transform);
 			num++;
-			_currentSelectedContainer.SetParentForCards(GetCardsParent(), keepLocalTransform: true);
+			_currentSelectedContainer.SetParentForCards(GetCardsParent(), activate: true);
 			if (maxPerLine == 0)
 			{
 				list.InsertRange(num, _currentSelectedContainer.GetCards().ConvertAll((CardContainer o) => o.transform));
@@ -302,7 +302,7 @@ public class CardsCollectionGrid : UIGrid
 		if (_currentSelectedContainer != container && container != null)
 		{
 			_currentSelectedContainer = container;
-			_currentSelectedContainer.SetParentForCards(cardsParent, keepLocalTransform: true);
+			_currentSelectedContainer.SetParentForCards(cardsParent, activate: true);
 			foreach (CardLevelsContainer item in _collection)
 			{
 				item.SetDimmed(item != container);

@@ -132,7 +132,7 @@ public class CardsScreenUI : SwitchableScreen {
 		_isDisassembleMode = isDisassembleMode;
 		upgradeModeButton.SetHighlight(!_isDisassembleMode);
 		disassembleModeButton.SetHighlight(_isDisassembleMode);
-        cardsTable.SetMode(isDisassembleMode ? CardsCollectionUI.Mode.DISASSEMBLE : CardsCollectionUI.Mode.UPGRADE);
+        cardsTable.SetMode(isDisassembleMode ? CardsCollectionUI.Mode.Disassemble : CardsCollectionUI.Mode.Evolve);
     }
 
 	private void UpdateCardsLimit(CardContainer container) {

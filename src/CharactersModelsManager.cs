@@ -42,7 +42,7 @@ public class CharactersModelsManager : SingletonOneScene<CharactersModelsManager
 			// применить апгрейды только если объект предназначен для показа в UI
 			if (forUi) {
 				var unitData = UnitsDB.Get(unitDataId);
-				var unit = new ServerUnit(0, 0, unitData, unitLevel);
+				var unit = new ServerUnit(0, 0, unitData, unitLevel, null, 0);
 				GameUtils.ApplyUpgrades(ServerRequest.account.selectedArmor,
 					ServerRequest.account.upgrades, unit);
 				Unit uni = clone.GetComponent<Unit>();

@@ -302,7 +302,7 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
         // False makes the next encrypted connection send Login to the login server rather than
         // Authorize.
         _isConnectingToGameServer = false;
-        ServerRequest.ConnectToServer(serverConnectionAdress, this);
+        ServerRequest.ConnectToServer(serverConnectionAdress, this, false);
     }
 
 
@@ -332,7 +332,7 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
     {
         // Each error leaves its dialog up, and the disconnect that follows is swallowed via
         // _isLoginFailed.
-        if (response.error != LoginResponse.LoginError.NoError)
+        if (response.error != LoginResponse.LoginError.None)
         {
             switch (response.error)
             {

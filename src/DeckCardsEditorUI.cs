@@ -10,7 +10,7 @@ using SelroVan.GameData;
 public class DeckCardsEditorUI : SwitchableScreen
 {
 		public CardsCollectionUI cardsTable = null;
-		public UIGrid deckTable = null;
+		public DeckGrid deckTable = null;
 		public UIScrollView deckScrollView = null;
 		public CardContainer cardInDeckPrefab = null;
 		public CardUI detailedDeckCard = null;
@@ -24,7 +24,7 @@ public class DeckCardsEditorUI : SwitchableScreen
 		private List<CardLevelsContainer> _userCards = null;
 		private Dictionary<int,CardContainer> _deckCards = null;
 		private AccountData _account = null;
-		private AccountData.ArmorType _armorType = AccountData.ArmorType.NONE;
+		private AccountData.ArmorType _armorType = (AccountData.ArmorType)(-1);
 		private bool _deckWasModified = false;
 		/// <summary>
 		/// Filled from the deck grid in Save, then set back to null once both saves have been
@@ -53,7 +53,7 @@ public class DeckCardsEditorUI : SwitchableScreen
 				_userCards = new List<CardLevelsContainer>();
 				_deckCards = new Dictionary<int, CardContainer>();
 				
-				windowFrame.AttachToCorner(WindowFrameUI.Corner.BottomRight, cardsNum.transform.parent.gameObject);
+				windowFrame.AttachToCorner(Corner.RightDown, cardsNum.transform.parent.gameObject);
 				
 				windowFrame.SwitchToVariant2();
 				

@@ -6,7 +6,7 @@ public class DecksScreenUI : SwitchableScreen
 		public DeckCardsEditorUI deckCardsEditor = null;
 		public DeckUI[] decks = null;
 		
-		private AccountData.ArmorType _currentDeck = AccountData.ArmorType.NONE;
+		private AccountData.ArmorType _currentDeck = (AccountData.ArmorType)(-1);
 		
 		//--------------------- OVERRIDE ---------------------------
 

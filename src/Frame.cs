@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public enum Corner { LeftTop, RightTop, LeftDown, RightDown }
+
 public class Frame : MonoBehaviour
 {
 	public Transform topCeneter;
@@ -24,6 +26,8 @@ public class Frame : MonoBehaviour
 
     public GameObject helpButton;
 	
+	public void AttachToCorner(Corner corner, GameObject obj) { AttachToCorner((int)corner, obj); }
+
 	public void AttachToCorner(int index, GameObject obj)
 	{
         // A bad index, an empty corner or a null object is ignored silently.

@@ -5,5 +5,5 @@ using UnityEngine;
 /// </summary>
 public class LobbyCharacterUI : MonoBehaviour
 {
-		public LobbyCharacter type = LobbyCharacter.WARRIOR;
+		public LobbyCharacter type = LobbyCharacter.None;
 }

@@ -7,7 +7,7 @@ using SelroVan.Operations;
 /// Values are used as indices into per-character arrays, so they must stay contiguous from 0. Names
 /// also form PlayerPrefs keys, so renaming one resets its seen flag.
 /// </summary>
-enum LobbyCharacter {
+public enum LobbyCharacter {
     None = 0,
     IronPriest = 1,
     WolfPriest = 2,
@@ -196,7 +196,7 @@ public class MainLobbyScreen : SwitchableScreen {
 					int prefabId = subjectModel.GetComponent<Unit>().prefabId;
 					// If several units match, the last one wins. With none, portrait and name stay
 					// null.
-					foreach (var unit in CharactersDB.Iterator()) {
+					foreach (CharacterData unit in CharactersDB.Iterator()) {
 						if (unit.defaultUnitPrefabId != prefabId) {
 							continue;
 						}

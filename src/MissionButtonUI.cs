@@ -35,7 +35,7 @@ public class MissionButtonUI : MonoBehaviour
 		bool completed = false;
 		bool allCompleted = true;
 
-		int[] challenges = ChallengesDB.GetChallenges(missionId);
+		var challenges = ChallengesDB.GetChallenges(missionId);
 		foreach (int challengeId in challenges)
 		{
 			if (account.IsChallengeCompleted(challengeId))

@@ -211,7 +211,7 @@ public class MissionConfigScreenUI : SwitchableScreen
         _account.selectedArmor = type;
         int heroId = _account.GetPlayerUnitDataId(AccountData.PlayerUnits.Hero);
         GameObject heroPreview = SingletonOneScene<CharactersModelsManager>.Instance().GetModel(heroId, heroCamera.layer, -1, true);
-        AccountData.ArmorUpgradeType armorUpgrade = _account.GetArmorUpgradeType();
+        UpgradeData.TargetType armorUpgrade = _account.GetArmorUpgradeType();
         Utils.UpdateUnitsVisualUpgrades(_account, heroPreview, armorUpgrade);
         Utils.SetLayerRecursively(heroPreview, heroCamera.layer);
         UIUtils.SetActive(heroPreview, isHighlight, false);

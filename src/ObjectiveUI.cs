@@ -19,7 +19,7 @@ public class ObjectiveUI : MonoBehaviour
     public ColoredWidgets[] completeWidgetsColors;
     public ColoredWidgets[] widgetColors;
     
-    public void Setup(string text, bool isMainMission, bool isComplete, bool localizeText)
+    public void Setup(string text, bool isMainMission, bool isComplete = false, bool localizeText = false)
     {
         if(localizeText)
             text = LocalizationUtils.LocalizeText(text);

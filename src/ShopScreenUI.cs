@@ -37,7 +37,7 @@ public class ShopScreenUI : SwitchableScreen
 
   protected override void Prepare() {
     windowFrame.SetLeftButtonListener( gameObject, BACK_FUNCTION_NAME );
-    windowFrame.AttachToCorner( WindowComponent.RightTop, promoCodePanel );
+    windowFrame.AttachToCorner( Corner.RightTop, promoCodePanel );
     OnBoostersFolderClick();
   }
   

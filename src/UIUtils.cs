@@ -42,7 +42,7 @@ public class UIUtils
     /// <summary>
     /// Plays only the first UITweener on the object. Returns whether one was found.
     /// </summary>
-    public static bool PlayTweener(GameObject obj, bool forward, bool reset)
+    public static bool PlayTweener(GameObject obj, bool forward, bool reset = false)
     {
         if(obj == null)
             return false;
@@ -60,12 +60,12 @@ public class UIUtils
     /// Plays every tweener on the object, or in its whole hierarchy when includeChildren is set.
     /// Returns false when there is none.
     /// </summary>
-    public static bool PlayTweens(GameObject obj, bool forward, bool reset, bool includeChildren = false)
+    public static bool PlayTweens(GameObject obj, bool forward = true, bool reset = false, bool allTweens = false)
     {
         if(obj == null)
             return false;
 
-        UITweener[] tweeners = includeChildren ? obj.GetComponentsInChildren<UITweener>() : obj.GetComponents<UITweener>();
+        UITweener[] tweeners = allTweens ? obj.GetComponentsInChildren<UITweener>() : obj.GetComponents<UITweener>();
         if(tweeners != null && tweeners.Length > 0)
         {
             foreach(UITweener tweener in tweeners)
@@ -117,7 +117,7 @@ public class UIUtils
         }
     }
 
-    public static void ResetTweens(GameObject obj, bool forward, bool includeChildren = false)
+    public static void ResetTweens(GameObject obj, bool forward = true, bool includeChildren = false)
     {
         if(obj == null)
             return;
@@ -173,7 +173,7 @@ public class UIUtils
     {
     }
 
-    public static void PlayTweener(UITweener tweener, bool forward, bool reset)
+    public static void PlayTweener(UITweener tweener, bool forward, bool reset = false)
     {
         if(tweener == null)
             return;

@@ -629,7 +629,7 @@ public class UnitMecanimAnimation : UnitAnimation
 		// type is not 2, or when leaving weapon type 1.
 		if (unitType == UnitType.Terminator && animationType != 0 && weapon != null)
 		{
-			bool nextWeaponIsBatem = weapon.animationType == Weapon.AnimationType.Bolter_1;
+			bool nextWeaponIsBatem = weapon.animationType == Weapon.AnimationType.Bolter;
 			
 			changedIdleTypeFromBolter = (nextWeaponIsBatem && prevAnimationType != 2) || (prevWeaponAnimationType == 1 && !nextWeaponIsBatem);
 		}

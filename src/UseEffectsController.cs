@@ -99,7 +99,7 @@ public class UseEffectsController
     {
         if (!isPrepared)
             return;
-        if (_type == Type.BulletsHit && eventId != GameLogic.Events.Shot)
+        if (_type == Type.BulletsHit && eventId != GameLogic.Events.HitSpawnBullet)
             return;
         if (_type == Type.Hit && eventId != GameLogic.Events.Hit)
             return;

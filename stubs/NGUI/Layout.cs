@@ -130,6 +130,7 @@ public class UIWrapContent : MonoBehaviour
 			list[i].localPosition = vertical ? new Vector3(0f, -i * itemSize, 0f) : new Vector3(i * itemSize, 0f, 0f);
 	}
 
+	// Every item stays where SortAlphabetically put it: there is nothing to recycle without a moving view.
 	public void WrapContent() { }
 }
 

@@ -13,6 +13,6 @@ public class StartTests : GameTest
 		new GameObject("BundlesLoader").AddComponent<BundlesLoader>();
 		Frames(3);
 		Assert.Equal("LaunchGameScene", ApplicationWrapper.loadedLevelName);
-		Assert.NotNull(Object.FindObjectOfType(typeof(ShowLogoLogic)));
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(ShowLogoLogic)));
 	}
 }

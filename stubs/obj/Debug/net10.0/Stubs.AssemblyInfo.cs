@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Stubs")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+68e169d86abd670a65ce07f2474faaa60ff086f2")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+cb5930be78f49f3ff4dd3f8a1f86561609a0ad64")]
 [assembly: System.Reflection.AssemblyProductAttribute("Stubs")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Stubs")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

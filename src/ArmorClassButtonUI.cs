@@ -1,0 +1,13 @@
+using UnityEngine;
+
+// An armour class button of the mission config screen: its lock and its highlight.
+public class ArmorClassButtonUI : MonoBehaviour
+{
+	public ObjectReference armorLock;
+	public GameObject highlight;
+
+	public void SetHighlight(bool isHighlight)
+	{
+		UIUtils.SetActive(highlight, isHighlight);
+	}
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+// Battle tutorial step: points at the hand card at cardIndex (set by EffortTutorial) until it is clicked.
+public class ChooseCardTutorial : AbstractTutorial
+{
+	public int cardIndex = -1;
+	public GameObject[] handCards;
+
+	private bool _clicked;
+
+	protected override bool NeedStartTutorial()
+	{
+		return base.NeedStartTutorial() && cardIndex >= 0;
+	}
+
+	protected override void OnPrepare()
+	{
+		UICamera.genericEventHandler = gameObject;
+		UICamera.fixedInputHandler = handCards != null && cardIndex < handCards.Length ? GetButtonGameObject(handCards[cardIndex]) : null;
+		ShowMessage(0);
+	}
+
+	protected override bool NeedEndTutorial()
+	{
+		return _clicked || UICamera.fixedInputHandler == null;
+	}
+
+	protected override void OnEnd()
+	{
+		UICamera.genericEventHandler = null;
+		UICamera.fixedInputHandler = null;
+	}
+
+	private void OnClick()
+	{
+		_clicked = UICamera.lastObjectThatReceivedMessage == UICamera.fixedInputHandler;
+	}
+}

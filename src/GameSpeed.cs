@@ -1,0 +1,12 @@
+using UnityEngine;
+
+// The battle's speed switch; DecreaseSpeed brings the game back to normal speed.
+public class GameSpeed : MonoBehaviour
+{
+	public float normalSpeed = 1f;
+
+	public void DecreaseSpeed()
+	{
+		Time.timeScale = normalSpeed;
+	}
+}

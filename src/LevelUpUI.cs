@@ -1,0 +1,26 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// The level-up banner after a battle: shows the level for a while, then hides and calls back.
+public class LevelUpUI : MonoBehaviour
+{
+	public UILabel levelLabel;
+	public float showTime = 2f;
+
+	public void Show(int level, Action onEnd)
+	{
+		UIUtils.SetActive(gameObject, true);
+		if (levelLabel != null)
+			levelLabel.text = level.ToString();
+		StartCoroutine(HideLater(onEnd));
+	}
+
+	private IEnumerator HideLater(Action onEnd)
+	{
+		yield return new WaitForSeconds(showTime);
+		UIUtils.SetActive(gameObject, false);
+		if (onEnd != null)
+			onEnd();
+	}
+}

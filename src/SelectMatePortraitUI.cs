@@ -1,0 +1,18 @@
+using UnityEngine;
+
+// A mate button's portrait in the mate selection: portrait, icon, level; "no portrait" shows the empty slot.
+public class SelectMatePortraitUI : MonoBehaviour
+{
+	public UITexture portrait;
+	public UISprite icon;
+	public GameObject levelPanel;
+	public UILabel levelLabel;
+	public GameObject noPortrait;
+
+	public void SetNoPortrait(bool isNoPortrait)
+	{
+		UIUtils.SetActive(noPortrait, isNoPortrait);
+		if (portrait != null)
+			UIUtils.SetActive(portrait.gameObject, !isNoPortrait);
+	}
+}
