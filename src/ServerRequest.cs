@@ -624,6 +624,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
         {
             _updaterThread = new Thread(RunPhotonUpdateLoop);
             _updaterThread.Priority = System.Threading.ThreadPriority.Highest;
+            _updaterThread.IsBackground = true;
             _updaterThread.Start();
         }
     }

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using SelroVan;
+using SelroVan.GameData;
+using UnityEngine;
+using Xunit;
+
+public class DataTests : GameTest
+{
+	static byte[] Shipped(string file)
+	{
+		return File.ReadAllBytes(Path.Combine(EngineLoop.dataFolder, "Export", file + ".bytes"));
+	}
+
+	[Fact]
+	public void ShippedDataLoadsThroughGameDataManager()
+	{
+		typeof(GameDataManager).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		GameDataManager.CheckDataIsLoaded();
+
+		var tables = typeof(IDatabase).Assembly.GetTypes().Where(t => t.BaseType != null && t.BaseType.IsGenericType
+			&& t.BaseType.GetGenericTypeDefinition() == typeof(AbstractDB<,>)).ToList();
+		Assert.Equal(21, tables.Count);
+		Assert.All(tables, t => Assert.True((int)t.GetMethod("Count", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+			.Invoke(null, null) > 0, t.Name + " is empty"));
+		Assert.True(DecksDB.Contains(GameParameters.GetArmorFreeDeckId(AccountData.ArmorType.Scout)));
+
+		var armed = CardsDB.Iterator().Where(c => c.weaponId != 0).ToList();
+		Assert.NotEmpty(armed);
+		Assert.All(armed, c => Assert.Equal(c.weaponId, c.weapon.id));
+
+		Constants.IS_OFFLINE_BUILD = true;
+		AccountData account = Utils.LoadAccount();
+		Assert.All(account.decks[(int)account.selectedArmor].cards, c => Assert.NotNull(CardsDB.Get(c.cardId)));
+		Assert.Equal(AccountData.MATES_COUNT, account.matesData.Length);
+		var written = new MemoryStream();
+		account.Write(written);
+		Assert.Equal(Shipped(Constants.FAKE_ACCOUNT_FILE), written.ToArray());
+	}
+
+	// AbstractDB tables carry an int version and throw; Cards carries a byte and only logs. Either way no row is taken.
+	[Theory]
+	[InlineData("MissionsDB")]
+	[InlineData("Cards")]
+	public void TableOfWrongVersionIsRefused(string file)
+	{
+		Func<int> rows = () => file == "Cards" ? CardsDB.Iterator().Count() : MissionsDB.Count();
+		byte[] good = Shipped(file), bad = (byte[])good.Clone();
+		bad[0]++;
+		Record.Exception(() => GameDataManager.SaveData(new Dictionary<string, byte[]> { { file, bad } }));
+		Assert.Equal(0, rows());
+
+		GameDataManager.SaveData(new Dictionary<string, byte[]> { { file, good } });
+		Assert.True(rows() > 0);
+	}
+}
