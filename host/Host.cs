@@ -38,6 +38,7 @@ static class Host
 		new GameObject("BundlesLoader").AddComponent<BundlesLoader>();
 		for (int i = 0; i < frames; i++)
 			EngineLoop.RunFrame();
+		Debug.Log("Ran " + frames + " frames; scene: " + Application.loadedLevelName);
 		return 0;
 	}
 }
