@@ -538,8 +538,8 @@ public static class AccountUtils {
 		//initial deck
 		Dictionary<int, int> deckContent = DecksDB.GetAsAccountDeck(GameParameters.GetArmorFreeDeckId(armorType));
 		Dictionary<int, int> rulesContent = deckContent;
-		// Devastator owns the account's free card set, but its deck is still filled from the free
-		// deck.
+		// PowerArmor, the starting armour, owns the account's free card set, but its deck is still
+		// filled from the free deck.
 		if (armorType == AccountData.ArmorType.PowerArmor) {
 			rulesContent = DecksDB.GetAccountFreeCards();
 		}
