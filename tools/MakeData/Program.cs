@@ -58,7 +58,7 @@ static class MakeData
 			R(4, 1, 1, 0, 0, 1, 1, 1, 1, 0), R(5, 2, 1, 0, 1, 1, 2, 2, 2, 0));
 		Table(new DecksDB(), "id is_shuffle card_ids",
 			R(1, true, Deck(1001, 4, 1010, 4, 1020, 2, 5030, 2)), R(2, true, Deck(1001, 4, 1020, 4, 5600, 1, 191200, 1, 5030, 2)),
-			R(3, true, Deck(1001, 5, 1010, 4, 5610, 2, 5030, 1)), R(4, false, Deck(1001, 1, 1010, 1, 1020, 1)),
+			R(3, true, Deck(1001, 4, 1010, 4, 5610, 2, 5030, 2)), R(4, false, Deck(1001, 1, 1010, 1, 1020, 1)),
 			R(10, true, Deck(1001, 3, 1010, 3, 1020, 2)), R(20, true, Deck(1001, 3, 2001, 5)), R(21, true, Deck(1001, 3, 2002, 5)));
 		var none = new int[0];
 		Table(new UnitsDB(), "id name player_unit_type type size health max_health_coeff1 max_health_coeff2 move_points defence_points " +
@@ -109,7 +109,7 @@ static class MakeData
 			.Select(n => R(n, n, n < 5 ? "credits_pack" + (n + 1) : "starter_pack", new[] { 500, 1200, 2500, 6500, 14000, 1000 }[n])).ToArray());
 		Table(new DailyRewardsDB(), "id credits parts revive_runes craft_runes boosters required_days expiration_days chance_multiplier",
 			R(1, 50, 0, 0, 0, 0, 0, 0, 10), R(2, 0, 20, 0, 0, 0, 0, 0, 5), R(3, 0, 0, 1, 0, 0, 1, 0, 3), R(4, 0, 0, 0, 0, 1, 3, 0, 1));
-		Table(new SuggestionsDB(), "id str_id inapp_id discount reward_id", R(1, "starter_pack", 5, 50, 4));
+		Table(new SuggestionsDB(), "id str_id inapp_id discount reward_id", R(1, "suggestion.starter.pack", 5, 50, 4));
 		Table(new LanguagesDB(), "id name localized_name", R(1, "English", "English"), R(2, "Russian", "Русский"));
 
 		Account();
