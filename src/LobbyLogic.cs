@@ -22,6 +22,14 @@ public class LobbyLogic : SingletonOneScene<LobbyLogic>, IPhotonListener
 			ServerRequest.SetPhotonListener(this);
 	}
 
+	// Runs before LobbyUI.Start, which switches from the current screen: the lobby opens on its default screen.
+	void Start()
+	{
+		var ui = FindObjectOfType<LobbyUI>();
+		if (ui != null)
+			ui.Init(ui.defaultScreen);
+	}
+
 	void Update()
 	{
 		ServerRequest.LocalUpdate();

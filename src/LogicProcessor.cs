@@ -156,7 +156,7 @@ public class LogicProcessor
 
 	public bool HasGameActions()
 	{
-		return _actions.Count > 0;
+		return _actions.Count > 0 || HasLogic();
 	}
 
 	public bool HasLogic()

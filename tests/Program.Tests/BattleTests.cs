@@ -1,10 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using SelroVan;
+using SelroVan.AI;
+using SelroVan.Operations;
 using SelroVan.GameData;
 using UnityEngine;
 using Xunit;
@@ -47,11 +48,22 @@ public class BattleTests : GameTest
 			foreach (ServerUnit unit in level.units)
 				MakeUnit(root, "LevelUnit" + unit.id);
 			Add<UICamera>(root, "UICamera");
-			var camera = Add<CameraMovement>(root, "Camera");
-			Wire(camera, camera.gameObject, prefabs, 0);
+			foreach (Type type in new[] { typeof(MaterialManager), typeof(SoundManager), typeof(WeaponManager), typeof(CameraMovement) })
+			{
+				var c = Add<Component>(root, type.Name, type);
+				Wire(c, c.gameObject, prefabs, 0);
+			}
 			ui = Add<GameUI>(root, "GameUI");
 			Wire(ui, ui.gameObject, prefabs, 0);
-			ui.missinObjectives.gameObject.SetActive(false);
+			foreach (var dialog in new[] { ui.victoryDialog, ui.defeatDialog, ui.menuDialog, ui.missinObjectives.gameObject, ui.victoryChallengeScreen.gameObject })
+				dialog.SetActive(false);
+			ui.popupVictoryFx.animationBreakTimer = 1f;
+			ui.equipSlots = ui.equipSlots.Take(2).ToArray();
+			for (int k = 0; k < 2; k++)
+			{
+				ui.equipSlots[k].index = k;
+				ui.equipSlots[k].gameObject.AddComponent<UIButtonMessage>();
+			}
 			root.SetActive(true);
 		}
 
@@ -59,6 +71,7 @@ public class BattleTests : GameTest
 		{
 			var unit = Add<Unit>(parent, name);
 			unit.gameObject.AddComponent<Health>();
+			unit.gameObject.AddComponent<UnitAnimation>();
 			return unit;
 		}
 
@@ -100,18 +113,25 @@ public class BattleTests : GameTest
 				else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && depth < 5)
 				{
 					var child = Add<Component>(parent, f.Name, t);
+					if (child is UILabel)
+						child.gameObject.AddComponent<UILocalize>().key = f.Name + "_0";
 					Wire(child, child.gameObject, prefabs, depth + 1);
 					made = child;
 				}
-				else if (t.IsClass && t.IsSerializable && t.Namespace == null && t.GetConstructor(Type.EmptyTypes) != null && depth < 5)
+				else if (typeof(UnityEngine.Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+					made = Activator.CreateInstance(t);
+				else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace == null && t.GetConstructor(Type.EmptyTypes) != null && depth < 5)
 				{
 					made = Activator.CreateInstance(t);
 					Wire(made, owner, prefabs, depth + 1);
 				}
-				if (made != null && f.FieldType.IsArray)
+				if (made == null && f.FieldType.IsArray)
+					made = Array.CreateInstance(t, 0);
+				else if (made != null && f.FieldType.IsArray)
 				{
-					var array = Array.CreateInstance(t, 1);
-					array.SetValue(made, 0);
+					var array = Array.CreateInstance(t, 3);
+					for (int k = 0; k < 3; k++)
+						array.SetValue(made, k);
 					made = array;
 				}
 				if (made != null)
@@ -129,6 +149,7 @@ public class BattleTests : GameTest
 
 	public BattleTests()
 	{
+		SystemInfo.systemMemorySize = 1024;
 		Constants.IS_OFFLINE_BUILD = true;
 		ServerRequest.isOfflinePlay = true;
 		ServerRequest.isTutorial = ServerRequest.isPvp = ServerRequest.isPlayingFromLobby = false;
@@ -136,33 +157,241 @@ public class BattleTests : GameTest
 		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		GameLogic.savedGame = null;
 		GameDataManager.CheckDataIsLoaded();
+		ServerRequest.account = Utils.LoadAccount();
 	}
 
-	static GameLogic Play(string scene, int missionId)
+	static ServerGameLogic Server => (ServerGameLogic)typeof(ServerRequest).GetField("_serverGameLogic", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+	// Loads the mission's scene as the lobby does and runs frames until the first of the player's units has its turn.
+	static GameLogic Play(int missionId, params int[] deck)
 	{
-		ServerRequest.account = Utils.LoadAccount();
+		if (deck.Length > 0)
+			ServerRequest.account.decks[(int)ServerRequest.account.selectedArmor].cards =
+				deck.Select(id => new AccountData.DeckCard { cardId = id, count = 10 }).ToList();
 		ServerRequest.missionData = MissionsDB.Get(missionId);
+		string scene = ServerRequest.missionData.sceneName;
 		EngineLoop.scenes = new Dictionary<string, Type[]> {
-			{ scene, new[] { typeof(LevelScene), typeof(GameLogic) } }, { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } } };
+			{ scene, new[] { typeof(LevelScene), typeof(GameLogic) } }, { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "Lobby", new[] { typeof(LobbyLogic) } } };
 		Application.LoadLevel(scene);
 		Frames(1);
-		return GameLogic.Instance();
+		var game = GameLogic.Instance();
+		Until(() => PlayersTurn(game));
+		return game;
+	}
+
+	static bool PlayersTurn(GameLogic game) =>
+		!game.IsWaitingForTurn() && !game.IsMissionStarting() && !game.LogicProcessorIsWorking() && game.GetCurrentUnit() != null && game.GetCurrentUnit().team == 0 && game.gameUi.IsUnitControlsVisible();
+
+	static void Until(Func<bool> done, int frames = 3000)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+			Frames(1);
+		Assert.True(done());
+	}
+
+	// Passes the mates' turns until the hero's; the player's units act before the enemy's on the first round.
+	static void HeroTurn(GameLogic game)
+	{
+		while (!game.GetCurrentUnit().IsMainHero())
+		{
+			int index = Server.UnitTurnIndex;
+			game.PassTurn();
+			Until(() => PlayersTurn(game) && Server.UnitTurnIndex > index && game.GetCurrentUnit().id == Server.GetCurrentUnit().id);
+		}
+	}
+
+	static ServerUnit ServerUnit(int id) => Server.GetLevel().FindUnit(id);
+
+	static ServerUnit Enemy => Server.GetLevel().units.First(u => u.team == 1);
+
+	[Fact]
+	public void BattleStartsWithTheSquadSpawnedAndTheFirstPlayerUnitsTurn()
+	{
+		var game = Play(2);
+		Assert.Equal(3 + 3, game.GetUnits().Count);
+		Assert.Equal(Server.GetCurrentUnit().id, game.GetCurrentUnit().id);
+		Assert.Equal(Server.GetCurrentUnit().GetHand().Count, game.GetCurrentUnit().GetHandSize());
 	}
 
 	[Fact]
-	public void Probe()
+	public void MoveTakesTheUnitToTheCellAndThenItMayTurn()
 	{
-		var log = new StringWriter();
-		AppDomain.CurrentDomain.FirstChanceException += (o, e) => { if (!(e.Exception is TargetInvocationException)) log.WriteLine("FIRST: " + e.Exception.GetType().Name + " " + e.Exception.Message + "\n" + new System.Diagnostics.StackTrace(1, true).ToString().Split('\n').Take(8).Aggregate((x, y) => x + "\n" + y)); };
-		var old = Console.Out;
-		Console.SetOut(log);
-		try
+		var game = Play(1);
+		var unit = Server.GetCurrentUnit();
+		CellData from = unit.GetCell();
+		ServerRequest.UseCard(0, from.i, from.j + 1, true);
+		ServerRequest.SetUnitDirection(SelroVan.ServerUnit.Direction.Left);
+		Frames(5);
+		Assert.Equal(from.j + 1, unit.GetCell().j);
+		Assert.Equal(SelroVan.ServerUnit.Direction.Left, unit.direction);
+		ServerRequest.SetUnitDirection(SelroVan.ServerUnit.Direction.Right);
+		Frames(5);
+		Assert.Equal(SelroVan.ServerUnit.Direction.Left, unit.direction);
+	}
+
+	[Fact]
+	public void AttackPicksTheTargetByItsIconAndBothSidesApplyTheSameHit()
+	{
+		var game = Play(2, 1010);
+		int hand = game.GetCurrentUnit().GetHandSize();
+		game.UseCard(0, false);
+		Frames(2);
+		game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+		game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+		Until(() => !game.LogicProcessorIsWorking());
+		Assert.Equal(hand - 1, game.GetCurrentUnit().GetHandSize());
+		foreach (Unit unit in game.GetUnits())
+			Assert.Equal(ServerUnit(unit.id).health, unit.GetServerUnit().health);
+	}
+
+	[Fact]
+	public void EquipPutsTheCardInTheSlotOnBothSides()
+	{
+		ServerRequest.account.selectedArmor = AccountData.ArmorType.Terminator;
+		var game = Play(1, 5600);
+		var unit = game.GetCurrentUnit();
+		game.EquipCard(0, 0, false);
+		Until(() => !game.LogicProcessorIsWorking());
+		Assert.Equal(5600, unit.GetEquipment()[0].card.id);
+		Assert.Equal(5600, Server.GetCurrentUnit().GetEquipment()[0].card.id);
+	}
+
+	[Fact]
+	public void DroppingTwoCardsDrawsTwoNewOnes()
+	{
+		var game = Play(1);
+		var unit = game.GetCurrentUnit();
+		int hand = unit.GetHandSize();
+		game.DropCards(new[] { 0, 1 });
+		Frames(5);
+		Assert.Equal(hand, unit.GetHandSize());
+		Assert.Equal(Server.GetCurrentUnit().GetHand().Select(c => c.id), unit.GetHand().Select(c => c.id));
+	}
+
+	[Fact]
+	public void EndTurnPassesToTheNextUnitAndTheEnemyAiPlaysItsTurn()
+	{
+		var game = Play(1);
+		CellData start = Enemy.GetCell();
+		int enemyTurns = 0;
+		for (int turn = 0; turn < 4 && enemyTurns == 0; turn++)
 		{
-			var game = Play("0_01_jungle", 1);
-			Frames(100);
-			File.WriteAllText("/tmp/t-battle-jobs/log.txt", log.ToString());
-			Assert.NotNull(game.GetCurrentUnit());
+			int index = Server.UnitTurnIndex, unit = game.GetCurrentUnit().id;
+			game.PassTurn();
+			Until(() => PlayersTurn(game) && game.GetCurrentUnit().id == Server.GetCurrentUnit().id && Server.UnitTurnIndex > index);
+			Assert.NotEqual(unit, game.GetCurrentUnit().id);
+			enemyTurns = Server.UnitTurnIndex - index - 1;
 		}
-		finally { Console.SetOut(old); File.WriteAllText("/tmp/t-battle-jobs/log.txt", log.ToString()); }
+		Assert.True(enemyTurns > 0);
+		Assert.NotEqual(start, Enemy.GetCell());
+		Assert.Equal(Enemy.GetCell().j, game.FindUnit(Enemy.id).GetServerUnit().GetCell().j);
+	}
+
+	[Fact]
+	public void RageQteHitNeverMissesAndNeedsFullRage()
+	{
+		var game = Play(2, 1010);
+		HeroTurn(game);
+		var hero = Server.GetCurrentUnit();
+		var enemy = ServerUnit(1);
+		ServerRequest.UseCard(0, enemy.GetCell().i, enemy.GetCell().j, false, 100);
+		Frames(5);
+		Assert.Equal(enemy.maxHealth, enemy.health);
+		hero.AddRage(100);
+		ServerRequest.UseCard(0, enemy.GetCell().i, enemy.GetCell().j, false, 100);
+		Frames(5);
+		Assert.Equal(enemy.maxHealth - 6, enemy.health);
+		Assert.False(hero.IsRageFull());
+	}
+
+	// The player's units shoot the wounded enemy whenever it is in a bolter's range, else pass, until the mission is won.
+	[Fact]
+	public void VictoryGrantsTheRewardSavesTheAccountAndShowsTheChallenges()
+	{
+		var game = Play(1);
+		int cash = ServerRequest.account.cash[0];
+		Enemy.Damage(Enemy.health - 1, null, null);
+		game.FindUnit(Enemy.id).GetServerUnit().Damage(Enemy.health - 1, null, null);
+		for (int turn = 0; turn < 20 && !game.gameUi.victoryDialog.activeSelf; turn++)
+		{
+			var unit = game.GetCurrentUnit().GetServerUnit();
+			int bolter = unit.GetHand().FindIndex(c => c.id == 1010);
+			if (bolter >= 0 && unit.GetActionsCount() > 0 && AIUtils.Distance(unit.GetCell(), game.FindUnit(Enemy.id).GetServerUnit().GetCell()) <= 6)
+			{
+				game.UseCard(bolter, false);
+				Frames(2);
+				game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+				game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+				Until(() => !game.LogicProcessorIsWorking() && (PlayersTurn(game) || game.gameUi.victoryDialog.activeSelf));
+				continue;
+			}
+			int index = Server.UnitTurnIndex;
+			game.PassTurn();
+			Until(() => PlayersTurn(game) && Server.UnitTurnIndex > index && game.GetCurrentUnit().id == Server.GetCurrentUnit().id);
+		}
+		Assert.True(game.gameUi.victoryDialog.activeSelf);
+		Assert.Equal(cash + 100, ServerRequest.account.cash[0]);
+		Assert.Equal(cash + 100, Utils.LoadAccount().cash[0]);
+		Until(() => game.gameUi.victoryChallengeScreen.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void FallenHeroEndsTheMissionAndCanBeRevivedOnce()
+	{
+		Play(1);
+		var hero = Server.GetLevel().units.First(u => u.IsMainHero());
+		hero.Damage(hero.health, Enemy, null);
+		ServerRequest.EndTurn();
+		Frames(5);
+		Assert.True(Server.IsGameEnded());
+		var replies = new List<OperationCodes>();
+		ServerRequest.SetOneTimeResponseListener(r => replies.Add(r.code));
+		ServerRequest.ReviveMainHero();
+		Frames(5);
+		Assert.Equal(new[] { OperationCodes.ReviveMainHero }, replies);
+		Assert.False(hero.IsDead());
+		Assert.False(Server.IsGameEnded());
+		hero.Damage(hero.health, Enemy, null);
+		ServerRequest.EndTurn();
+		ServerRequest.ReviveMainHero();
+		Frames(5);
+		Assert.True(hero.IsDead());
+	}
+
+	[Fact]
+	public void RestartReloadsTheMissionFromItsStart()
+	{
+		var game = Play(1);
+		game.PassTurn();
+		Frames(5);
+		game.gameUi.OnRestartClick();
+		game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
+		Until(() => GameLogic.IsExists() && GameLogic.Instance() != game && PlayersTurn(GameLogic.Instance()));
+		Assert.Equal(1, Server.UnitTurnIndex);
+	}
+
+	[Fact]
+	public void AbortSavesTheAccountAndGoesToTheLobby()
+	{
+		var game = Play(1);
+		game.gameUi.OnExitClick();
+		game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
+		Until(() => Application.loadedLevelName == "Lobby" && Server == null);
+		Assert.NotNull(Utils.OpenPersistentFileInput("account"));
+	}
+
+	[Fact]
+	public void SavedBattleResumesWithTheSameTurnAndHand()
+	{
+		var game = Play(1);
+		int unit = game.GetCurrentUnit().id;
+		var hand = game.GetCurrentUnit().GetHand().Select(c => c.id).ToArray();
+		ServerRequest.SaveGame();
+		Application.LoadLevel(Application.loadedLevelName);
+		Frames(1);
+		game = GameLogic.Instance();
+		Until(() => PlayersTurn(game));
+		Assert.Equal(unit, game.GetCurrentUnit().id);
+		Assert.Equal(hand, game.GetCurrentUnit().GetHand().Select(c => c.id));
 	}
 }

@@ -24,15 +24,30 @@ public class LobbyTestsB : GameTest, IDisposable
 		Constants.IS_OFFLINE_BUILD = true;
 		ServerRequest.isOfflinePlay = true;
 		ServerRequest.isTutorial = ServerRequest.isPvp = false;
-		ServerRequest.SetOneTimeResponseListener(null);
-		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		QuietRequests();
 		InAppsManager.purchaseHandler = null;
 		ServerRequest.account = null;
 		new GameObject("LobbyLogic").AddComponent<LobbyLogic>();
-		// Disabled, so its Start (the discounts chain and the card pools) stays out of these tests.
-		_lobby = Make<LobbyUI>("LobbyUI", u => u.enabled = false);
-		_box = _lobby.messageBox = Box("messageBox");
-		MessageBox.SetInstance(_box);
+		_box = Box("messageBox");
+		_lobby = Make<LobbyUI>("LobbyUI", u =>
+		{
+			u.messageBox = _box;
+			u.popupMessage = Make<PopupMessageUI>("popup", p => p.textLabel = Label());
+			u.cardContainerPrefab = Make<CardContainer>("card", null, null, false);
+			u.cardLevelsContainerPrefab = Make<CardLevelsContainer>("cardLevels", null, null, false);
+			u.switchableScreens = new GameObject("screens").transform;
+			u.defaultScreen = Make<SwitchableScreen>("mainScreen", null, null, false);
+			u.Init(u.defaultScreen);
+		});
+		Frames(1);
+		// Only the lobby's own discounts request is pending now; the jobs below start from a quiet lobby.
+		QuietRequests();
+	}
+
+	static void QuietRequests()
+	{
+		ServerRequest.SetOneTimeResponseListener(null);
+		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 	}
 
 	public void Dispose()
@@ -43,13 +58,13 @@ public class LobbyTestsB : GameTest, IDisposable
 	// A job's handler that throws is only logged, as in Unity; this makes it fail the test.
 	void NoExceptions()
 	{
-		Assert.Empty(_log.ToString().Split('\n').Where(l => l.StartsWith("Exception:")));
+		Assert.DoesNotContain(_log.ToString().Split('\n'), l => l.StartsWith("Exception:"));
 	}
 
 	static AccountData Account => ServerRequest.account;
 
 	// Made inactive and wired before it wakes, as a scene's serialized fields are.
-	static T Make<T>(string name, Action<T> wire = null, Component parent = null) where T : Component
+	static T Make<T>(string name, Action<T> wire = null, Component parent = null, bool active = true) where T : Component
 	{
 		var go = new GameObject(name);
 		go.SetActive(false);
@@ -58,7 +73,7 @@ public class LobbyTestsB : GameTest, IDisposable
 		var c = go.AddComponent<T>();
 		if (wire != null)
 			wire(c);
-		go.SetActive(true);
+		go.SetActive(active);
 		return c;
 	}
 
@@ -72,15 +87,13 @@ public class LobbyTestsB : GameTest, IDisposable
 	static MessageBox Box(string name)
 	{
 		var prefab = Make<GameButtonUI>("button");
-		var box = Make<MessageBox>(name, b =>
+		return Make<MessageBox>(name, b =>
 		{
 			b.textLabel = Label();
 			b.leftButton = Make<ButtonReference>("left", r => r.buttonPrefab = prefab, b);
 			b.middleButton = Make<ButtonReference>("middle", r => r.buttonPrefab = prefab, b);
 			b.rightButton = Make<ButtonReference>("right", r => r.buttonPrefab = prefab, b);
-		});
-		box.gameObject.SetActive(false);
-		return box;
+		}, null, false);
 	}
 
 	// A lobby screen with its window frame, as the scene wires them.
@@ -90,8 +103,7 @@ public class LobbyTestsB : GameTest, IDisposable
 		{
 			f.topCeneter = Make<TweenAlpha>("top", null, f).transform;
 			f.leftButton = Make<ButtonReference>("back", null, f);
-		});
-		frame.gameObject.SetActive(false);
+		}, null, false);
 		return Make<T>(typeof(T).Name, s =>
 		{
 			s.windowFramePrefab = frame;
@@ -102,11 +114,8 @@ public class LobbyTestsB : GameTest, IDisposable
 
 	static AccountData Saved()
 	{
-		Stream stream = Utils.OpenPersistentFileInput(Utils.ACCOUNT_FILE_NAME);
-		if (stream == null)
-			return null;
-		using (stream)
-			return new AccountData(stream);
+		using (Stream stream = Utils.OpenPersistentFileInput(Utils.ACCOUNT_FILE_NAME))
+			return stream == null ? null : new AccountData(stream);
 	}
 
 	static ShopScreenUI Shop()
@@ -120,8 +129,7 @@ public class LobbyTestsB : GameTest, IDisposable
 				Make<ShopScreenItem>("pack" + n, i => { i.nameLabel = Label(); i.priceLabel = Label(); }).gameObject).ToArray();
 			s.promoCodeDialog = new GameObject("promoCodeDialog");
 			s.promoCodeInput = Make<UIInput>("promoCodeInput", i => { i.label = Label(); i.gameObject.AddComponent<UILocalize>().key = "label_promo_code"; });
-			s.rewardsScreen = Make<RewardsScreenUI>("rewards");
-			s.rewardsScreen.gameObject.SetActive(false);
+			s.rewardsScreen = Make<RewardsScreenUI>("rewards", null, null, false);
 		});
 	}
 
@@ -133,20 +141,17 @@ public class LobbyTestsB : GameTest, IDisposable
 		box.OnButtonClick(box.leftButton.gameObject);
 	}
 
-	[Theory]
-	[InlineData(1000, new[] { 720, 100, 3, 3, 4 })]
-	[InlineData(100, new[] { 100, 100, 3, 3, 1 })]
-	public void ConvertingCashChargesCreditsForTheBoostersOrOffersCreditsWhenShort(int credits, int[] cash)
+	[Fact]
+	public void ConvertingCashChargesCreditsForTheBoostersAndSavesIt()
 	{
-		Account.cash[0] = credits;
 		ShopScreenUI shop = Shop();
 		shop.OnConversionPackClick(shop.conversionButtons[(int)ConvertCashRequest.CashConversionPack.BoosterPack2]);
 		Confirm();
 		Frames(3);
+		int[] cash = { 720, 100, 3, 3, 4 };
 		Assert.Equal(cash, Account.cash);
-		Assert.Equal(credits == 1000 ? cash : null, Saved()?.cash);
-		// Short of credits the dialog now offers a credits pack instead.
-		Assert.Equal(credits < 280, _box.gameObject.activeSelf);
+		Assert.Equal(cash, Saved().cash);
+		Assert.False(_box.gameObject.activeSelf);
 		NoExceptions();
 	}
 
@@ -172,7 +177,7 @@ public class LobbyTestsB : GameTest, IDisposable
 	[Fact]
 	public void TheStarterPackIsNotGrantedWhileTheStoreAnswersUnpaid()
 	{
-		var pack = Screen<StarterPackScreenUI>(s => s.Timer = Make<UITimer>("timer", t => t.label = Label(), Make<Transform>("timerRoot")));
+		var pack = Screen<StarterPackScreenUI>(s => s.Timer = Make<UITimer>("timer", t => t.label = Label(), new GameObject("timerRoot").transform));
 		pack.OnDataResponse(new SuggestionState { strId = "suggestion.starter.pack", expirationTimeSec = 60 }, false);
 		pack.OnBuyButtonClick();
 		Frames(3);
@@ -199,5 +204,280 @@ public class LobbyTestsB : GameTest, IDisposable
 		Assert.Equal(valid, shop.rewardsScreen.gameObject.activeSelf);
 		Assert.Equal(!valid, _box.gameObject.activeSelf);
 		NoExceptions();
+	}
+
+	[Fact]
+	public void FinishingAMatesRestClearsItsTimerAndChargesCreditsPerStartedHourAndLevel()
+	{
+		AccountData.MateConfig mate = Account.GetMateData(AccountData.Mate.Mate2);
+		mate.level = 3;
+		mate.timeWhenRested = GameUtils.CurrentTime() + 150 * 60000L;
+		var row = Make<SquadScreenMateUI>("mate2", m =>
+		{
+			m.mateNameLabel = Label("mate_name_1");
+			m.mateLevelLabel = Label();
+			m.restTimePanel = new GameObject("restTime");
+			m.restTimeLabel = Label();
+			m.restTimeIcon = Make<UISprite>("restIcon");
+			m.armorLock = Make<ObjectReference>("armorLock", r => r.prefab = Make<ArmorLockUI>("lock", null, null, false).gameObject);
+		});
+		row.Setup(null, AccountData.Mate.Mate2);
+		row.OnFinishClick();
+		Confirm();
+		Frames(3);
+		// 2.5 hours left start 3 hours, times level 3.
+		Assert.Equal(991, Account.cash[0]);
+		Assert.Equal(0, mate.timeWhenRested);
+		AccountData saved = Saved();
+		Assert.Equal(991, saved.cash[0]);
+		Assert.Equal(0, saved.GetMateData(AccountData.Mate.Mate2).timeWhenRested);
+		Assert.False(row.restTimePanel.activeSelf);
+		NoExceptions();
+	}
+
+	static UpgradeContainerUI UpgradeSlot()
+	{
+		var button = Make<UpgradeButtonUI>("upgradeButton", b => b.sprites = new UISprite[0], null, false);
+		return Make<UpgradeContainerUI>("slot0", c =>
+		{
+			c.slot1 = Make<ButtonReference>("slot1", r => r.buttonPrefab = button, c);
+			c.slot2 = Make<ButtonReference>("slot2", r => r.buttonPrefab = button, c);
+			c.labelLevelRequirement = Label();
+		});
+	}
+
+	// Unity gives unset serialized arrays and lists as empty ones.
+	static CardUI Card(string name)
+	{
+		return Make<CardUI>(name, c =>
+		{
+			c.actionTypes = new List<CardUI.ActionTypeUI>();
+			c.armorTypes = new UISprite[0];
+			c.levelIcons = c.levelDisabledIcons = new GameObject[0];
+			c.descriptionTypeDamage = c.descriptionTypeDamageAndText = new UILabel[0];
+			c.descriptionHints = new CardHintUI[0];
+		});
+	}
+
+	// The squad screen opens this for a mate (SquadScreenUI.OnMateUpgradesClick).
+	static SquadUpgradeScreenUI MateUpgrades(AccountData.Mate mate)
+	{
+		Make<CharactersModelsManager>("models", m => m.playerSpawnerPrefab = Make<Spawner>("spawner", s => s.spawnUnits = new Spawner.SpawnUnit[0], null, false));
+		var screen = Screen<SquadUpgradeScreenUI>(s =>
+		{
+			s.charactersCamera = new GameObject("charactersCamera");
+			s.backDecorations = new GameObject("backDecorations");
+			s.mateNameLabel = Label("mate_name_0");
+			s.levelUpButton = Make<GameButtonUI>("levelUp");
+			s.cardsHolder = new GameObject("cardsHolder");
+			s.firstCard = Card("firstCard");
+			s.secondCard = Card("secondCard");
+			s.cardsNumLabel = Label();
+			s.upgradeStatsRoot = new GameObject("stats");
+			s.currentHP = Label();
+			s.levelUpHP = Label();
+			s.upgradeSlots = new[] { UpgradeSlot() };
+			s.infoImage = Make<UISprite>("infoImage");
+			s.infoHeader = Label("upgrade_name_0");
+			s.infoText = Label("upgrade_text_0");
+			s.infoWhenNoUpgrade = new GameObject("noUpgrade");
+			s.unitLevelLabel = Label();
+		});
+		screen.Setup(mate);
+		return screen;
+	}
+
+	[Fact]
+	public void LevellingUpAMateChargesByLevelAndGrantsTheNextLevelsUpgrade()
+	{
+		SquadUpgradeScreenUI screen = MateUpgrades(AccountData.Mate.Mate1);
+		screen.OnLevelUpClick();
+		Confirm();
+		Frames(3);
+		// Level 1 costs 50 credits; level 2 brings Mate1's first upgrade (id 9).
+		foreach (AccountData account in new[] { Account, Saved() })
+		{
+			Assert.Equal(2, account.GetMateData(AccountData.Mate.Mate1).level);
+			Assert.Equal(950, account.cash[0]);
+			Assert.Equal(new[] { 9 }, account.upgrades);
+		}
+		NoExceptions();
+	}
+
+	[Theory]
+	[InlineData(1)]
+	[InlineData(2)]
+	public void AnUpgradeSlotUnlocksFromTheMatesSlotLevelAndTheChoiceIsSavedOnBack(int mateLevel)
+	{
+		bool suitable = mateLevel >= 2;
+		Account.GetMateData(AccountData.Mate.Mate1).level = mateLevel;
+		SquadUpgradeScreenUI screen = MateUpgrades(AccountData.Mate.Mate1);
+		UpgradeContainerUI slot = screen.upgradeSlots[0];
+		screen.OnUnlockSlot(slot);
+		if (suitable)
+			Confirm();
+		// Mate1's slot 0 offers upgrades 9 and 10; unlocking takes 9, choosing the second swaps it for 10.
+		screen.OnSelectSlot(slot, false);
+		screen.OnBackClick();
+		Frames(3);
+		Assert.Equal(suitable ? new[] { 10 } : new int[0], Account.upgrades);
+		Assert.Equal(suitable ? 900 : 1000, Account.cash[0]);
+		Assert.Equal(suitable ? new[] { 10 } : null, Saved()?.upgrades);
+		Assert.Equal(suitable ? "" : "dialog_text_low_level", _lobby.popupMessage.textLabel.text);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void UnlockingTheScoutChargesItsPriceAndGivesItTheFreeDeck()
+	{
+		Account.decks[(int)AccountData.ArmorType.Scout] = null;
+		_lobby.unlockScoutDialog = Box("unlockScout");
+		var tile = Make<DeckUI>("scoutDeck", d =>
+		{
+			d.deckName = Label("deck_name_0");
+			d.icons = new[] { new GameObject("i0"), new GameObject("i1"), new GameObject("i2") };
+			d.armorLock = Make<ObjectReference>("armorLock", r => r.prefab = Make<ArmorLockUI>("lock", null, null, false).gameObject);
+		});
+		tile.Prepare(null, AccountData.ArmorType.Scout);
+		tile.OnClick();
+		Confirm(_lobby.unlockScoutDialog);
+		Frames(40);
+		foreach (AccountData account in new[] { Account, Saved() })
+		{
+			Assert.Equal(500, account.cash[0]);
+			Assert.Equal(12, account.GetDeck(AccountData.ArmorType.Scout).GetCardsCount());
+			Assert.Equal(4, account.cardsOwned[5610].count);
+		}
+		Assert.False(tile.armorLock.instance.activeSelf);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void FinishingTheCraftTutorialMarksItInTheAccountPrefsAndSavesThem()
+	{
+		var enter = new GameObject("enterCraft");
+		var blocker = new GameObject("blocker");
+		blocker.SetActive(false);
+		var craft = Make<CraftScreen>("craftScreen", c =>
+		{
+			// Only its visibility, craft button and blocker are read by the tutorial.
+			c.enabled = false;
+			c.craftButton = Make<GameButtonUI>("craftButton");
+			c.controlsBlocker = blocker;
+		}, null, false);
+		var tutorial = Make<CraftTutorial>("craftTutorial", t => { t.enterCraftScreenButton = enter; t.craftScreen = craft; });
+		var manager = Make<TutorialManager>("tutorials", m =>
+		{
+			m.hintWindow = Make<HintUI>("hint", h => { h.label = Label(); h.closeCollider = Make<BoxCollider>("close", null, h); });
+			m.sequences.Add(new TutorialManager.TutorialSequence { tutorialIndex = TutorialManager.TutorialSequence.TutorialIndex.Tutorial3, tutorials = { tutorial } });
+		});
+		Frames(2);
+		// Part 1: open the craft screen, press craft, close the last hint.
+		UICamera.Notify(enter, "OnClick", null);
+		craft.gameObject.SetActive(true);
+		Frames(1);
+		UICamera.Notify(craft.craftButton.gameObject, "OnClick", null);
+		Frames(1);
+		UICamera.Notify(manager.hintWindow.closeCollider.gameObject, "OnClick", null);
+		Frames(2);
+		Assert.True(tutorial.IsEnded);
+		Assert.True(Utils.IsTutorialCompleted(3));
+		Assert.True(GameUtils.IsTutorialCompleted(Saved(), 3));
+		Assert.Null(UICamera.genericEventHandler);
+		NoExceptions();
+	}
+
+	// The rules those jobs rest on.
+
+	[Theory]
+	[InlineData(0, 100, true, null)]
+	[InlineData(0, 1500, false, "dialog_text_insufficient_founds")]
+	[InlineData(3, 5, false, "dialog_text_confirm_convert_cash")]
+	[InlineData(1, 500, false, null)]
+	public void TooLittleCashRunsNothingAndOffersOnlyWhatTheShortCurrencyCanBeBoughtWith(int slot, int amount, bool runs, string offer)
+	{
+		int[] price = new int[OperationsCalculator.CASH_SIZE];
+		price[slot] = amount;
+		bool ran = false;
+		CreditsUtil.CheckEnoughCash(price, () => ran = true);
+		Assert.Equal(runs, ran);
+		Assert.Equal(offer != null, _box.gameObject.activeSelf);
+		if (offer != null)
+			Assert.Equal(offer, _box.textLabel.text);
+		Assert.Equal(new[] { 1000, 100, 3, 3, 1 }, Account.cash);
+	}
+
+	[Theory]
+	[InlineData(1400, PurchaseCashRequest.CashPack.Pack1, 500)]
+	[InlineData(1600, PurchaseCashRequest.CashPack.Pack2, 1200)]
+	[InlineData(30000, PurchaseCashRequest.CashPack.Pack1, 500)]
+	public void ShortOfCreditsTheOfferBuysTheFirstPackThatCoversTheShortfallThenGoesOn(int price, PurchaseCashRequest.CashPack pack, int credits)
+	{
+		var bought = new List<InappData.Product>();
+		InAppsManager.purchaseHandler = product => { bought.Add(product); return new OnePF.Purchase { Sku = product.ToString() }; };
+		bool ran = false;
+		CreditsUtil.CheckEnoughCash(OperationsCalculator.CreateCashArray(price), () => ran = true);
+		Confirm();
+		Frames(3);
+		InAppsManager.purchaseHandler = null;
+		Assert.Equal(new[] { PurchaseCashRequest.GetProduct(pack) }, bought);
+		Assert.Equal(1000 + credits, Account.cash[0]);
+		Assert.Equal(1000 + credits, Saved().cash[0]);
+		Assert.True(ran);
+	}
+
+	[Theory]
+	[InlineData("armour")]
+	[InlineData("slot")]
+	[InlineData("maxLevel")]
+	public void AccountRulesRefuseWhatTheAccountCannotPayOrAlreadyHas(string rule)
+	{
+		AccountData account = Account;
+		account.decks[(int)AccountData.ArmorType.Scout] = null;
+		account.GetMateData(AccountData.Mate.Mate1).level = 10;
+		if (rule != "maxLevel")
+			account.cash[0] = 50;
+		Action act = rule == "armour" ? () => AccountUtils.UnlockArmor(account, AccountData.ArmorType.Scout)
+			: rule == "slot" ? () => AccountUtils.UnlockUpgradeSlot(account, UpgradeData.TargetType.Mate1, 0, 9)
+			: (Action)(() => AccountUtils.LevelUpMate(account, AccountData.Mate.Mate1, 9));
+		Assert.ThrowsAny<Exception>(act);
+		Assert.False(account.IsArmorUnlocked(AccountData.ArmorType.Scout));
+		Assert.Empty(account.upgrades);
+		Assert.Equal(10, account.GetMateData(AccountData.Mate.Mate1).level);
+		// A mate at max level is refused before it is charged.
+		if (rule == "maxLevel")
+			Assert.Equal(1000, account.cash[0]);
+	}
+
+	[Theory]
+	[InlineData(ConvertCashRequest.CashConversionPack.BoosterPack1, new[] { 100, 0, 0, 0, -1 })]
+	[InlineData(ConvertCashRequest.CashConversionPack.CraftRunesPack2, new[] { 220, 0, 0, -5, 0 })]
+	[InlineData(ConvertCashRequest.CashConversionPack.ReviveRunesPack3, new[] { 400, 0, -10, 0, 0 })]
+	public void AConversionChargesItsCreditsAndPaysThePackIntoItsOwnCurrency(ConvertCashRequest.CashConversionPack pack, int[] change)
+	{
+		Assert.Equal(change, OperationsCalculator.GetCashConversionPack(pack));
+	}
+
+	[Theory]
+	[InlineData(-5, 0)]
+	[InlineData(1, 3)]
+	[InlineData(60, 3)]
+	[InlineData(61, 6)]
+	public void InstantRestCostsEveryStartedHourLeftTimesTheMatesLevel(int minutesLeft, int credits)
+	{
+		int[] price = OperationsCalculator.GetInstantRestPrice(3, GameUtils.CurrentTime() + minutesLeft * 60000L);
+		Assert.Equal(OperationsCalculator.CreateCashArray(credits), price);
+	}
+
+	[Theory]
+	[InlineData(4, 240)]
+	[InlineData(5, 600)]
+	public void AfterAMissionTheSelectedMatesRestLongerPerLevelFromTheCoefficientLevelOn(int level, int seconds)
+	{
+		Account.GetMateData(AccountData.PlayerUnits.Mate1).level = level;
+		long before = GameUtils.CurrentTime();
+		AccountUtils.RetireMates(Account);
+		Assert.InRange(Account.GetMateData(AccountData.PlayerUnits.Mate1).timeWhenRested - before, seconds * 1000L, seconds * 1000L + 1000);
+		Assert.Equal(0, Account.GetMateData(AccountData.PlayerUnits.Mate3).timeWhenRested);
 	}
 }

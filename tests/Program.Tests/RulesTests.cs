@@ -106,12 +106,15 @@ public class RulesTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void CardOutOfRangeOrWithoutUnitIsRefused()
+	public void CardOutOfRangeOnNoUnitOrOnAllyIsRefused()
 	{
 		CardData shot = Card(9001, "range", 5);
+		ServerUnit mate = Cell(3, 0).occupant;
 		Assert.Throws<Exception>(() => UseCardRequest.UseCard(_hero, shot, -1, _cultist.GetCell(), _logic));
 		Assert.Throws<Exception>(() => UseCardRequest.UseCard(_hero, shot, -1, Cell(2, 3), _logic));
+		Assert.Throws<Exception>(() => UseCardRequest.UseCard(_hero, shot, -1, mate.GetCell(), _logic));
 		Assert.Equal(8, _cultist.health);
+		Assert.Equal(mate.maxHealth, mate.health);
 	}
 
 	// A radius card hits every targetable unit in the square around its cell, an ally too, and nobody outside it.
