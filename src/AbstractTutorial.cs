@@ -50,9 +50,16 @@ public abstract class AbstractTutorial : MonoBehaviour
 		OnEnd();
 	}
 
+	// In a battle a tutorial starts only while the player has the controls, so EffortTutorial re-arms between turns.
 	protected virtual bool NeedStartTutorial()
 	{
-		return _owner != null && !IsEnded && ServerRequest.account != null;
+		return _owner != null && !IsEnded && ServerRequest.account != null && (!GameLogic.IsExists() || PlayerHasControls());
+	}
+
+	private static bool PlayerHasControls()
+	{
+		var game = GameLogic.Instance();
+		return game.gameUi != null && game.gameUi.IsUnitControlsVisible() && !game.LogicProcessorIsWorking();
 	}
 
 	protected virtual void OnPrepare() { }

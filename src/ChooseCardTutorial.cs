@@ -4,7 +4,6 @@ using UnityEngine;
 public class ChooseCardTutorial : AbstractTutorial
 {
 	public int cardIndex = -1;
-	public GameObject[] handCards;
 
 	private bool _clicked;
 
@@ -16,7 +15,9 @@ public class ChooseCardTutorial : AbstractTutorial
 	protected override void OnPrepare()
 	{
 		UICamera.genericEventHandler = gameObject;
-		UICamera.fixedInputHandler = handCards != null && cardIndex < handCards.Length ? GetButtonGameObject(handCards[cardIndex]) : null;
+		// GameUI makes the hand's card slots at its start, so they are looked up there, not wired in the scene.
+		var cards = GameLogic.Instance().gameUi.GetCardsUI();
+		UICamera.fixedInputHandler = cardIndex < cards.Length ? GetButtonGameObject(cards[cardIndex].gameObject) : null;
 		ShowMessage(0);
 	}
 

@@ -118,7 +118,13 @@ public class LogicProcessor
 		_logic = null;
 		_passBack = false;
 		StartNext();
-		return _logic == null;
+		if (_logic != null)
+			return false;
+		// The logics are played out: the dead leave the battle (GameLogic keeps the fallen hero for the revive).
+		GameLogic gameLogic = SingletonOneScene<GameLogic>.Instance();
+		foreach (Unit unit in gameLogic.GetUnits().FindAll(u => u.IsDead()))
+			gameLogic.RemoveUnit(unit);
+		return true;
 	}
 
 	private void UpdateGameActions()
@@ -328,6 +334,14 @@ public class GameEventsHandler
 			case GameEventType.GameMessage:
 				if (!isLoading)
 					_processor.AddGameAction(new GameMessageGameAction((GameMessageEvent)e));
+				break;
+			case GameEventType.ChallengeComplete:
+				if (!isLoading)
+					SingletonOneScene<GameLogic>.Instance().gameUi.ShowChallengeCompletePopupMessage(((GameRewardEvent)e).challengeId);
+				break;
+			case GameEventType.RewardCollected:
+				if (!isLoading)
+					SingletonOneScene<GameLogic>.Instance().gameUi.ShowRewardPopupMessage(((GameRewardEvent)e).rewardId);
 				break;
 		}
 	}

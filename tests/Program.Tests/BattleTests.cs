@@ -55,7 +55,7 @@ public class BattleTests : GameTest
 			}
 			ui = Add<GameUI>(root, "GameUI");
 			Wire(ui, ui.gameObject, prefabs, 0);
-			foreach (var dialog in new[] { ui.victoryDialog, ui.defeatDialog, ui.menuDialog, ui.missinObjectives.gameObject, ui.victoryChallengeScreen.gameObject })
+			foreach (var dialog in new[] { ui.victoryDialog, ui.defeatDialog, ui.menuDialog, ui.missinObjectives.gameObject, ui.victoryChallengeScreen.gameObject, ui.gameMessage.gameObject })
 				dialog.SetActive(false);
 			ui.popupVictoryFx.animationBreakTimer = 1f;
 			ui.equipSlots = ui.equipSlots.Take(2).ToArray();
@@ -229,6 +229,33 @@ public class BattleTests : GameTest
 		Assert.Equal(SelroVan.ServerUnit.Direction.Left, unit.direction);
 	}
 
+	// The tutorial's objectives: the victory condition's text on the label and the panel; a medkit completes the
+	// optional challenge, whose row turns done, with its popup and the hero's story message.
+	[Fact]
+	public void ObjectivesShowTheConditionsTextAndTheMedkitChallengeEndsWithAStoryMessage()
+	{
+		var game = Play(1, 5030);
+		HeroTurn(game);
+		var ui = game.gameUi;
+		foreach (var label in new[] { ui.missinObjectives.objectivePrefab.textLabel, ui.gameMessage.textLabel, ui.popupRewardMessage.textLabel })
+			UnityEngine.Object.DestroyImmediate(label.GetComponent<UILocalize>());
+		ui.OnObjectivesClick();
+		var main = ui.missinObjectives.mainObjectiveContainer.GetComponentInChildren<ObjectiveUI>();
+		var medkit = ui.missinObjectives.optionalObjectivesGrid.GetComponentInChildren<ObjectiveUI>();
+		Assert.Equal("objective_kill_all_enemies", ui.mainQuestLabel.text);
+		Assert.Equal("objective_kill_all_enemies", main.textLabel.text);
+		Assert.Equal("objective_use_medkit", medkit.textLabel.text);
+		Assert.False(medkit.mainMissionCompleteIcon.activeSelf);
+		game.UseCard(0, false);
+		Until(() => ui.IsShowsGameMessage());
+		Assert.Equal("story_medkit_used", ui.gameMessage.textLabel.text);
+		Assert.True(medkit.mainMissionCompleteIcon.activeSelf);
+		Assert.Equal("popup_challenge_complete", ui.popupRewardMessage.textLabel.text);
+		ui.OnNextGameMessageClick();
+		ui.OnNextGameMessageClick();
+		Until(() => PlayersTurn(game));
+	}
+
 	[Fact]
 	public void AttackPicksTheTargetByItsIconAndBothSidesApplyTheSameHit()
 	{
@@ -244,16 +271,32 @@ public class BattleTests : GameTest
 			Assert.Equal(ServerUnit(unit.id).health, unit.GetServerUnit().health);
 	}
 
+	// The hero equips a plasma pistol and fires it (its two actions); on its next turn another pistol card refills the slot.
 	[Fact]
-	public void EquipPutsTheCardInTheSlotOnBothSides()
+	public void EquipPutsTheCardInTheSlotAndReloadRefillsItOnBothSides()
 	{
 		ServerRequest.account.selectedArmor = AccountData.ArmorType.Terminator;
-		var game = Play(1, 5600);
-		var unit = game.GetCurrentUnit();
+		var game = Play(2, 5600);
+		HeroTurn(game);
+		var hero = game.GetCurrentUnit();
 		game.EquipCard(0, 0, false);
 		Until(() => !game.LogicProcessorIsWorking());
-		Assert.Equal(5600, unit.GetEquipment()[0].card.id);
-		Assert.Equal(5600, Server.GetCurrentUnit().GetEquipment()[0].card.id);
+		Assert.Equal(5600, hero.GetEquipment()[0].card.id);
+		Assert.Equal(5600, ServerUnit(hero.id).GetEquipment()[0].card.id);
+		int index = Server.UnitTurnIndex;
+		game.UseEquip(0);
+		Frames(2);
+		game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+		game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+		Until(() => PlayersTurn(game) && Server.UnitTurnIndex > index && game.GetCurrentUnit().id == Server.GetCurrentUnit().id);
+		Assert.Equal(2, hero.GetEquipment()[0].ammoCapacity);
+		HeroTurn(game);
+		int hand = hero.GetHandSize();
+		game.EquipCard(0, 0, true);
+		Until(() => !game.LogicProcessorIsWorking());
+		Assert.Equal(3, hero.GetEquipment()[0].ammoCapacity);
+		Assert.Equal(3, ServerUnit(hero.id).GetEquipment()[0].ammoCapacity);
+		Assert.Equal(hand - 1, hero.GetHandSize());
 	}
 
 	[Fact]
@@ -356,6 +399,34 @@ public class BattleTests : GameTest
 		ServerRequest.ReviveMainHero();
 		Frames(5);
 		Assert.True(hero.IsDead());
+	}
+
+	// The enemy's blow kills the wounded hero on its own turn: the client shows the defeat dialog with the revive, and
+	// the revive spends a revive rune, brings the hero back and the battle goes on.
+	[Fact]
+	public void FallenHeroShowsTheDefeatDialogAndTheReviveResumesTheBattle()
+	{
+		var game = Play(1);
+		var hero = game.GetUnits().Find(u => u.IsMainHero());
+		foreach (var unit in new[] { hero.GetServerUnit(), ServerUnit(hero.id) })
+			unit.Damage(unit.health - 1, null, null);
+		var ui = game.gameUi;
+		for (int turn = 0; turn < 40 && !ui.defeatDialog.activeSelf; turn++)
+		{
+			int index = Server.UnitTurnIndex;
+			game.PassTurn();
+			Until(() => ui.defeatDialog.activeSelf || PlayersTurn(game) && Server.UnitTurnIndex > index && game.GetCurrentUnit().id == Server.GetCurrentUnit().id);
+		}
+		Assert.True(ui.defeatDialog.activeSelf);
+		Assert.True(ui.reviveButton.activeSelf);
+		int[] cash = (int[])ServerRequest.account.cash.Clone();
+		ui.OnReviveClick(ui.reviveButton);
+		ui.messageBox.OnButtonClick(ui.messageBox.leftButton.gameObject);
+		Until(() => PlayersTurn(game));
+		Assert.False(ui.defeatDialog.activeSelf);
+		Assert.False(hero.IsDead());
+		Assert.False(Server.IsGameEnded());
+		Assert.Equal(cash.Select((c, k) => c - OperationsCalculator.GetReviveCost()[k]), ServerRequest.account.cash);
 	}
 
 	[Fact]

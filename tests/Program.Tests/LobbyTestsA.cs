@@ -49,7 +49,7 @@ public class LobbyTestsA : GameTest, IDisposable
 	}
 
 	// Stands in for the scene: every unset object field of a component gets a child holding that component, depth levels down.
-	static T Make<T>(Transform parent = null, string name = null, bool active = false, int depth = 3) where T : Component
+	internal static T Make<T>(Transform parent = null, string name = null, bool active = false, int depth = 3) where T : Component
 	{
 		var go = new GameObject(name ?? typeof(T).Name);
 		go.SetActive(false);
@@ -109,21 +109,20 @@ public class LobbyTestsA : GameTest, IDisposable
 	}
 
 	// The lobby scene: its logic (which loads the account) and its UI on the default screen, started and settled.
-	static LobbyUI Lobby(int frames = 10)
+	internal static LobbyUI Lobby(int frames = 10)
 	{
 		if (!LobbyLogic.IsExists())
 			new GameObject("LobbyLogic").AddComponent<LobbyLogic>();
 		LobbyUI ui = Make<LobbyUI>();
 		ui.gameObject.AddComponent<UIRoot>();
 		Make<MaterialManager>(null, null, true);
-		ui.Init(ui.defaultScreen);
 		ui.defaultScreen.gameObject.SetActive(true);
 		ui.gameObject.SetActive(true);
 		Frames(frames);
 		return ui;
 	}
 
-	static T[] Many<T>(Component parent, int count) where T : Component
+	internal static T[] Many<T>(Component parent, int count) where T : Component
 	{
 		return Enumerable.Range(0, count).Select(n => Make<T>(parent.transform, n.ToString(), true)).ToArray();
 	}

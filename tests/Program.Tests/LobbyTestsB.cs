@@ -37,7 +37,6 @@ public class LobbyTestsB : GameTest, IDisposable
 			u.cardLevelsContainerPrefab = Make<CardLevelsContainer>("cardLevels", null, null, false);
 			u.switchableScreens = new GameObject("screens").transform;
 			u.defaultScreen = Make<SwitchableScreen>("mainScreen", null, null, false);
-			u.Init(u.defaultScreen);
 		});
 		Frames(1);
 		// Only the lobby's own discounts request is pending now; the jobs below start from a quiet lobby.

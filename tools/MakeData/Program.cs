@@ -22,7 +22,7 @@ static class MakeData
 		new[] { 5610, 4, 2, 0, 0, 3, 90, 0, 4, 1, 0, 0, 0, 0, 0, 3, 0, 0, 2, 0, 0 },
 		new[] { 191200, 2, 0, 1, 1, 1, 100, 0, 0, 0, 0, 0, 0, 0, 14, 0, 2, 0, 3, 0, 0 },
 		new[] { 5620, 5, 0, 1, 0, 1, 100, 0, 0, 0, 0, 0, 0, 0, -1, 0, 0, 0, 3, 0, 0 },
-		new[] { 5600, 3, 1, 2, 1, 2, 80, 0, 5, 0, 0, 3, 3, 0, 0, 5, 0, 0, 4, 0, 0 },
+		new[] { 5600, 3, 1, 2, 1, 2, 80, 0, 6, 0, 0, 3, 3, 0, 0, 5, 0, 0, 4, 0, 0 },
 		new[] { 2001, 1, 1, 2, 0, 2, 90, 0, 1, 0, 0, 0, 4, -1, 0, 2, 0, 0, 0, 0, 0 },
 		new[] { 2002, 1, 1, 2, 0, 2, 75, 0, 5, 0, 0, 0, 5, -1, 0, 2, 0, 0, 0, 0, 0 },
 	};
@@ -78,7 +78,7 @@ static class MakeData
 			"min_creeps_level max_creeps_level chapter no_mates lobby_index optional_npc_data_id not_available_actions_in_lobby",
 			R(1, "0_01_jungle", 0, 0, true, true, 0, 1, 1, 1, false, 0, 0, "Multiplayer"),
 			R(2, "1_01_jungle", 1, 0, true, false, 0, 1, 3, 1, false, 0, 0, noLobby));
-		Table(new ChallengesDB(), "id scene_id name", R(1, 1, "0_01_jungle_victory"), R(2, 2, "1_01_jungle_victory"));
+		Table(new ChallengesDB(), "id scene_id name", R(1, 1, "0_01_jungle_victory"), R(2, 2, "1_01_jungle_victory"), R(3, 1, "0_01_jungle_medkit"));
 		Table(new CharactersDB(), "id name description portrait default_unit_prefab_id",
 			R(1, "hero", "hero_desc", "portrait_hero", 1), R(2, "hero", "hero_desc", "portrait_hero", 2), R(3, "hero", "hero_desc", "portrait_hero", 3),
 			R(11, "mate1", "mate1_desc", "portrait_mate1", 11), R(12, "mate2", "mate2_desc", "portrait_mate2", 12),
@@ -114,8 +114,8 @@ static class MakeData
 
 		Account();
 		// Level units: unit data id, i, j.
-		Mission("0_01_jungle", 1, 101, 4, 6);
-		Mission("1_01_jungle", 2, 101, 2, 6, 101, 5, 6, 102, 4, 7);
+		Mission("0_01_jungle", 1, MedkitChallenge(), 101, 4, 6);
+		Mission("1_01_jungle", 2, null, 101, 2, 6, 101, 5, 6, 102, 4, 7);
 	}
 
 	static object[] R(params object[] values) { return values; }
@@ -183,9 +183,26 @@ static class MakeData
 		using (var stream = File.Create(Path.Combine(_dir, "fake_account_data.bytes"))) account.Write(stream);
 	}
 
+	// The tutorial's optional challenge: a player unit (quest object 1) uses a medkit; the hero then speaks.
+	static QuestEvent MedkitChallenge()
+	{
+		var medkit = new QuestEvent("use_medkit", 1, null) { challengeId = 3 };
+		medkit.SetTextId("objective_use_medkit");
+		var use = new QuestCondition { type = QuestCondition.Type.UnitUseCard };
+		use.parameters[QuestCondition.KEY_QUEST_OBJECT_ID] = 1;
+		use.parameters[QuestCondition.KEY_VALUE] = 5030;
+		use.SetTextId("objective_use_medkit");
+		medkit.AddCondition(use);
+		var message = new QuestEffect { type = QuestEffect.Type.GameMessage };
+		message.parameters[QuestEffect.KEY_CHARACTER_ID] = 1;
+		message.parameters[QuestEffect.KEY_STR_TEXT] = "story_medkit_used";
+		medkit.AddEffect(message);
+		return medkit;
+	}
+
 	// An 8x8 open map linked to its side neighbours, the player spawner in the bottom rows, the enemies
-	// (team 1) as level units, and one event: no enemy left wins the mission for team 0.
-	static void Mission(string scene, int challengeId, params int[] enemies)
+	// (team 1) as level units, and the events: no enemy left wins the mission for team 0, then any extra one.
+	static void Mission(string scene, int challengeId, QuestEvent extra, params int[] enemies)
 	{
 		const int size = 8;
 		using (var w = new BinaryWriter(File.Create(Path.Combine(_dir, scene + ".bytes"))))
@@ -235,6 +252,7 @@ static class MakeData
 		var condition = new QuestCondition { type = QuestCondition.Type.UnitsOnLevelLessOrEqual };
 		condition.parameters[QuestCondition.KEY_TEAM] = 1;
 		condition.parameters[QuestCondition.KEY_COUNT] = 0;
+		condition.SetTextId("objective_kill_all_enemies");
 		victory.AddCondition(condition);
 		var reward = new QuestEffect { type = QuestEffect.Type.Reward };
 		reward.parameters[QuestEffect.KEY_STR_REWARD_ID] = scene + "_victory";
@@ -244,6 +262,8 @@ static class MakeData
 		victory.AddEffect(win);
 		var events = new QuestEventManager();
 		events.AddEvent(victory);
+		if (extra != null)
+			events.AddEvent(extra);
 		using (var stream = File.Create(Path.Combine(_dir, scene + "_events.bytes"))) events.Save(stream);
 	}
 }
