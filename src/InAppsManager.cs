@@ -2,19 +2,16 @@ using System;
 using OnePF;
 using SelroVan.GameData;
 
-// The game's billing wrapper over OpenIAB (OnePF). No store answers here: billing stays unavailable and each purchase
-// fails unpaid, unless a test's own call sets purchaseHandler.
+// The game's billing wrapper over OpenIAB (OnePF).
 public static class InAppsManager
 {
 	public const string BILLING_UNAVAILABLE = "Billing unavailable";
-
-	public static Func<InappData.Product, Purchase> purchaseHandler;
 
 	private static bool _initializing;
 
 	public static bool IsBillingAvailable()
 	{
-		return purchaseHandler != null;
+		return OpenIAB.billingSupported;
 	}
 
 	// Answers at once; a call made from inside the answer is dropped, so a callback that retries Init can't recurse.
@@ -41,8 +38,7 @@ public static class InAppsManager
 
 	public static void PurchaseProduct(InappData.Product product, Action<bool, Purchase, string> callback)
 	{
-		var purchase = purchaseHandler != null ? purchaseHandler(product) : null;
-		callback(purchase != null, purchase, purchase != null ? null : BILLING_UNAVAILABLE);
+		OpenIAB.purchaseProduct(InappsDB.Get(product).productId, (purchase, error) => callback(purchase != null, purchase, error));
 	}
 
 	public static void PurchaseProcessed(Purchase purchase)

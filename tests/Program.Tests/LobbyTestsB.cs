@@ -25,7 +25,7 @@ public class LobbyTestsB : GameTest, IDisposable
 		ServerRequest.isOfflinePlay = true;
 		ServerRequest.isTutorial = ServerRequest.isPvp = false;
 		QuietRequests();
-		InAppsManager.purchaseHandler = null;
+		OnePF.OpenIAB.store = null;
 		ServerRequest.account = null;
 		new GameObject("LobbyLogic").AddComponent<LobbyLogic>();
 		_box = Box("messageBox");
@@ -161,11 +161,11 @@ public class LobbyTestsB : GameTest, IDisposable
 	{
 		// The billing stand-in answers unpaid; only this test's own handler makes the store pay.
 		if (paid)
-			InAppsManager.purchaseHandler = product => new OnePF.Purchase { Sku = "credits_pack2", OriginalJson = "{}", Signature = "s" };
+			OnePF.OpenIAB.store = sku => new OnePF.Purchase { Sku = sku, OriginalJson = "{}", Signature = "s" };
 		ShopScreenUI shop = Shop();
 		shop.OnCreditsClick(shop.creditsButtons[(int)PurchaseCashRequest.CashPack.Pack2]);
 		Frames(3);
-		InAppsManager.purchaseHandler = null;
+		OnePF.OpenIAB.store = null;
 		int[] cash = { paid ? 2200 : 1000, 100, 3, 3, 1 };
 		Assert.Equal(cash, Account.cash);
 		Assert.Equal(paid ? cash : null, Saved()?.cash);
@@ -412,14 +412,14 @@ public class LobbyTestsB : GameTest, IDisposable
 	[InlineData(30000, PurchaseCashRequest.CashPack.Pack1, 500)]
 	public void ShortOfCreditsTheOfferBuysTheFirstPackThatCoversTheShortfallThenGoesOn(int price, PurchaseCashRequest.CashPack pack, int credits)
 	{
-		var bought = new List<InappData.Product>();
-		InAppsManager.purchaseHandler = product => { bought.Add(product); return new OnePF.Purchase { Sku = product.ToString() }; };
+		var bought = new List<string>();
+		OnePF.OpenIAB.store = sku => { bought.Add(sku); return new OnePF.Purchase { Sku = sku }; };
 		bool ran = false;
 		CreditsUtil.CheckEnoughCash(OperationsCalculator.CreateCashArray(price), () => ran = true);
 		Confirm();
 		Frames(3);
-		InAppsManager.purchaseHandler = null;
-		Assert.Equal(new[] { PurchaseCashRequest.GetProduct(pack) }, bought);
+		OnePF.OpenIAB.store = null;
+		Assert.Equal(new[] { InappsDB.Get(PurchaseCashRequest.GetProduct(pack)).productId }, bought);
 		Assert.Equal(1000 + credits, Account.cash[0]);
 		Assert.Equal(1000 + credits, Saved().cash[0]);
 		Assert.True(ran);
