@@ -16,7 +16,7 @@ namespace UnityEngine
 			get
 			{
 				foreach (Camera c in FindObjectsOfType(typeof(Camera)))
-					if (c.isActiveAndEnabled) return c;
+					if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
 				return null;
 			}
 		}

@@ -36,22 +36,34 @@ public class BattleTests : GameTest
 					cells[i, j].i = i;
 					cells[i, j].j = j;
 					cells[i, j].transform.position = new Vector3(i * 2f, 0f, j * 2f);
+					Collide(cells[i, j], "Cell", new Vector3(2f, 0.1f, 2f));
 				}
 			var spawner = Add<Spawner>(root, "PlayerSpawner");
 			spawner.spawnPlayer = true;
 			spawner.questObjectId = 1;
 			spawner.spawnCells = Enumerable.Range(0, 6).Select(k => new Spawner.SpawnCell { cell = cells[2 + k % 3, k / 3] }).ToArray();
-			spawner.spawnUnits = Squad.Select(id => new Spawner.SpawnUnit((UnitsTypes.DataType)id, MakeUnit(prefabs, "Unit" + id))).ToArray();
+			spawner.spawnUnits = Squad.Select(id => new Spawner.SpawnUnit((UnitsTypes.DataType)id, MakeUnit(Child(prefabs, "Unit" + id)))).ToArray();
 			var level = new LevelData(ServerRequest.account, ServerRequest.missionData);
 			level.SetTeamsHumanity(new Dictionary<int, bool> { { 0, true }, { 1, false } });
 			level.Init(Utils.LoadBinary("/Export/" + Application.loadedLevelName));
-			foreach (ServerUnit unit in level.units)
-				MakeUnit(root, "LevelUnit" + unit.id);
+			// The level's units stand at the scene's top, as the spawned ones: a parent would be their root (Unit.GetTransform).
+			var levelUnits = level.units.Select(unit => new GameObject("LevelUnit" + unit.id)).ToList();
+			foreach (var go in levelUnits)
+			{
+				go.SetActive(false);
+				MakeUnit(go);
+			}
 			Add<UICamera>(root, "UICamera");
 			foreach (Type type in new[] { typeof(MaterialManager), typeof(SoundManager), typeof(WeaponManager), typeof(CameraMovement) })
 			{
 				var c = Add<Component>(root, type.Name, type);
 				Wire(c, c.gameObject, prefabs, 0);
+				if (c is CameraMovement view)
+				{
+					view.mainCamera.gameObject.tag = "MainCamera";
+					view.mainCamera.transform.parent = view.rootTransform;
+					view.mainCamera.transform.localPosition = new Vector3(0f, 12f, -8f);
+				}
 			}
 			ui = Add<GameUI>(root, "GameUI");
 			Wire(ui, ui.gameObject, prefabs, 0);
@@ -65,21 +77,32 @@ public class BattleTests : GameTest
 				ui.equipSlots[k].gameObject.AddComponent<UIButtonMessage>();
 			}
 			root.SetActive(true);
+			levelUnits.ForEach(go => go.SetActive(true));
 		}
 
-		static Unit MakeUnit(GameObject parent, string name)
+		static Unit MakeUnit(GameObject go)
 		{
-			var unit = Add<Unit>(parent, name);
+			var unit = go.AddComponent<Unit>();
 			unit.gameObject.AddComponent<Health>();
 			unit.gameObject.AddComponent<UnitAnimation>();
+			Collide(unit, "Unit", new Vector3(1f, 2f, 1f));
 			return unit;
 		}
 
-		static T Add<T>(GameObject parent, string name) where T : Component
+		// The prefabs' colliders on the layers that the click's raycast looks at.
+		static void Collide(Component c, string layer, Vector3 size)
+		{
+			c.gameObject.AddComponent<BoxCollider>().size = size;
+			c.gameObject.layer = LayerMask.NameToLayer(layer);
+		}
+
+		static T Add<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+		static GameObject Child(GameObject parent, string name)
 		{
 			var go = new GameObject(name);
 			go.transform.parent = parent.transform;
-			return go.AddComponent<T>();
+			return go;
 		}
 
 		// Children that the UI code looks up by name.
@@ -213,20 +236,42 @@ public class BattleTests : GameTest
 		Assert.Equal(Server.GetCurrentUnit().GetHand().Count, game.GetCurrentUnit().GetHandSize());
 	}
 
-	[Fact]
-	public void MoveTakesTheUnitToTheCellAndThenItMayTurn()
+	// Points at the spot on screen and presses Fire1 for one frame, as the player's tap.
+	static void Click(Vector3 world)
 	{
-		var game = Play(1);
-		var unit = Server.GetCurrentUnit();
-		CellData from = unit.GetCell();
-		ServerRequest.UseCard(0, from.i, from.j + 1, true);
-		ServerRequest.SetUnitDirection(SelroVan.ServerUnit.Direction.Left);
-		Frames(5);
-		Assert.Equal(from.j + 1, unit.GetCell().j);
-		Assert.Equal(SelroVan.ServerUnit.Direction.Left, unit.direction);
+		Camera camera = Camera.main;
+		Input.mousePosition = camera.ViewportToScreenPoint(camera.WorldToViewportPoint(world));
+		Input.SetButton("Fire1", true);
+		Frames(2);
+		Input.SetButton("Fire1", false);
+	}
+
+	// The player opens the first card, moves with it, taps the cell ahead twice (select, confirm), then taps the left arrow;
+	// the unit walks there on both sides and turns left; a second turn in the same action is refused.
+	[Fact]
+	public void MoveTakesTheUnitToTheClickedCellAndTheArrowClickTurnsIt()
+	{
+		var game = Play(1, 1010);
+		var unit = game.GetCurrentUnit();
+		var ui = game.gameUi;
+		var cards = (SmallCardContainer[])typeof(GameUI).GetField("_cards", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui);
+		ui.OnCardClick(cards[0]);
+		ui.OnMoveClick();
+		Frames(2);
+		Cell target = game.Map().GetCell(unit.cell.i, unit.cell.j + 1);
+		Click(target.position);
+		Click(target.position);
+		var move = (MoveLogic)game.GetLogicProcessor().GetLogic();
+		Until(() => move.GetCurrentState() == MoveLogic.State.SelectDirection);
+		Assert.Equal(target, unit.cell);
+		Assert.Equal(target.j, ServerUnit(unit.id).GetCell().j);
+		Click(target.position - 2f * Vector3.right);
+		Until(() => !game.LogicProcessorIsWorking());
+		Assert.Equal(SelroVan.ServerUnit.Direction.Left, ServerUnit(unit.id).direction);
+		Assert.Equal(SelroVan.ServerUnit.Direction.Left, unit.GetServerUnit().direction);
 		ServerRequest.SetUnitDirection(SelroVan.ServerUnit.Direction.Right);
 		Frames(5);
-		Assert.Equal(SelroVan.ServerUnit.Direction.Left, unit.direction);
+		Assert.Equal(SelroVan.ServerUnit.Direction.Left, ServerUnit(unit.id).direction);
 	}
 
 	// The tutorial's objectives: the victory condition's text on the label and the panel; a medkit completes the
