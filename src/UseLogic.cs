@@ -7,12 +7,13 @@ using SelroVan.Utils;
 
 // Use or attack with a card: pick the target, send UseCard, then play the attack and apply the
 // card's effect to the client level on the hit (or after a pause when no hit event comes).
-public class UseLogic : AbstractLogic
+// A weapon card used with usable rage first runs the quick-time event, whose result goes with UseCard.
+public class UseLogic : AbstractLogic, QuickTimeEventManager.IListener
 {
 	private const float HIT_WAIT_TIME = 1.5f;
 	private const float MAX_ANIMATION_TIME = 3f;
 
-	private enum State { SelectTarget, WaitingConfirm, Attack, WaitingAnimationFinish }
+	private enum State { SelectTarget, Qte, WaitingConfirm, Attack, WaitingAnimationFinish }
 
 	private State _state;
 	private SelectLogic _select;
@@ -22,6 +23,7 @@ public class UseLogic : AbstractLogic
 	private List<Unit> _targets = new List<Unit>();
 	private bool _applied;
 	private bool _weaponUsed;
+	private QuickTimeEventManager _qte;
 	private float _timer;
 
 	public override void Prepare(Unit unit, CardData card, int cardIndex, bool isMainLogic)
@@ -58,6 +60,9 @@ public class UseLogic : AbstractLogic
 			return;
 		_target = gameLogic.Map() == null ? null : gameLogic.Map().GetCell(e.targetI, e.targetJ);
 		AddUsedCard(card, e.cardIndex == -1, !gameLogic.IsOurTeam(unit.team), true);
+		// A QTE use spent the unit's rage on the server.
+		if (e.qtePercent != -1)
+			unit.ResetRage();
 		StartAttack(e.useCardProcessor);
 	}
 
@@ -66,14 +71,33 @@ public class UseLogic : AbstractLogic
 		if (_select != null)
 			_select.Clear();
 		SingletonOneScene<GameLogic>.Instance().SetUnitControlsVisible(false, false);
+		if (_card.IsWeapon() && _unit.GetServerUnit().CanUseRage() && SingletonOneScene<QuickTimeEventManager>.Instance().StartQte())
+		{
+			_qte = SingletonOneScene<QuickTimeEventManager>.Instance();
+			_qte.SetListener(this);
+			ServerRequest.ReserveQteTime();
+			_unit.ResetRage();
+			_state = State.Qte;
+			return;
+		}
 		_state = State.WaitingConfirm;
 		ServerRequest.UseCard(_cardIndex, _target.i, _target.j);
+	}
+
+	public void OnQuickTimeEventEnd(float finalPercent)
+	{
+		if (_state != State.Qte)
+			return;
+		_state = State.WaitingConfirm;
+		ServerRequest.UseCard(_cardIndex, _target.i, _target.j, false, Mathf.RoundToInt(finalPercent));
 	}
 
 	private void StartAttack(UseCardProcessor processor)
 	{
 		_processor = processor;
 		_state = State.Attack;
+		if (_qte != null)
+			_qte.Unpause();
 		_timer = 0f;
 		Unit targetUnit = _target == null ? null : SingletonOneScene<GameLogic>.Instance().FindUnit(_target);
 		if (targetUnit != null && targetUnit != _unit)
@@ -176,6 +200,13 @@ public class UseLogic : AbstractLogic
 		if (_weaponUsed)
 			_unit.EndUseWeapon();
 		_weaponUsed = false;
+		if (_qte != null)
+		{
+			_qte.SetListener(null);
+			_qte.Unpause();
+			_qte.RestoreScreenEffects(false);
+			_qte = null;
+		}
 	}
 
 	public override void OnServerResponse(AbstractResponse response)

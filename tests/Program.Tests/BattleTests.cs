@@ -63,6 +63,7 @@ public class BattleTests : GameTest
 					view.mainCamera.gameObject.tag = "MainCamera";
 					view.mainCamera.transform.parent = view.rootTransform;
 					view.mainCamera.transform.localPosition = new Vector3(0f, 12f, -8f);
+					view.mainCamera.gameObject.AddComponent<QuickTimeEventScreenEffectsController>();
 				}
 			}
 			ui = Add<GameUI>(root, "GameUI");
@@ -70,6 +71,9 @@ public class BattleTests : GameTest
 			foreach (var dialog in new[] { ui.victoryDialog, ui.defeatDialog, ui.menuDialog, ui.missinObjectives.gameObject, ui.victoryChallengeScreen.gameObject, ui.gameMessage.gameObject })
 				dialog.SetActive(false);
 			ui.popupVictoryFx.animationBreakTimer = 1f;
+			var qte = Add<QuickTimeEventManager>(root, "QuickTimeEventManager");
+			qte.qteScreenPrefab = Add<QuickTimeEventUI>(prefabs, "QteScreen");
+			Wire(qte.qteScreenPrefab, qte.qteScreenPrefab.gameObject, prefabs, 0);
 			ui.equipSlots = ui.equipSlots.Take(2).ToArray();
 			for (int k = 0; k < 2; k++)
 			{
@@ -375,20 +379,34 @@ public class BattleTests : GameTest
 		Assert.Equal(Enemy.GetCell().j, game.FindUnit(Enemy.id).GetServerUnit().GetCell().j);
 	}
 
+	// The server refuses a QTE shot without full rage. With it, the weapon attack runs the QTE: the game slows, the
+	// player taps the screen until it closes, its percent goes with UseCard (3 sectors: 99), the shot never misses,
+	// adds the percent to its damage, and the rage is spent on both sides.
 	[Fact]
-	public void RageQteHitNeverMissesAndNeedsFullRage()
+	public void RageAttackRunsTheQteAndSendsItsPercentWithTheHit()
 	{
 		var game = Play(2, 1010);
 		HeroTurn(game);
-		var hero = Server.GetCurrentUnit();
+		var hero = game.GetCurrentUnit();
 		var enemy = ServerUnit(1);
 		ServerRequest.UseCard(0, enemy.GetCell().i, enemy.GetCell().j, false, 100);
 		Frames(5);
 		Assert.Equal(enemy.maxHealth, enemy.health);
-		hero.AddRage(100);
-		ServerRequest.UseCard(0, enemy.GetCell().i, enemy.GetCell().j, false, 100);
-		Frames(5);
-		Assert.Equal(enemy.maxHealth - 6, enemy.health);
+		ServerUnit(hero.id).AddRage(100);
+		hero.GetServerUnit().AddRage(100);
+		game.UseCard(0, false);
+		Frames(2);
+		game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+		game.gameUi.OnTargetClick(game.gameUi.targetsIcons[0].gameObject);
+		var screen = QuickTimeEventManager.Instance().qteScreenPrefab;
+		Until(() => screen.gameObject.activeSelf);
+		Assert.True(Time.timeScale < 0.1f);
+		for (int k = 0; k < 40; k++)
+			screen.OnClick();
+		Until(() => !game.LogicProcessorIsWorking() && Time.timeScale == 1f);
+		Assert.Equal(enemy.maxHealth - 5, enemy.health);
+		Assert.Equal(enemy.health, game.FindUnit(enemy.id).GetServerUnit().health);
+		Assert.False(ServerUnit(hero.id).IsRageFull());
 		Assert.False(hero.IsRageFull());
 	}
 
