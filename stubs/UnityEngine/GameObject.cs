@@ -58,9 +58,24 @@ namespace UnityEngine
 				foreach (var f in req.GetType().GetFields())
 					if (f.GetValue(req) is Type t && GetComponent(t) == null) AddComponent(t);
 			var c = (Component)Activator.CreateInstance(type, true);
+			if (c is MonoBehaviour) SerializedDefaults(c);
 			Attach(c);
 			EngineLoop.Refresh(this);
 			return c;
+		}
+
+		// As Unity's serializer does for a script: its serialized arrays, lists and strings are never null.
+		static void SerializedDefaults(Component c)
+		{
+			for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(c, "");
+					else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+				}
 		}
 
 		public Component GetComponent(Type type)
