@@ -184,6 +184,41 @@ public class LobbyTestsA : GameTest, IDisposable
 		NoExceptions();
 	}
 
+	// The squad setup as the scene holds it: armour buttons whose locks come from a prefab, two mate carousels of buttons.
+	static MissionConfigScreenUI MissionConfig(Transform parent)
+	{
+		Spawner spawner = Make<CharactersModelsManager>(null, null, true).playerSpawnerPrefab;
+		int[] units = { GameParameters.prefabPowerArmor, GameParameters.prefabTerminator, GameParameters.prefabScout };
+		spawner.spawnUnits = units.Concat(Enumerable.Range(1, AccountData.MATES_COUNT).Select(n => Account.GetPlayerUnitDataId((AccountData.PlayerUnits)n))).Select(id =>
+		{
+			GameObject model = new GameObject("model" + id);
+			model.transform.parent = spawner.transform;
+			model.AddComponent<Health>();
+			model.AddComponent<BoxCollider>();
+			return new Spawner.SpawnUnit((UnitsTypes.DataType)id, model.AddComponent<Unit>());
+		}).ToArray();
+		MissionConfigScreenUI config = Make<MissionConfigScreenUI>(parent);
+		config.armorButtons = Refs<ArmorClassButtonUI>(config, AccountData.ARMORS_COUNT, b => b.armorLock.prefab.AddComponent<ArmorLockUI>());
+		config.matesSlots = Refs<SelectMateUI>(config, 2, slot =>
+		{
+			slot.armorLocks = new ObjectReference[AccountData.MATES_COUNT];
+			slot.matesButtons = Refs<ButtonReference>(slot.buttonsTable, AccountData.MATES_COUNT + 1, b => Add(b.buttonPrefab.gameObject, typeof(SelectMatePortraitUI), 1));
+		});
+		return config;
+	}
+
+	// Like Many, with the prefabs finished before the objects wake and instantiate them.
+	static T[] Refs<T>(Component parent, int count, Action<T> finish) where T : Component
+	{
+		return Enumerable.Range(0, count).Select(n =>
+		{
+			T c = Make<T>(parent.transform, n.ToString());
+			finish(c);
+			c.gameObject.SetActive(true);
+			return c;
+		}).ToArray();
+	}
+
 	[Fact]
 	public void MissionsMapShowsTheMissionInfoAndTheChosenMissionStarts()
 	{
@@ -202,9 +237,15 @@ public class LobbyTestsA : GameTest, IDisposable
 		Assert.True(map.missionInfoScreen.challenges[0].gameObject.activeSelf);
 		Assert.False(map.missionInfoScreen.challenges[1].gameObject.activeSelf);
 
-		var mates = new[] { AccountData.PlayerUnits.Mate2 };
-		ServerRequest.StartGame(2, mates, AccountData.ArmorType.Scout);
+		MissionConfigScreenUI config = map.missionConfigScreen = MissionConfig(ui.switchableScreens);
+		map.OnMissionSelectClick();
+		ui.OnFadeFinished();
+		config.OnScout();
+		config.matesSlots[1].SelectMate(0);
+		config.matesSlots[0].SelectMate(2);
+		config.SendMessage("OnPlayClick");
 		Frames(5);
+		var mates = new[] { AccountData.PlayerUnits.Mate2 };
 		Assert.Equal("1_01_jungle", Application.loadedLevelName);
 		Assert.Equal(AccountData.ArmorType.Scout, Account.selectedArmor);
 		Assert.Equal(mates, Account.selectedMates);
@@ -325,12 +366,25 @@ public class LobbyTestsA : GameTest, IDisposable
 		int boosters = Account.cash[4], cards = Account.cardsOwned.Values.Sum(c => c.count);
 		BoostersScreenUI screen = Make<BoostersScreenUI>(ui.switchableScreens);
 		screen.cards = Many<BoosterCardUI>(screen, GameParameters.boosterCardsCount);
+		// The list hangs in front of the 3D camera; the booster prefab's collider lies on the list's layer.
+		Camera camera = new GameObject("camera3D").AddComponent<Camera>();
+		screen.externalObject.transform.parent = camera.transform;
+		screen.externalObject.transform.localPosition = new Vector3(0f, 0f, 500f);
+		screen.scrollView.transform.parent = screen.externalObject.transform;
+		screen.boostersContainer.transform.parent = screen.scrollView.transform;
+		screen.boostersContainer.gameObject.layer = LayerMask.NameToLayer("Boosters");
+		screen.boosterPrefab.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 1f);
+		screen.openBoosterEffect.AddComponent<TweenPosition>();
+		screen.openBoosterEffect.AddComponent<TweenRotation>();
+		screen.openBoosterEffect.SetActive(false);
 		screen.BeginActivation();
-		ServerRequest.SetOneTimeResponseListener(r => Call(screen, "OnOpenBoosterResponse", r));
-		ServerRequest.OpenBooster();
+		GameObject booster = screen.boostersContainer.transform.GetChild(0).gameObject;
+		Input.mousePosition = camera.ViewportToScreenPoint(camera.WorldToViewportPoint(booster.transform.position));
+		screen.OnScrollViewClick();
 		Frames(3);
 		screen.BoosterOpened();
 
+		Assert.False(booster.activeSelf);
 		Assert.All(screen.cards, c => Assert.NotNull(c.GetCard()));
 		foreach (AccountData account in new[] { Account, Saved() })
 		{
