@@ -1,7 +1,5 @@
 using UnityEngine;
 
-public enum Corner { LeftTop, RightTop, LeftDown, RightDown }
-
 public class Frame : MonoBehaviour
 {
 	public Transform topCeneter;

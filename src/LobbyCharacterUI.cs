@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Marks which lobby character an object stands for; WARRIOR unless set.
+/// Marks which lobby character an object stands for; None unless set.
 /// </summary>
 public class LobbyCharacterUI : MonoBehaviour
 {

@@ -57,7 +57,7 @@ public class UIUtils
     }
 
     /// <summary>
-    /// Plays every tweener on the object, or in its whole hierarchy when includeChildren is set.
+    /// Plays every tweener on the object, or in its whole hierarchy when allTweens is set.
     /// Returns false when there is none.
     /// </summary>
     public static bool PlayTweens(GameObject obj, bool forward = true, bool reset = false, bool allTweens = false)

@@ -625,7 +625,7 @@ public class UnitMecanimAnimation : UnitAnimation
 		}
 		
 		bool changedIdleTypeFromBolter = false;
-		// Terminator units also change idle type when switching to a Bolter_1 weapon while idle
+		// Terminator units also change idle type when switching to a Bolter weapon while idle
 		// type is not 2, or when leaving weapon type 1.
 		if (unitType == UnitType.Terminator && animationType != 0 && weapon != null)
 		{

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+		public Color backgroundColor = new Color(0f, 0f, 0f, 0f);
 		public int cullingMask = -1;
 		public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f;
 		public bool orthographic;

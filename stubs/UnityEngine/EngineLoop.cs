@@ -31,7 +31,7 @@ namespace UnityEngine
 			TickCoroutines(false);
 			foreach (var inv in invokes.ToArray())
 				if (inv.time <= Time.time && invokes.Remove(inv) && !inv.owner.destroyed && !Call(inv.owner, inv.method))
-					Debug.LogError("Trying to Invoke method: " + inv.owner.GetType().Name + "." + inv.method + " couldn't be called.");
+					Debug.LogError("Invoke: no method " + inv.owner.GetType().Name + "." + inv.method);
 			Send("LateUpdate");
 			TickCoroutines(true);
 			for (int i = 0; i < destroys.Count; i++)
@@ -104,7 +104,7 @@ namespace UnityEngine
 			if (routine == null) throw new NullReferenceException("routine is null");
 			if (!mb.gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
+				Debug.LogError("StartCoroutine on inactive object " + mb.name);
 				return null;
 			}
 			var c = new Coroutine(mb, routine, methodName);
@@ -156,7 +156,7 @@ namespace UnityEngine
 				Dispose(go);
 				go.transform.Detach();
 			}
-			else if (obj is Transform) Debug.LogError("Destroying the transform component is not permitted. Destroy the game object instead.");
+			else if (obj is Transform) Debug.LogError("Destroy: a Transform goes only with its GameObject");
 			else if (obj is Component c)
 			{
 				Dispose(c);
@@ -191,7 +191,7 @@ namespace UnityEngine
 		{
 			if (scenes == null || !scenes.ContainsKey(name))
 			{
-				Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
+				Debug.LogError("LoadLevel: no scene named " + name);
 				return null;
 			}
 			var op = new AsyncOperation();

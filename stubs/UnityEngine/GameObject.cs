@@ -120,7 +120,7 @@ namespace UnityEngine
 				if (c is MonoBehaviour mb && !mb.destroyed)
 					found |= EngineLoop.Call(mb, methodName, value);
 			if (!found && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+				Debug.LogError("SendMessage: nothing on " + name + " takes " + methodName);
 		}
 
 		public static GameObject Find(string name)

@@ -30,6 +30,6 @@ namespace UnityEngine
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
 		public static float Asin(float f) => (float)Math.Asin(f);
 		public static float Atan(float f) => (float)Math.Atan(f);
-		public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1920929E-07f * 8f);
+		public static bool Approximately(float a, float b) => Math.Abs(b - a) <= 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
 	}
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string methodName, object value = null)
 		{
 			var m = EngineLoop.FindMethod(GetType(), methodName, value != null);
-			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+			if (m == null) { Debug.LogError("StartCoroutine: no method " + methodName); return null; }
 			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
 			return EngineLoop.StartCoroutine(this, routine, methodName);
 		}

@@ -28,7 +28,7 @@ namespace UnityEngine
 
 		static Object Clone(Object original, Vector3? pos, Quaternion? rot)
 		{
-			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			if (IsNull(original)) throw new ArgumentException("Instantiate: the original is null");
 			if (original is GameObject go) return GameObject.CloneTree(go, pos, rot);
 			if (original is Component c)
 			{

@@ -11,7 +11,7 @@ namespace UnityEngine
 		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
 		public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-		public static bool operator ==(Vector4 a, Vector4 b) { Vector4 d = a - b; return d.x * d.x + d.y * d.y + d.z * d.z + d.w * d.w < 9.99999944E-11f; }
+		public static bool operator ==(Vector4 a, Vector4 b) { Vector4 d = a - b; return d.x * d.x + d.y * d.y + d.z * d.z + d.w * d.w < 1e-9f; }
 		public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
 		public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
 		public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
