@@ -65,11 +65,6 @@ public abstract class AbstractLogic
 		return _isMainLogic;
 	}
 
-	public bool IsPreparedFromServerEvent()
-	{
-		return _prepareFromServerEvent;
-	}
-
 	public void ForceEnd()
 	{
 		_isEnd = true;

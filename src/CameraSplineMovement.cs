@@ -6,7 +6,7 @@ public class CameraSplineMovement : MonoBehaviour
 	public Transform[] splines;
 	public float duration = 2f;
 
-	private SimpleSpline _spline = new SimpleSpline();
+	private SimpleSpline _spline = new SimpleSpline { autoCalc = false };
 	private float _time;
 	private bool _isMove;
 

@@ -12,7 +12,7 @@ public static class DeviceInfo
 		InternetByCellular
 	}
 
-	const string CHECK_URL = "http://www.google.com";
+	const string CHECK_URL = "http://connectivity-check.example";
 
 	public static bool deviceWakeupFromSleep;
 	public static InternetStatus currentInternetStatus;

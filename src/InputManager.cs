@@ -17,8 +17,8 @@ public class InputManager : SingletonOneScene<InputManager>
 		Vector2 position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 		_delta = position - _position;
 		_position = position;
-		bool pressed = Input.GetButtonDown("Fire1");
-		_clicked = pressed;
+		bool pressed = Input.GetButton("Fire1");
+		_clicked = Input.GetButtonDown("Fire1");
 		if (pressed && !_pressed)
 		{
 			_pressPosition = position;

@@ -10,7 +10,6 @@ using SelroVan.Operations;
 // routes server responses, server events and game events to them.
 public class LogicProcessor
 {
-	private const int ACTION_MOVE = 1, ACTION_EQUIP = 3, ACTION_RELOAD = 4;
 
 	private static readonly HashSet<EventId> _gameLogicEvents = new HashSet<EventId> {
 		EventId.SpawnedUnit, EventId.RemoveStatus, EventId.CardsDropped, EventId.HeroRevived };
@@ -46,9 +45,9 @@ public class LogicProcessor
 		if (unit == null || card == null)
 			return;
 		AbstractLogic logic;
-		if (action == ACTION_EQUIP || action == ACTION_RELOAD)
-			logic = new EquipLogic(slotIndex, action == ACTION_RELOAD);
-		else if (action == ACTION_MOVE || card.IsMove() || card.IsJump())
+		if (action == UseCardRequest.ACTION_EQUIP || action == UseCardRequest.ACTION_RELOAD)
+			logic = new EquipLogic(slotIndex, action == UseCardRequest.ACTION_RELOAD);
+		else if (action == UseCardRequest.ACTION_MOVE || card.IsMove() || card.IsJump())
 			logic = new MoveLogic(card.IsJump());
 		else
 			logic = new UseLogic();
@@ -177,7 +176,7 @@ public class LogicProcessor
 
 	public bool IsWorking()
 	{
-		return HasLogic() || HasGameActions();
+		return HasGameActions();
 	}
 
 	public bool CanBeCanceled()

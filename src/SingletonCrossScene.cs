@@ -12,4 +12,8 @@ public class SingletonCrossScene<T> : SingletonOneScene<T> where T : MonoBehavio
 	public virtual void OnApplicationPause(bool paused)
 	{
 	}
+
+	public virtual void OnApplicationQuit()
+	{
+	}
 }

@@ -5,12 +5,10 @@ public class UnitXRayController : MonoBehaviour
 {
 	public GameObject xRayModel;
 
-	private Unit _damager;
 	private Weapon _weapon;
 
 	public void SetDamagerAndWeapon(Unit damager, Weapon weapon)
 	{
-		_damager = damager;
 		_weapon = weapon;
 	}
 

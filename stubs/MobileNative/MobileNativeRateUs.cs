@@ -28,12 +28,6 @@ public class EventDispatcherBase
 		list.Add(handler);
 	}
 
-	public void dispatch(string eventName, object data)
-	{
-		if (listeners.TryGetValue(eventName, out var list))
-			foreach (DataEventHandlerFunction handler in list.ToArray())
-				handler(new CEvent(eventName, data));
-	}
 }
 
 public class MobileNativeRateUs : EventDispatcherBase

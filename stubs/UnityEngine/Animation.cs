@@ -36,13 +36,6 @@ namespace UnityEngine
 
 		public bool isPlaying => _states.Exists(s => s.enabled && (s.wrapMode == WrapMode.Loop || s.wrapMode == WrapMode.PingPong || Time.time - s.start < s.length));
 
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			_states.RemoveAll(s => s.name == newName);
-			_states.Add(new AnimationState { clip = clip, name = newName });
-			if (this.clip == null) this.clip = clip;
-		}
-
 		public AnimationClip GetClip(string name) => this[name]?.clip;
 		public int GetClipCount() => _states.Count;
 

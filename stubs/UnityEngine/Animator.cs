@@ -46,8 +46,6 @@ namespace UnityEngine
 		public int GetInteger(string name) => GetInteger(StringToHash(name));
 		public void SetFloat(int id, float value) => _params[id] = value;
 		public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
-		public float GetFloat(int id) => Get<float>(id);
-		public float GetFloat(string name) => GetFloat(StringToHash(name));
 
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{

@@ -17,5 +17,7 @@ namespace UnityEngine
 		}
 
 		public static bool GetButtonDown(string buttonName) => _held.TryGetValue(buttonName, out int frame) && frame == Time.frameCount;
+
+		public static bool GetButton(string buttonName) => _held.TryGetValue(buttonName, out int frame) && frame <= Time.frameCount;
 	}
 }

@@ -24,8 +24,5 @@ namespace UnityEngine
 		public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
 
 		public void Invoke(string methodName, float time) => EngineLoop.invokes.Add(new EngineLoop.Invocation { owner = this, method = methodName, time = Time.time + time });
-		public void CancelInvoke() => EngineLoop.invokes.RemoveAll(i => i.owner == (object)this);
-		public void CancelInvoke(string methodName) => EngineLoop.invokes.RemoveAll(i => i.owner == (object)this && i.method == methodName);
-		public bool IsInvoking(string methodName) => EngineLoop.invokes.Exists(i => i.owner == (object)this && i.method == methodName);
 	}
 }
