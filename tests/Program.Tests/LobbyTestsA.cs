@@ -9,13 +9,13 @@ using SelroVan.Operations;
 using UnityEngine;
 using Xunit;
 
-// Issue 5, lobby jobs part A: the hub, the missions, decks and the cards screens, crafting and boosters, in the offline build.
-public class LobbyTestsA : GameTest, IDisposable
+// The offline build's lobby state and the log, shared by the lobby and tutorial tests.
+public abstract class OfflineLobbyTest : GameTest, IDisposable
 {
-	readonly StringWriter _log = new StringWriter();
+	protected readonly StringWriter _log = new StringWriter();
 	readonly TextWriter _console = Console.Out;
 
-	public LobbyTestsA()
+	protected OfflineLobbyTest()
 	{
 		Console.SetOut(_log);
 		SystemInfo.systemMemorySize = 1024;
@@ -23,10 +23,8 @@ public class LobbyTestsA : GameTest, IDisposable
 		ServerRequest.isOfflinePlay = true;
 		ServerRequest.isTutorial = ServerRequest.isPvp = false;
 		ServerRequest.account = null;
-		ServerRequest.currentDiscounts = null;
 		ServerRequest.SetOneTimeResponseListener(null);
 		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		EngineLoop.scenes = new Dictionary<string, Type[]> { { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "1_01_jungle", new Type[0] } };
 		GameDataManager.CheckDataIsLoaded();
 	}
 
@@ -35,17 +33,27 @@ public class LobbyTestsA : GameTest, IDisposable
 		Console.SetOut(_console);
 	}
 
-	static AccountData Account { get { return ServerRequest.account; } }
+	protected static AccountData Account { get { return ServerRequest.account; } }
 
-	static AccountData Saved()
+	protected static AccountData Saved()
 	{
-		using (Stream file = Utils.OpenPersistentFileInput("account"))
+		using (Stream file = Utils.OpenPersistentFileInput(Utils.ACCOUNT_FILE_NAME))
 			return file == null ? null : new AccountData(file);
 	}
 
-	void NoExceptions()
+	protected void NoExceptions()
 	{
 		Assert.Equal("", string.Join("\n", _log.ToString().Split('\n').Where(l => l.StartsWith("Exception:")).Distinct()));
+	}
+}
+
+// Issue 5, lobby jobs part A: the hub, the missions, decks and the cards screens, crafting and boosters, in the offline build.
+public class LobbyTestsA : OfflineLobbyTest
+{
+	public LobbyTestsA()
+	{
+		ServerRequest.currentDiscounts = null;
+		EngineLoop.scenes = new Dictionary<string, Type[]> { { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "1_01_jungle", new Type[0] } };
 	}
 
 	// Stands in for the scene: every unset object field of a component gets a child holding that component, depth levels down.

@@ -10,41 +10,11 @@ using Xunit;
 using static LobbyTestsA;
 
 // Issue 5: the lobby tutorials and the battle's effort tutorial, each run by a TutorialManager and advanced by the player's clicks on what it highlights.
-public class TutorialTests : GameTest, IDisposable
+public class TutorialTests : OfflineLobbyTest
 {
-	readonly StringWriter _log = new StringWriter();
-	readonly TextWriter _console = Console.Out;
-
 	public TutorialTests()
 	{
-		Console.SetOut(_log);
-		SystemInfo.systemMemorySize = 1024;
-		Constants.IS_OFFLINE_BUILD = true;
-		ServerRequest.isOfflinePlay = true;
-		ServerRequest.isTutorial = ServerRequest.isPvp = false;
-		ServerRequest.account = null;
-		ServerRequest.SetOneTimeResponseListener(null);
-		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		UICamera.genericEventHandler = UICamera.fixedInputHandler = null;
-		GameDataManager.CheckDataIsLoaded();
-	}
-
-	public void Dispose()
-	{
-		Console.SetOut(_console);
-	}
-
-	static AccountData Account => ServerRequest.account;
-
-	static AccountData Saved()
-	{
-		using (Stream file = Utils.OpenPersistentFileInput(Utils.ACCOUNT_FILE_NAME))
-			return file == null ? null : new AccountData(file);
-	}
-
-	void NoExceptions()
-	{
-		Assert.Equal("", string.Join("\n", _log.ToString().Split('\n').Where(l => l.StartsWith("Exception:")).Distinct()));
 	}
 
 	static TutorialManager Manager(int index, params AbstractTutorial[] tutorials)
