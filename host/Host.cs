@@ -25,6 +25,8 @@ static class Host
 		EngineLoop.dataFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 		Application.persistentDataPath = Path.Combine(AppContext.BaseDirectory, "persistent");
 		Directory.CreateDirectory(Application.persistentDataPath);
+		// Unity keeps the prefs apart from the persistent data folder.
+		EngineLoop.prefsFolder = Path.Combine(AppContext.BaseDirectory, "prefs");
 		// No HD asset bundles ship with the scripts, so the player presents a standard-assets device.
 		SystemInfo.systemMemorySize = 1024;
 		Constants.IS_OFFLINE_BUILD = true;
@@ -35,10 +37,15 @@ static class Host
 		foreach (var scene in SceneRoots)
 			EngineLoop.scenes[scene.Key] = scene.Value.Select(n => game.GetType(n)).Where(t => t != null).ToArray();
 
+		// Ctrl+C stops the run as the player's quit does.
+		bool quit = false;
+		Console.CancelKeyPress += (sender, e) => { e.Cancel = true; quit = true; };
 		new GameObject("BundlesLoader").AddComponent<BundlesLoader>();
-		for (int i = 0; i < frames; i++)
+		int ran = 0;
+		for (; ran < frames && !quit; ran++)
 			EngineLoop.RunFrame();
-		Debug.Log("Ran " + frames + " frames; scene: " + Application.loadedLevelName);
+		EngineLoop.Quit();
+		Debug.Log("Ran " + ran + " frames; scene: " + Application.loadedLevelName);
 		return 0;
 	}
 }

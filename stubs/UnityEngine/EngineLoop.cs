@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 
 namespace UnityEngine
@@ -9,6 +10,7 @@ namespace UnityEngine
 	public static class EngineLoop
 	{
 		public static string dataFolder;
+		public static string prefsFolder = Directory.GetCurrentDirectory();
 		public static Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
 
 		internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -47,6 +49,13 @@ namespace UnityEngine
 			PlayerPrefs.Forget();
 			Time.Restart();
 			Application.loadedLevelName = "";
+		}
+
+		// The player's quit: OnApplicationQuit to the behaviours, then the prefs are saved.
+		public static void Quit()
+		{
+			Broadcast("OnApplicationQuit");
+			PlayerPrefs.Save();
 		}
 
 		public static void Broadcast(string message, object arg = null)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's PlayerPrefs (plain replacement written from the game's callers): kept in memory, Save() writes PlayerPrefs.txt in persistentDataPath.
+// Stand-in for UnityEngine's PlayerPrefs (plain replacement written from the game's callers): kept in memory, Save() writes PlayerPrefs.txt in EngineLoop.prefsFolder (apart from persistentDataPath, as Unity keeps them).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +11,7 @@ namespace UnityEngine
 	{
 		static Dictionary<string, object> prefs;
 
-		static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
+		static string FilePath => Path.Combine(EngineLoop.prefsFolder, "PlayerPrefs.txt");
 
 		static Dictionary<string, object> Prefs
 		{
@@ -44,7 +44,7 @@ namespace UnityEngine
 			var sb = new StringBuilder();
 			foreach (var kv in Prefs)
 				sb.Append(kv.Value is int ? "i" : "s").Append('\t').Append(Uri.EscapeDataString(kv.Key)).Append('\t').Append(Uri.EscapeDataString(Convert.ToString(kv.Value, CultureInfo.InvariantCulture))).Append('\n');
-			Directory.CreateDirectory(Application.persistentDataPath);
+			Directory.CreateDirectory(EngineLoop.prefsFolder);
 			File.WriteAllText(FilePath, sb.ToString());
 		}
 	}

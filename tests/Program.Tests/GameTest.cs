@@ -5,7 +5,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts from a fresh engine, the shipped data and an empty persistent folder.
+// Each test starts from a fresh engine, the shipped data and an empty persistent folder and prefs.
 public abstract class GameTest
 {
 	protected GameTest()
@@ -13,6 +13,7 @@ public abstract class GameTest
 		EngineLoop.Reset();
 		EngineLoop.dataFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 		Application.persistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
+		EngineLoop.prefsFolder = Directory.CreateTempSubdirectory("prefs").FullName;
 	}
 
 	protected static void Frames(int count)
