@@ -4,20 +4,16 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
-	public delegate void Callback();
-
 	public MonoBehaviour target;
 	public string methodName;
-	Callback mCallback;
 
-	public EventDelegate(Callback call) { mCallback = call; }
 	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
 
 	public bool Execute()
 	{
-		if (mCallback != null) { mCallback(); return true; }
 		if (target == null || string.IsNullOrEmpty(methodName)) return false;
 		MethodInfo m = null;
 		for (System.Type t = target.GetType(); t != null && m == null; t = t.BaseType)
@@ -31,12 +27,10 @@ public class EventDelegate
 	public override bool Equals(object obj)
 	{
 		EventDelegate d = obj as EventDelegate;
-		if (d == null) return false;
-		if (mCallback != null || d.mCallback != null) return mCallback == d.mCallback;
-		return ReferenceEquals(target, d.target) && methodName == d.methodName;
+		return d != null && ReferenceEquals(target, d.target) && methodName == d.methodName;
 	}
 
-	public override int GetHashCode() => mCallback != null ? mCallback.GetHashCode() : (methodName ?? "").GetHashCode();
+	public override int GetHashCode() => (methodName ?? "").GetHashCode();
 
 	public static void Execute(List<EventDelegate> list)
 	{
@@ -44,8 +38,5 @@ public class EventDelegate
 		foreach (EventDelegate d in list.ToArray()) d?.Execute();
 	}
 
-	public static void Set(List<EventDelegate> list, EventDelegate del) { if (list == null) return; list.Clear(); list.Add(del); }
 	public static void Add(List<EventDelegate> list, EventDelegate del) { if (list != null && !list.Contains(del)) list.Add(del); }
-	public static void Add(List<EventDelegate> list, Callback call) => Add(list, new EventDelegate(call));
-	public static bool Remove(List<EventDelegate> list, EventDelegate del) => list != null && list.Remove(del);
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -172,30 +173,43 @@ namespace UnityEngine
 			return go;
 		}
 
-		static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
+		static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
-			for (Type t = src.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+			for (Type t = src.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					object v = f.GetValue(src);
-					if (v is Object o) v = Remap(o, map);
-					else if (v is Array a)
-					{
-						var na = (Array)a.Clone();
-						for (int i = 0; i < na.Length; i++) if (na.GetValue(i) is Object e) na.SetValue(Remap(e, map), i);
-						v = na;
-					}
-					else if (v is IList l && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
-					{
-						var nl = (IList)Activator.CreateInstance(v.GetType());
-						foreach (var e in l) nl.Add(e is Object eo ? Remap(eo, map) : e);
-						v = nl;
-					}
-					else if (v is ICollection && f.GetValue(dst) != null) continue;
-					f.SetValue(dst, v);
+					if (v is ICollection && !(v is Array) && !IsList(v) && f.GetValue(dst) != null) continue;
+					f.SetValue(dst, CopyValue(v, map));
 				}
 		}
+
+		// As Unity copies a value into the clone: a reference into the cloned hierarchy goes to its clone, and arrays,
+		// lists and serializable classes outside .NET's own (NGUI's EventDelegate among them) are copied, not shared.
+		static object CopyValue(object v, Dictionary<Object, Object> map)
+		{
+			if (v is Object o) return Remap(o, map);
+			if (v is Array a)
+			{
+				var na = (Array)a.Clone();
+				for (int i = 0; i < na.Length; i++) na.SetValue(CopyValue(na.GetValue(i), map), i);
+				return na;
+			}
+			if (IsList(v))
+			{
+				var nl = (IList)Activator.CreateInstance(v.GetType());
+				foreach (var e in (IList)v) nl.Add(CopyValue(e, map));
+				return nl;
+			}
+			Type t = v?.GetType();
+			if (t == null || !t.IsClass || !t.IsDefined(typeof(SerializableAttribute), false) || v is Delegate || (t.Namespace ?? "").StartsWith("System")) return v;
+			object copy = RuntimeHelpers.GetUninitializedObject(t);
+			CopyFields(v, copy, map);
+			return copy;
+		}
+
+		static bool IsList(object v) => v is IList && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>);
 
 		static Object Remap(Object o, Dictionary<Object, Object> map) => map.TryGetValue(o, out var n) ? n : o;
 	}

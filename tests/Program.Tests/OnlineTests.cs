@@ -75,7 +75,7 @@ public class OnlineTests : GameTest
 	}
 
 	[Fact]
-	public void DailyRewardAddsTheRolledCashAndGoesOnToTheLobby()
+	public void DailyRewardRouletteLandsOnTheRolledCashAndGoesOnToTheLobby()
 	{
 		AccountData account = ServerRequest.account;
 		int[] before = (int[])account.cash.Clone();
@@ -84,14 +84,24 @@ public class OnlineTests : GameTest
 		var list = logic.rewardsList = Add<DailyRewardsListUI>("rewards");
 		list.rewardsGrid = Add<UIGridCentered>("grid");
 		list.rewardPanel = Add<UIPanel>("panel");
-		list.containerPrefab = Add<DailyRewardContainerUI>("reward");
-		list.containerPrefab.rewardText = list.containerPrefab.gameObject.AddComponent<UILabel>();
+		list.rewardPanel.gameObject.SetActive(false);
+		// Each tile's tween calls back its own tile when it ends.
+		var tween = new GameObject("reward").AddComponent<TweenScale>();
+		tween.enabled = false;
+		tween.duration = 0.1f;
+		list.containerPrefab = tween.gameObject.AddComponent<DailyRewardContainerUI>();
+		list.containerPrefab.rewardText = tween.gameObject.AddComponent<UILabel>();
+		tween.onFinished.Add(new EventDelegate(list.containerPrefab, "OnAnimationFinished"));
+		list.finalReward = Add<DailyRewardContainerUI>("final");
+		list.finalReward.rewardText = list.finalReward.gameObject.AddComponent<UILabel>();
 		Frames(1);
 
 		logic.OnGetRewardClick();
 		RunUntil(() => account.daysInGame == 1, true);
 		int[] gained = account.cash.Select((c, i) => c - before[i]).ToArray();
 		Assert.Contains(DailyRewardsDB.Iterator(), r => r.requiredDays == 0 && r.ToCashArray().SequenceEqual(gained));
+		RunUntil(() => list.rewardPanel.gameObject.activeSelf);
+		Assert.Equal(gained, DailyRewardsDB.Get(list.finalReward.GetRewardId()).ToCashArray());
 
 		logic.OnCollectRewardClick();
 		RunUntil(() => ApplicationWrapper.loadedLevelName == "Lobby");
