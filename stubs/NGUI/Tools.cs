@@ -1,5 +1,7 @@
 // Stand-in for NGUI's statics and small components (UICamera, NGUITools, NGUIMath, NGUIText, RealTime, Localization, UIButtonMessage, UIPlaySound; plain replacement written from the game's callers).
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -72,8 +74,6 @@ public static class RealTime
 	static int mFrame = -1;
 	static float mLast, mDelta;
 
-	public static float time => Time.realtimeSinceStartup;
-
 	public static float deltaTime
 	{
 		get
@@ -93,7 +93,6 @@ public static class RealTime
 
 public static class Localization
 {
-	static readonly Dictionary<string, Dictionary<string, string>> mTables = new Dictionary<string, Dictionary<string, string>>();
 	static Dictionary<string, string> mTable = new Dictionary<string, string>();
 	static string mLanguage = "";
 
@@ -103,16 +102,40 @@ public static class Localization
 		set
 		{
 			mLanguage = value ?? "";
-			mTable = mTables.TryGetValue(mLanguage, out Dictionary<string, string> t) ? t : new Dictionary<string, string>();
+			mTable = Load(mLanguage);
 			foreach (Object o in Object.FindObjectsOfType(typeof(UILocalize))) ((UILocalize)o).OnLocalize();
 		}
 	}
 
-	// Loads the key -> text table of a language and makes it the current one.
-	public static void Set(string languageName, Dictionary<string, string> dictionary)
+	// The language's column of Resources' "Localization" table: a CSV whose first row is KEY and one column per language.
+	static Dictionary<string, string> Load(string languageName)
 	{
-		mTables[languageName ?? ""] = dictionary ?? new Dictionary<string, string>();
-		language = languageName;
+		var table = new Dictionary<string, string>();
+		TextAsset asset = Resources.Load("Localization") as TextAsset;
+		if (asset == null) return table;
+		var reader = new StringReader(Encoding.UTF8.GetString(asset.bytes));
+		int column = ReadCSV(reader).IndexOf(languageName);
+		for (List<string> row; column > 0 && (row = ReadCSV(reader)) != null;)
+			if (column < row.Count) table[row[0]] = row[column];
+		return table;
+	}
+
+	// One CSV row: fields split by commas; a quoted field may hold commas and "" for a quote.
+	static List<string> ReadCSV(TextReader reader)
+	{
+		if (reader.Peek() < 0) return null;
+		var fields = new List<string>();
+		var field = new StringBuilder();
+		bool quoted = false;
+		for (int c; (c = reader.Read()) >= 0 && (quoted || c != '\n');)
+		{
+			if (c == '"' && quoted && reader.Peek() == '"') field.Append((char)reader.Read());
+			else if (c == '"') quoted = !quoted;
+			else if (c == ',' && !quoted) { fields.Add(field.ToString()); field.Clear(); }
+			else if (c != '\r') field.Append((char)c);
+		}
+		fields.Add(field.ToString());
+		return fields;
 	}
 
 	public static bool Exists(string key) => key != null && mTable.ContainsKey(key);

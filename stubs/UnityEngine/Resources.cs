@@ -16,9 +16,12 @@ namespace UnityEngine
 	{
 		public static Object Load(string path)
 		{
-			string file = Path.Combine(EngineLoop.dataFolder ?? "", path + ".bytes");
-			if (!File.Exists(file)) return null;
-			return new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
+			foreach (string extension in new[] { ".bytes", ".csv" })
+			{
+				string file = Path.Combine(EngineLoop.dataFolder ?? "", path + extension);
+				if (File.Exists(file)) return new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
+			}
+			return null;
 		}
 
 		public static void UnloadAsset(Object assetToUnload) { }

@@ -322,7 +322,7 @@ public class LobbyTestsB : GameTest, IDisposable
 		Assert.Equal(suitable ? new[] { 10 } : new int[0], Account.upgrades);
 		Assert.Equal(suitable ? 900 : 1000, Account.cash[0]);
 		Assert.Equal(suitable ? new[] { 10 } : null, Saved()?.upgrades);
-		Assert.Equal(suitable ? "" : "dialog_text_low_level", _lobby.popupMessage.textLabel.text);
+		Assert.Equal(suitable ? "" : "Needs level 2.", _lobby.popupMessage.textLabel.text);
 		NoExceptions();
 	}
 
@@ -390,8 +390,8 @@ public class LobbyTestsB : GameTest, IDisposable
 
 	[Theory]
 	[InlineData(0, 100, true, null)]
-	[InlineData(0, 1500, false, "dialog_text_insufficient_founds")]
-	[InlineData(3, 5, false, "dialog_text_confirm_convert_cash")]
+	[InlineData(0, 1500, false, "Not enough: ")]
+	[InlineData(3, 5, false, "Buy 1 craft rune for ")]
 	[InlineData(1, 500, false, null)]
 	public void TooLittleCashRunsNothingAndOffersOnlyWhatTheShortCurrencyCanBeBoughtWith(int slot, int amount, bool runs, string offer)
 	{
@@ -402,7 +402,7 @@ public class LobbyTestsB : GameTest, IDisposable
 		Assert.Equal(runs, ran);
 		Assert.Equal(offer != null, _box.gameObject.activeSelf);
 		if (offer != null)
-			Assert.Equal(offer, _box.textLabel.text);
+			Assert.StartsWith(offer, _box.textLabel.text);
 		Assert.Equal(new[] { 1000, 100, 3, 3, 1 }, Account.cash);
 	}
 

@@ -124,20 +124,31 @@ public class OnlineTests : GameTest
 		Assert.True(settings.musicButton.IsHighlight());
 	}
 
+	// The settings screen's language list: the chosen language is kept and the screen's labels come back in it.
 	[Fact]
-	public void ChosenLanguageBecomesCurrentAndIsKept()
+	public void ChosenLanguageIsKeptAndRelabelsTheSettings()
 	{
-		GameDataManager.SetCurrentLanguage("Russian");
-		var languages = Add<LanguagesUI>("languages");
+		var settings = Add<SettingsUI>("settings");
+		var languages = settings.languagesDialog = Add<LanguagesUI>("languages");
+		languages.settings = settings.gameObject;
 		languages.buttonPrefab = Add<GameButtonUI>("button");
 		languages.buttonPrefab.buttonMessage = languages.buttonPrefab.gameObject.AddComponent<UIButtonMessage>();
 		languages.buttonsGrid = Add<UIGrid>("grid");
-		languages.Init();
+		settings.gameObject.SetActive(false);
+		var label = Add<UILabel>("back");
+		label.transform.parent = settings.transform;
+		label.gameObject.AddComponent<UILocalize>().key = "button_back";
+		settings.gameObject.SetActive(true);
+		Assert.Equal("Back", label.text);
 
-		languages.OnLanguageClick(languages.buttonsGrid.transform.Find("English").gameObject);
-		languages.OnConfirmClick();
-		Assert.Equal("English", Localization.language);
-		Assert.Equal("English", PlayerPrefs.GetString("Language"));
+		foreach (string language in new[] { "Russian", "English" })
+		{
+			settings.OnLanguagesClick();
+			languages.OnLanguageClick(languages.buttonsGrid.transform.Find(language).gameObject);
+			languages.OnConfirmClick();
+			Assert.Equal(language, PlayerPrefs.GetString("Language"));
+			Assert.Equal(language == "Russian" ? "Назад" : "Back", label.text);
+		}
 	}
 
 	[Fact]
