@@ -42,11 +42,6 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 	}
 
-	public class Texture2D : Texture
-	{
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-	}
-
 	public class Light : Behaviour
 	{
 		public Color color = Color.white;
