@@ -279,15 +279,8 @@ namespace SelroVan.Utils
 				Type type;
 				if (!_actionTypes.TryGetValue(actionType, out type))
 				{
-					try
-					{
-						var action = ActionFactory.Create(actionType, null);
-						type = action == null ? null : action.GetType();
-					}
-					catch (Exception)
-					{
-						type = null;
-					}
+					var action = ActionFactory.Create(actionType, null);
+					type = action == null ? null : action.GetType();
 					_actionTypes[actionType] = type;
 				}
 				return type;
@@ -308,15 +301,9 @@ namespace SelroVan.Utils
 					{
 						continue;
 					}
-					try
-					{
-						var id = ((AbstractEvent)Activator.CreateInstance(type)).id;
-						if (!map.ContainsKey(id))
-							map[id] = type;
-					}
-					catch (Exception)
-					{
-					}
+					var id = ((AbstractEvent)Activator.CreateInstance(type)).id;
+					if (!map.ContainsKey(id))
+						map[id] = type;
 				}
 				return _eventTypes = map;
 			}
