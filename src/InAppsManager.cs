@@ -30,10 +30,13 @@ public static class InAppsManager
 		}
 	}
 
-	// Without a store there is no listed price: the details come back blank.
+	// Null when the store lists no details for the product.
 	public static SkuDetails GetProductDetails(InappData.Product product)
 	{
-		return new SkuDetails { Price = "", PriceValue = "0", CurrencyCode = "" };
+		string sku = InappsDB.Get(product).productId;
+		SkuDetails details = null;
+		OpenIAB.queryInventory(new[] { sku }, (inventory, error) => details = inventory != null ? inventory.GetSkuDetails(sku) : null);
+		return details;
 	}
 
 	public static void PurchaseProduct(InappData.Product product, Action<bool, Purchase, string> callback)
@@ -43,5 +46,6 @@ public static class InAppsManager
 
 	public static void PurchaseProcessed(Purchase purchase)
 	{
+		OpenIAB.consumeProduct(purchase);
 	}
 }

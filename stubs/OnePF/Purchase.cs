@@ -10,6 +10,7 @@ namespace OnePF
 
 	public class SkuDetails
 	{
+		public string Sku { get; set; }
 		public string Price { get; set; }
 		public string PriceValue { get; set; }
 		public string CurrencyCode { get; set; }

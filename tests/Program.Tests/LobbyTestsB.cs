@@ -160,12 +160,15 @@ public class LobbyTestsB : GameTest, IDisposable
 	public void BuyingCreditsGrantsThePackOnlyWhenTheStoreReportsItPaid(bool paid)
 	{
 		// The billing stand-in answers unpaid; only this test's own handler makes the store pay.
+		var purchase = new OnePF.Purchase { OriginalJson = "{}", Signature = "s" };
 		if (paid)
-			OnePF.OpenIAB.store = sku => new OnePF.Purchase { Sku = sku, OriginalJson = "{}", Signature = "s" };
+			OnePF.OpenIAB.store = sku => { purchase.Sku = sku; return purchase; };
 		ShopScreenUI shop = Shop();
 		shop.OnCreditsClick(shop.creditsButtons[(int)PurchaseCashRequest.CashPack.Pack2]);
 		Frames(3);
 		OnePF.OpenIAB.store = null;
+		// A granted purchase is consumed at the store.
+		Assert.DoesNotContain(purchase, OnePF.OpenIAB.owned);
 		int[] cash = { paid ? 2200 : 1000, 100, 3, 3, 1 };
 		Assert.Equal(cash, Account.cash);
 		Assert.Equal(paid ? cash : null, Saved()?.cash);
@@ -397,8 +400,11 @@ public class LobbyTestsB : GameTest, IDisposable
 	{
 		int[] price = new int[OperationsCalculator.CASH_SIZE];
 		price[slot] = amount;
+		// The credits offer names the price that the store lists; this store never pays.
+		OnePF.OpenIAB.store = sku => null;
 		bool ran = false;
 		CreditsUtil.CheckEnoughCash(price, () => ran = true);
+		OnePF.OpenIAB.store = null;
 		Assert.Equal(runs, ran);
 		Assert.Equal(offer != null, _box.gameObject.activeSelf);
 		if (offer != null)
