@@ -3,8 +3,10 @@ using SelroVan.Events;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
-// Base of the client logics that LogicProcessor runs one at a time: a card's use by a unit,
-// started here (main logic) or replayed from a server event.
+/// <summary>
+/// Base of the client logics that LogicProcessor runs one at a time: a card's use by a unit,
+/// started here (main logic) or replayed from a server event.
+/// </summary>
 public abstract class AbstractLogic
 {
 	protected Unit _unit;

@@ -4,7 +4,10 @@ using SelroVan;
 using SelroVan.GameData;
 using UnityEngine;
 
-// One step of a TutorialManager sequence: starts when NeedStartTutorial holds, then OnProcess runs each frame until NeedEndTutorial.
+/// <summary>
+/// One step of a TutorialManager sequence: starts when NeedStartTutorial holds, then OnProcess runs
+/// each frame until NeedEndTutorial.
+/// </summary>
 public abstract class AbstractTutorial : MonoBehaviour
 {
 	public string[] messages;

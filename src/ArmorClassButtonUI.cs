@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// An armour class button of the mission config screen: its lock and its highlight.
+/// <summary>
+/// An armour class button of the mission config screen: its lock and its highlight.
+/// </summary>
 public class ArmorClassButtonUI : MonoBehaviour
 {
 	public ObjectReference armorLock;

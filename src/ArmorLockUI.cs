@@ -3,7 +3,9 @@ using System.Collections;
 using UnityEngine;
 using SelroVan.GameData;
 
-// The lock over a locked armour; its unlock animation hides it, then calls the callbacks.
+/// <summary>
+/// The lock over a locked armour; its unlock animation hides it, then calls the callbacks.
+/// </summary>
 public class ArmorLockUI : MonoBehaviour
 {
 	public float animationTime = 1f;

@@ -1,7 +1,9 @@
 using UnityEngine;
 using SelroVan.GameData;
 
-// One card slot of an opened booster: holds the card and reveals it after a delay.
+/// <summary>
+/// One card slot of an opened booster: holds the card and reveals it after a delay.
+/// </summary>
 public class BoosterCardUI : MonoBehaviour
 {
 	public CardUI card;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A shot's projectile: flies to its target and disappears; Init tells how long the flight takes.
+/// <summary>
+/// A shot's projectile: flies to its target and disappears; Init tells how long the flight takes.
+/// </summary>
 public class Bullet : MonoBehaviour
 {
 	public float speed = 40f;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Moves the camera along one of its recorded splines (waypoint lists), relative to a transform.
+/// <summary>
+/// Moves the camera along one of its recorded splines (waypoint lists), relative to a transform.
+/// </summary>
 public class CameraSplineMovement : MonoBehaviour
 {
 	public Transform[] splines;

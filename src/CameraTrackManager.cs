@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Plays a recorded camera track (a list of waypoints) around the given units.
+/// <summary>
+/// Plays a recorded camera track (a list of waypoints) around the given units.
+/// </summary>
 public class CameraTrackManager : MonoBehaviour
 {
 	public Transform[] tracks;

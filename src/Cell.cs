@@ -1,7 +1,9 @@
 using UnityEngine;
 using SelroVan.GameData;
 
-// One map cell in the scene: the view of a CellData, tinted by the material of its current role.
+/// <summary>
+/// One map cell in the scene: the view of a CellData, tinted by the material of its current role.
+/// </summary>
 public class Cell : MonoBehaviour, CellData.IListener
 {
 	public enum Materials { None, MoveNormal, MoveSelected, MoveEnd, TargetNormal, TargetSelected, ArrowUp, ArrowDown, ArrowLeft, ArrowRight }

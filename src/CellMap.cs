@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The scene's grid of Cells, found among its children by their i, j.
+/// <summary>
+/// The scene's grid of Cells, found among its children by their i, j.
+/// </summary>
 public class CellMap : MonoBehaviour
 {
 	public int cellNumX;

@@ -1,6 +1,9 @@
 using UnityEngine;
 
-// Battle tutorial step: points at the hand card at cardIndex (set by EffortTutorial) until it is clicked.
+/// <summary>
+/// Battle tutorial step: points at the hand card at cardIndex (set by EffortTutorial) until it is
+/// clicked.
+/// </summary>
 public class ChooseCardTutorial : AbstractTutorial
 {
 	public int cardIndex = -1;

@@ -1,8 +1,11 @@
-// The game's device facts and internet check (missing own type, written from its callers).
 using System;
 using System.Collections;
 using UnityEngine;
 
+/// <summary>
+/// The device facts the game asks for: the internet status (checked by loading a page through WWW),
+/// a high-DPI screen and a small screen that needs a bigger UI.
+/// </summary>
 public static class DeviceInfo
 {
 	public enum InternetStatus

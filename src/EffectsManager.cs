@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The battle's shared visual effects: the main-target marker and the QTE preparation effect.
+/// <summary>
+/// The battle's shared visual effects: the main-target marker and the QTE preparation effect.
+/// </summary>
 public class EffectsManager : SingletonOneScene<EffectsManager>
 {
 	public enum UnitType { Default }

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Marks an enum field to be edited as flags in the inspector; it carries no data.
+/// <summary>
+/// Marks an enum field to be edited as flags in the inspector; it carries no data.
+/// </summary>
 public class EnumFlagsAttribute : PropertyAttribute
 {
 }

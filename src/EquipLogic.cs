@@ -2,7 +2,9 @@ using SelroVan.Events;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
-// Equip or reload a card into an equipment slot: sent to the server, applied on its answer.
+/// <summary>
+/// Equip or reload a card into an equipment slot: sent to the server, applied on its answer.
+/// </summary>
 public class EquipLogic : AbstractLogic
 {
 	private int _slotIndex;

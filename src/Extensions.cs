@@ -1,5 +1,8 @@
 using UnityEngine;
 
+/// <summary>
+/// Extension-method shortcuts to Utils, UIUtils and LocalizationUtils on GameObjects and text keys.
+/// </summary>
 public static class Extensions
 {
 	public static void ParentTo(this GameObject obj, Transform parent)

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A popup text that rises from a point above its target, fades out and destroys itself.
+/// <summary>
+/// A popup text that rises from a point above its target, fades out and destroys itself.
+/// </summary>
 public class FloatingText : MonoBehaviour
 {
 	public float lifeTime = 1f;

@@ -3,7 +3,10 @@ using System.IO;
 using UnityEngine;
 using SelroVan.GameData;
 
-// Loads every data table once: from the copy the server last sent (SaveData), else from Resources/Export/<file name>.
+/// <summary>
+/// Loads every data table once: from the copy the server last sent (SaveData), else from
+/// Resources/Export/<file name>.
+/// </summary>
 public static class GameDataManager
 {
 	private const string LANGUAGE_KEY = "Language";

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The battle's speed switch; DecreaseSpeed brings the game back to normal speed.
+/// <summary>
+/// The battle's speed switch; DecreaseSpeed brings the game back to normal speed.
+/// </summary>
 public class GameSpeed : MonoBehaviour
 {
 	public float normalSpeed = 1f;

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Colours for each popup icon type, read by DamageTextSpawner.SpawnText.GetText.
+/// <summary>
+/// Colours for each popup icon type, read by DamageTextSpawner.SpawnText.GetText.
+/// </summary>
 public class HUDTextColorTemplate : MonoBehaviour
 {
 	[Serializable]

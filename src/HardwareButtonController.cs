@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// The device back button: each press runs the newest subscribed handler (or closes the newest
-// subscribed dialog), then drops it.
+/// <summary>
+/// The device back button: each press runs the newest subscribed handler (or closes the newest
+/// subscribed dialog), then drops it.
+/// </summary>
 public class HardwareButtonController : SingletonCrossScene<HardwareButtonController>
 {
 	private class Handler

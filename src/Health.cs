@@ -2,7 +2,10 @@ using UnityEngine;
 using SelroVan;
 using SelroVan.GameData;
 
-// A unit's shown health, and the queue of its popup texts (kept by the DamageTextSpawner beside it).
+/// <summary>
+/// A unit's shown health, and the queue of its popup texts (kept by the DamageTextSpawner beside
+/// it).
+/// </summary>
 public class Health : MonoBehaviour
 {
 	public int health;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A hint window: localized text, one of its arrows, and a close collider.
+/// <summary>
+/// A hint window: localized text, one of its arrows, and a close collider.
+/// </summary>
 public class HintUI : MonoBehaviour
 {
 	public enum Arrow { None, LeftUp, LeftDown, RightUp, RightDown }

@@ -1,7 +1,10 @@
-// The game's own listener of PhotonClient (missing own type, written from its implementers).
 using SelroVan.Events;
 using SelroVan.Operations;
 
+/// <summary>
+/// The listener of PhotonClient: takes the server's responses and events and the client's state
+/// changes.
+/// </summary>
 public interface IPhotonListener
 {
 	void OnServerResponse(AbstractResponse response);

@@ -2,7 +2,10 @@ using System;
 using OnePF;
 using SelroVan.GameData;
 
-// The game's billing wrapper over OpenIAB (OnePF).
+/// <summary>
+/// The game's billing wrapper over OpenIAB: whether billing is available, a product's details from
+/// the store, purchases and their consumption.
+/// </summary>
 public static class InAppsManager
 {
 	public const string BILLING_UNAVAILABLE = "Billing unavailable";

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The battle's pointer input, read once a frame: click, press and drag of one pointer.
+/// <summary>
+/// The battle's pointer input, read once a frame: click, press and drag of one pointer.
+/// </summary>
 public class InputManager : SingletonOneScene<InputManager>
 {
 	public float dragThreshold = 10f;

@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-// The level-up banner after a battle: shows the level for a while, then hides and calls back.
+/// <summary>
+/// The level-up banner after a battle: shows the level for a while, then hides and calls back.
+/// </summary>
 public class LevelUpUI : MonoBehaviour
 {
 	public UILabel levelLabel;

@@ -4,8 +4,10 @@ using SelroVan.GameData;
 using SelroVan.Operations;
 using UnityEngine;
 
-// The lobby scene's logic: makes sure data and account are loaded, takes offline replies, pumps the offline request queue,
-// and relays cash changes and the GameReady event to the screens.
+/// <summary>
+/// The lobby scene's logic: makes sure data and account are loaded, takes offline replies, pumps
+/// the offline request queue, and relays cash changes and the GameReady event to the screens.
+/// </summary>
 public class LobbyLogic : SingletonOneScene<LobbyLogic>, IPhotonListener
 {
 	public static int lobbySceneIndex;

@@ -6,8 +6,10 @@ using SelroVan.GameEvents;
 using SelroVan.GameOperations;
 using SelroVan.Operations;
 
-// Runs the battle's client logics one at a time and the queued game actions between them, and
-// routes server responses, server events and game events to them.
+/// <summary>
+/// Runs the battle's client logics one at a time and the queued game actions between them, and
+/// routes server responses, server events and game events to them.
+/// </summary>
 public class LogicProcessor
 {
 
@@ -291,7 +293,9 @@ public class LogicProcessor
 	}
 }
 
-// Reacts to the client level's game events: quest objects switched on and off, story messages.
+/// <summary>
+/// Reacts to the client level's game events: quest objects switched on and off, story messages.
+/// </summary>
 public class GameEventsHandler
 {
 	public bool isLoading;

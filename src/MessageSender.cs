@@ -1,7 +1,10 @@
 using System.Collections;
 using UnityEngine;
 
-// On an effect: forwards messages to target, from animation events (Send) or after the given delays.
+/// <summary>
+/// On an effect: forwards messages to target, from animation events (Send) or after the given
+/// delays.
+/// </summary>
 public class MessageSender : MonoBehaviour
 {
 	public GameObject target;

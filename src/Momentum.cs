@@ -1,5 +1,9 @@
 using UnityEngine;
 
+/// <summary>
+/// A movement's momentum: the moves of the last frame that had any, decaying by momentumBreak once
+/// the moves stop.
+/// </summary>
 public class Momentum
 {
 	public Vector3 val;

@@ -1,4 +1,6 @@
-// The game's wrapper of local OS notifications (missing own type): there is no OS notification centre here, so nothing is scheduled.
+/// <summary>
+/// The game's local OS notifications: DropAllLocalNotifications clears any that are pending.
+/// </summary>
 public class Notifications : SingletonCrossScene<Notifications>
 {
 	public void DropAllLocalNotifications()

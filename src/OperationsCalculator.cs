@@ -3,7 +3,10 @@ using SelroVan;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
-// Prices, rewards and unit stats. Cash arrays always have 5 slots: credits, parts, revive runes, craft runes, boosters.
+/// <summary>
+/// Prices, rewards and unit stats. Cash arrays always have 5 slots: credits, parts, revive runes,
+/// craft runes, boosters.
+/// </summary>
 public static class OperationsCalculator
 {
 	public const int CASH_SIZE = 5;

@@ -1,4 +1,7 @@
-// The game's own connection state of PhotonClient (missing own type, written from its callers).
+/// <summary>
+/// The connection state that PhotonClient reports to its listener, from connecting through
+/// authorized to disconnected or failed.
+/// </summary>
 public enum PhotonClientState
 {
 	None,

@@ -4,7 +4,10 @@ using UnityEngine;
 using SelroVan.Events;
 using SelroVan.GameData;
 
-// A PvP shield: name, rating, the rating group's sprite, the ladder place; the rating can count up to a new value.
+/// <summary>
+/// A PvP shield: name, rating, the rating group's sprite, the ladder place; the rating can count up
+/// to a new value.
+/// </summary>
 public class PvpRatingAvatar : MonoBehaviour
 {
 	public UILabel nameLabel;

@@ -1,9 +1,12 @@
-// The game's PvP search screen (missing own type, written from its callers): queues for a match and waits for the server's GameReady.
 using System.Collections.Generic;
 using SelroVan.Events;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
+/// <summary>
+/// The lobby's PvP search screen: queues the chosen armour and mates for a match and waits for the
+/// server's GameReady.
+/// </summary>
 public class PvpSearchScreenUI : SwitchableScreen
 {
 	public UITimer timer;

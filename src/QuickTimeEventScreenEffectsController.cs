@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The camera's screen effect during a quick-time event: fades to grey, to saturated, and back.
+/// <summary>
+/// The camera's screen effect during a quick-time event: fades to grey, to saturated, and back.
+/// </summary>
 public class QuickTimeEventScreenEffectsController : MonoBehaviour
 {
 	public enum Effect { None, Grayscale, Saturation, XRay }

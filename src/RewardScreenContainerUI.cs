@@ -1,6 +1,8 @@
 using System;
 
-// The lobby's rewards screen: shows a reward; back closes it and calls the given callback.
+/// <summary>
+/// The lobby's rewards screen: shows a reward; back closes it and calls the given callback.
+/// </summary>
 public class RewardScreenContainerUI : SwitchableScreen
 {
 	public RewardsScreenUI rewards;

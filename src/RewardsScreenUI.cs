@@ -1,7 +1,10 @@
 using UnityEngine;
 using SelroVan.GameData;
 
-// Shows a cash-and-cards reward: one label per cash kind, one card view per card; the unused ones are hidden.
+/// <summary>
+/// Shows a cash-and-cards reward: one label per cash kind, one card view per card; the unused ones
+/// are hidden.
+/// </summary>
 public class RewardsScreenUI : MonoBehaviour
 {
 	public UILabel[] cashLabels;

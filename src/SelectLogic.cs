@@ -4,7 +4,9 @@ using SelroVan.Areas;
 using SelroVan.GameData;
 using SelroVan.PathFind;
 
-// Base of the target pickers: works out the cells in a card's range and paints them.
+/// <summary>
+/// Base of the target pickers: works out the cells in a card's range and paints them.
+/// </summary>
 public abstract class SelectLogic
 {
 	protected Unit _unit;
@@ -141,6 +143,9 @@ public abstract class SelectLogic
 	public abstract Cell GetTarget();
 }
 
+/// <summary>
+/// Makes the target picker for a card's selection type: units or cells.
+/// </summary>
 public static class SelectLogicFactory
 {
 	public static SelectLogic Create(CardData.SelectionType type)

@@ -1,6 +1,9 @@
 using UnityEngine;
 
-// A mate button's portrait in the mate selection: portrait, icon, level; "no portrait" shows the empty slot.
+/// <summary>
+/// A mate button's portrait in the mate selection: portrait, icon, level; "no portrait" shows the
+/// empty slot.
+/// </summary>
 public class SelectMatePortraitUI : MonoBehaviour
 {
 	public UITexture portrait;

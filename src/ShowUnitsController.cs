@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 
-// Shows freshly spawned units: centres the camera on them and waits out their spawn animation.
+/// <summary>
+/// Shows freshly spawned units: centres the camera on them and waits out their spawn animation.
+/// </summary>
 public class ShowUnitsController
 {
 	private const float MAX_TIME = 3f;

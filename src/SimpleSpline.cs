@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Catmull-Rom tangents on a cubic Hermite curve, with an arc-length table for constant speed.
+/// <summary>
+/// A spline through its points: Catmull-Rom tangents on a cubic Hermite curve, with an arc-length
+/// table for constant speed.
+/// </summary>
 public class SimpleSpline
 {
 	private const int SAMPLES = 16;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A SingletonOneScene that survives scene loads.
+/// <summary>
+/// A SingletonOneScene that survives scene loads.
+/// </summary>
 public class SingletonCrossScene<T> : SingletonOneScene<T> where T : MonoBehaviour
 {
 	protected override void OnSingletonInit()

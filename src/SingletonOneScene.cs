@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The one T of the current scene: Instance() finds it, or makes it on a new GameObject.
+/// <summary>
+/// The one T of the current scene: Instance() finds it, or makes it on a new GameObject.
+/// </summary>
 public class SingletonOneScene<T> : MonoBehaviour where T : MonoBehaviour
 {
 	private static T _instance;

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Blood splatters stuck on units' body colliders; a unit's go when it dies.
+/// <summary>
+/// Blood splatters stuck on units' body colliders; a unit's go when it dies.
+/// </summary>
 public class SkinnedBloodSplatters : SingletonOneScene<SkinnedBloodSplatters>
 {
 	private readonly Dictionary<UnitColliders, List<GameObject>> _splatters = new Dictionary<UnitColliders, List<GameObject>>();

@@ -1,5 +1,9 @@
 using UnityEngine;
 
+/// <summary>
+/// Moves and turns a transform to a target over a duration, eased from its start velocity or
+/// linearly; each frame it adds only its own step, so other movers of the transform are kept.
+/// </summary>
 public class SmoothMovement
 {
 	public enum RotateDirection

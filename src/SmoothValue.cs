@@ -1,6 +1,10 @@
 using System;
 using UnityEngine;
 
+/// <summary>
+/// A value that eases from its current to its target over duration, reporting each step to its
+/// listener.
+/// </summary>
 public class SmoothValue : MonoBehaviour
 {
 	public float duration = 0.5f;

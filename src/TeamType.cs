@@ -1,4 +1,6 @@
-// The game's team numbers (missing own type, written from its caller): team 0 is the local player's, the enemy's is 1.
+/// <summary>
+/// Team numbers: team 0 is the local player's, the enemy's is 1.
+/// </summary>
 public static class TeamType
 {
 	public const int Enemy = 1;

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Runs the scene's tutorial sequences one at a time; a sequence's tutorials run in order, and a finished indexed sequence is marked in the account prefs.
+/// <summary>
+/// Runs the scene's tutorial sequences one at a time; a sequence's tutorials run in order, and a
+/// finished indexed sequence is marked in the account prefs.
+/// </summary>
 public class TutorialManager : MonoBehaviour
 {
 	[Serializable]

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// Turns objectToRotate about Y by dragging, snapping to the front (0) or back (180) on release;
-// a click flips it when rotate-on-click is on.
+/// <summary>
+/// Turns objectToRotate about Y by dragging, snapping to the front (0) or back (180) on release; a
+/// click flips it when rotate-on-click is on.
+/// </summary>
 public class UIFixedRotate : MonoBehaviour
 {
 	public Transform objectToRotate;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A UIGrid whose laid-out children are centred on the grid's own origin.
+/// <summary>
+/// A UIGrid whose laid-out children are centred on the grid's own origin.
+/// </summary>
 public class UIGridCentered : UIGrid
 {
 	public void RepositionForce()

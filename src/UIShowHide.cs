@@ -1,7 +1,10 @@
 using UnityEngine;
 
-// Shows or hides its object through the object's tweens (forward to show, reverse to hide); a hide
-// deactivates the object once the tweens have finished. Without tweens the object is switched at once.
+/// <summary>
+/// Shows or hides its object through the object's tweens (forward to show, reverse to hide); a hide
+/// deactivates the object once the tweens have finished. Without tweens the object is switched at
+/// once.
+/// </summary>
 public class UIShowHide : MonoBehaviour
 {
 	public bool isActivated = true;

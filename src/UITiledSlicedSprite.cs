@@ -1,6 +1,9 @@
 using UnityEngine;
 
-// A sliced sprite drawn only up to clippedWidth pixels from its left edge; unset, it is the full width.
+/// <summary>
+/// A sliced sprite drawn only up to clippedWidth pixels from its left edge; unset, it is the full
+/// width.
+/// </summary>
 public class UITiledSlicedSprite : UISprite
 {
 	private int _clippedWidth = -1;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The optional parts of a unit's model (upgrades' visual bonuses), shown by type.
+/// <summary>
+/// The optional parts of a unit's model (upgrades' visual bonuses), shown by type.
+/// </summary>
 public class UnitAccessories : MonoBehaviour
 {
 	public enum Type { Accessory0, Accessory1, Accessory2, Accessory3, Accessory4, Accessory5, Accessory6, Accessory7 }

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// Base of a unit's animation driver (UnitMecanimAnimation overrides it): the points, speeds and
-// weapons it animates with; without an animator every request is a no-op.
+/// <summary>
+/// Base of a unit's animation driver (UnitMecanimAnimation overrides it): the points, speeds and
+/// weapons it animates with; without an animator every request is a no-op.
+/// </summary>
 public class UnitAnimation : MonoBehaviour
 {
 	public enum TurnType { None, Left, Right, Back }

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// The colliders of a unit's body parts, where blood splatters are put.
+/// <summary>
+/// The colliders of a unit's body parts, where blood splatters are put.
+/// </summary>
 public class UnitColliders : MonoBehaviour
 {
 	public Collider[] colliders;

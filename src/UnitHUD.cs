@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A unit's overlay: the highlight under it and its stats panel.
+/// <summary>
+/// A unit's overlay: the highlight under it and its stats panel.
+/// </summary>
 public class UnitHUD : MonoBehaviour
 {
 	public GameObject highlight;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Marks a unit's GameObject (Unit requires it); its settings live in the Unit beside it.
+/// <summary>
+/// Marks a unit's GameObject (Unit requires it); its settings live in the Unit beside it.
+/// </summary>
 public class UnitParams : MonoBehaviour
 {
 }

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 
-// Picks a target unit among those in range, by the target icons of GameUI or by a click on the
-// unit; picking the same unit again confirms it.
+/// <summary>
+/// Picks a target unit among those in range, by the target icons of GameUI or by a click on the
+/// unit; picking the same unit again confirms it.
+/// </summary>
 public class UnitSelectLogic : SelectLogic
 {
 	private List<Unit> _targets = new List<Unit>();

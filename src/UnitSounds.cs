@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A unit's sound settings: its armour, which picks the hit sound played on it.
+/// <summary>
+/// A unit's sound settings: its armour, which picks the hit sound played on it.
+/// </summary>
 public class UnitSounds : MonoBehaviour
 {
 	public SoundManager.ArmorType armorType;

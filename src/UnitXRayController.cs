@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A unit's x-ray hit view: remembers who hit it with what, and starts the x-ray look on request.
+/// <summary>
+/// A unit's x-ray hit view: remembers who hit it with what, and starts the x-ray look on request.
+/// </summary>
 public class UnitXRayController : MonoBehaviour
 {
 	public GameObject xRayModel;

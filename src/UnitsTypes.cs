@@ -1,4 +1,6 @@
-// Unit data ids (UnitsDB row ids) by name, for fields set in the editor.
+/// <summary>
+/// Unit data ids (UnitsDB row ids) by name, for fields set in the editor.
+/// </summary>
 public static class UnitsTypes
 {
 	public enum DataType

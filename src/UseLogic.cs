@@ -5,9 +5,12 @@ using SelroVan.GameData;
 using SelroVan.Operations;
 using SelroVan.Utils;
 
-// Use or attack with a card: pick the target, send UseCard, then play the attack and apply the
-// card's effect to the client level on the hit (or after a pause when no hit event comes).
-// A weapon card used with usable rage first runs the quick-time event, whose result goes with UseCard.
+/// <summary>
+/// Use or attack with a card: pick the target, send UseCard, then play the attack and apply the
+/// card's effect to the client level on the hit (or after a pause when no hit event comes). A
+/// weapon card used with usable rage first runs the quick-time event, whose result goes with
+/// UseCard.
+/// </summary>
 public class UseLogic : AbstractLogic, QuickTimeEventManager.IListener
 {
 	private const float HIT_WAIT_TIME = 1.5f;

@@ -1,8 +1,10 @@
 using UnityEngine;
 using SelroVan.GameData;
 
-// The weapons a unit carries: copies of the WeaponManager prefabs on its hand bones, and which
-// one the current attack uses.
+/// <summary>
+/// The weapons a unit carries: copies of the WeaponManager prefabs on its hand bones, and which one
+/// the current attack uses.
+/// </summary>
 public class WeaponHolder : MonoBehaviour
 {
 	// Left hand, right hand, back, root.

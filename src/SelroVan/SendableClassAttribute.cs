@@ -2,7 +2,9 @@ using System;
 
 namespace SelroVan
 {
-    // Marks a class whose [Data] fields the Serializer sends as a nested value.
+    /// <summary>
+    /// Marks a class whose [Data] fields the Serializer sends as a nested value.
+    /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, Inherited = true)]
     public class SendableClassAttribute : Attribute
     {

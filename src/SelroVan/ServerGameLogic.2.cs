@@ -4,6 +4,9 @@ using SelroVan.Events;
 
 namespace SelroVan
 {
+	/// <summary>
+	/// The optional missions of a chapter that a main mission's win unlocks.
+	/// </summary>
 	public partial class ServerGameLogic
 	{
 		/// <summary>

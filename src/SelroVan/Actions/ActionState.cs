@@ -1,5 +1,8 @@
 namespace SelroVan.Actions
 {
+    /// <summary>
+    /// Parameter slot numbers shared by the actions.
+    /// </summary>
     public static class ActionState
     {
         // Action.Param.MaxParam: the first parameter slot a subclass may use.

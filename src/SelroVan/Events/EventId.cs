@@ -1,6 +1,9 @@
 namespace SelroVan.Events
 {
-    // Sent as a byte at code 254 of every event; the Serializer picks the event class by it.
+    /// <summary>
+    /// The kind of a server event, sent as a byte at code 254 of every event; the Serializer picks
+    /// the event class by it.
+    /// </summary>
     public enum EventId : byte
     {
         EncryptionEstablished,

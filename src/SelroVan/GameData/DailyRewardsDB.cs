@@ -3,6 +3,9 @@ using System.Linq;
 
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// The daily rewards table, one row per day of the series.
+    /// </summary>
     public class DailyRewardsDB : AbstractDB<DailyRewardsDB, DailyRewardData>
     {
         public override int GetVersion() { return 1; }

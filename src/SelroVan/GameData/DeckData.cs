@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// A deck: its cards by id, one entry per copy, and whether it is shuffled.
+    /// </summary>
     public class DeckData : AbstractData
     {
         [Data(code = 1, name = "is_shuffle")] public bool isShuffle;

@@ -2,7 +2,10 @@ using System.IO;
 
 namespace SelroVan.GameData
 {
-    // A table rebuilt from import rows (Clear, then AddItem per row) and cached as binary under GetFileName().
+    /// <summary>
+    /// A table rebuilt from import rows (Clear, then AddItem per row) and cached as binary under
+    /// GetFileName().
+    /// </summary>
     public interface IDatabase
     {
         string GetTableName();

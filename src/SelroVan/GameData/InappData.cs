@@ -1,6 +1,9 @@
 namespace SelroVan.GameData
 {
-    // Row id = (int)product, which is also the PurchaseCashRequest.CashPack value.
+    /// <summary>
+    /// One in-app product of the store: its store product id and the credits it grants. The row id
+    /// is (int)product, which is also the PurchaseCashRequest.CashPack value.
+    /// </summary>
     public class InappData : AbstractData
     {
         public enum Product { Pack1, Pack2, Pack3, Pack4, Pack5, StarterPack }

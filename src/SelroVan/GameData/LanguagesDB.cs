@@ -1,5 +1,8 @@
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// A language the game can be shown in: its Localization name and its name in itself.
+    /// </summary>
     public class LanguageData : AbstractData
     {
         // NGUI Localization language name, e.g. "English".

@@ -1,6 +1,9 @@
 namespace SelroVan.GameData
 {
-    // Ids run from 0 (the top group) downwards in rating; id - 1 is the next group up.
+    /// <summary>
+    /// A PvP rating group: the rating it needs and the credits a victory in it brings. Ids run from
+    /// 0 (the top group) downwards in rating; id - 1 is the next group up.
+    /// </summary>
     public class PvpGroupData : AbstractData
     {
         [Data(code = 1, name = "group_index")] public int groupIndex;

@@ -1,6 +1,8 @@
 namespace SelroVan.GameData
 {
-    // Server side of a level object that quest events address by its quest object id.
+    /// <summary>
+    /// Server side of a level object that quest events address by its quest object id.
+    /// </summary>
     public class QuestObjectData
     {
         public readonly int questObjectId;

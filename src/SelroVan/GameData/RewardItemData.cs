@@ -3,7 +3,9 @@ using System.Linq;
 
 namespace SelroVan.GameData
 {
-    // One item of a reward; the items sharing a reward_id (or quest_id) make up one reward.
+    /// <summary>
+    /// One item of a reward; the items sharing a reward_id (or quest_id) make up one reward.
+    /// </summary>
     public class RewardItemData : AbstractData
     {
         public enum LinkType { None, BaseGame }

@@ -2,6 +2,10 @@ using System.Collections.Generic;
 
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// Server side of a level's spawner: its team, the units it spawns, the cells and directions
+    /// they appear on, and when.
+    /// </summary>
     public class SpawnerData : QuestObjectData
     {
         public readonly int id;

@@ -2,7 +2,9 @@ using System.Linq;
 
 namespace SelroVan.GameData
 {
-    // A suggestion's state for one account, as the server sends it.
+    /// <summary>
+    /// A suggestion's state for one account, as the server sends it.
+    /// </summary>
     [SendableClass]
     public class SuggestionState
     {
@@ -13,6 +15,9 @@ namespace SelroVan.GameData
         [Data(code = 4)] public bool canShowImmediately;
     }
 
+    /// <summary>
+    /// A store offer such as the starter pack: its in-app product, discount and reward.
+    /// </summary>
     public class Suggestion : AbstractData
     {
         [Data(code = 1, name = "str_id")] public string strId;

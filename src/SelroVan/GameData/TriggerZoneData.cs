@@ -3,7 +3,9 @@ using SelroVan.GameEvents;
 
 namespace SelroVan.GameData
 {
-    // Cells that raise EnterTriggerZone when a unit steps in. It keeps the units standing inside.
+    /// <summary>
+    /// Cells that raise EnterTriggerZone when a unit steps in. It keeps the units standing inside.
+    /// </summary>
     public class TriggerZoneData : QuestObjectData
     {
         public readonly List<CellData> cells = new List<CellData>();

@@ -1,5 +1,9 @@
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// A unit type: its health, movement, defence and sight, its death and equipped cards, and its
+    /// deck and AI by level.
+    /// </summary>
     public class UnitData : AbstractData
     {
         [Data(code = 1, name = "name")] public string name;

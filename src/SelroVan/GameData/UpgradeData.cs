@@ -2,6 +2,10 @@ using SelroVan.Buffs;
 
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// An upgrade for a slot of a hero armour or a mate: the level it needs, the cards or buff it
+    /// grants and its visual bonus.
+    /// </summary>
     public class UpgradeData : AbstractData
     {
         // The order is fixed: AccountData maps mates to 4 + (int)mate.

@@ -1,5 +1,8 @@
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// An upgrade slot of a hero armour or a mate: the level that unlocks it and its price.
+    /// </summary>
     public class UpgradeSlotData : AbstractData
     {
         [Data(code = 1, name = "target_type")] public UpgradeData.TargetType targetType;

@@ -2,9 +2,15 @@ using System;
 
 namespace SelroVan.GameData
 {
-    // Same names and values as the prefab's Weapon.AmmoType; the names also build the ammo sprite names.
+    /// <summary>
+    /// The ammo kinds of weapons: the same names and values as the prefab's Weapon.AmmoType; the
+    /// names also build the ammo sprite names.
+    /// </summary>
     public enum Ammo { None, Bolts, HeavyBolts, Flame, Fuel, PowerFist, PowerSwordAndSpear, PowerAxeAndHammer, SniperBullet, Missiles, Laser, Plasma, Melta, AutoCannon, AssaultCannon }
 
+    /// <summary>
+    /// A weapon: its range, damage type, tags, ammo and number of attacks.
+    /// </summary>
     public class WeaponData : AbstractData
     {
         public enum AttackRange { None, Melee, Ranged }

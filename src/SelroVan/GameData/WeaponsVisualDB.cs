@@ -1,5 +1,8 @@
 namespace SelroVan.GameData
 {
+    /// <summary>
+    /// A weapon with the look of its model: its colours and the accessories it shows.
+    /// </summary>
     public class WeaponVisualData : WeaponData
     {
         [Data(code = 6, name = "base_color_id")] public int baseColorId;

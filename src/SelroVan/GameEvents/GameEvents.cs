@@ -2,6 +2,11 @@ using SelroVan.Events;
 
 namespace SelroVan.GameEvents
 {
+    /// <summary>
+    /// Base of the events that the rules raise inside a level, by GameEventType, with the delay
+    /// before the client plays them; the classes below add the unit, card, zone, quest object,
+    /// value or reward of each kind.
+    /// </summary>
     public class GameEvent
     {
         public readonly GameEventType id;

@@ -2,6 +2,10 @@ using SelroVan.Operations;
 
 namespace SelroVan.GameOperations
 {
+    /// <summary>
+    /// Base of the in-battle requests: each runs against the level's ServerGameLogic, and the
+    /// events it raised go back with its response.
+    /// </summary>
     public abstract class AbstractGameOperation : AbstractOperation
     {
         protected ServerGameLogic serverLogic;

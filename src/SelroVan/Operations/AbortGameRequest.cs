@@ -2,6 +2,9 @@ using SelroVan.GameOperations;
 
 namespace SelroVan.Operations
 {
+    /// <summary>
+    /// Abandons the current battle: the local server logic aborts the game and is dropped.
+    /// </summary>
     internal class AbortGameRequest : AbstractGameOperation
     {
         public AbortGameRequest()

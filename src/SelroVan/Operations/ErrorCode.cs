@@ -1,6 +1,8 @@
-// The game server's operation return codes (missing own type, written from PhotonClient's checks).
 namespace SelroVan.Operations
 {
+	/// <summary>
+	/// The game server's return codes for an operation.
+	/// </summary>
 	public enum ErrorCode : short
 	{
 		Ok = 0,
