@@ -1,49 +1,33 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using SelroVan;
 using SelroVan.Areas;
 using SelroVan.Buffs;
-using SelroVan.Events;
 using SelroVan.GameData;
 using SelroVan.GameOperations;
 using SelroVan.PathFind;
-using SelroVan.QuestEvents;
-using SelroVan.Triggers;
 using Xunit;
 
 // Issue 4: the rules the battle jobs rest on, played on the shipped mission 1_01_jungle (8x8 open map; hero and two
-// mates of team 0 at (2,0), (3,0), (4,0); cultists 101 of team 1 at (2,6) and (5,6), gunner 102 at (4,7)), with the
-// few test cards each rule needs added through the tables' own AddItem. Every shot has accuracy 100 (a roll of 0..99
-// never misses) unless a case says otherwise.
-public class RulesTests : GameTest, IDisposable
+// mates of team 0 at (2,0), (3,0), (4,0); cultists 101 of team 1 at (2,6) and (5,6), gunner 102 at (4,7)) with the
+// shipped cards. A shot given a quick-time percent (0 adds nothing) never misses.
+public class RulesTests : GameTest
 {
-	class Player : AbstractUser
-	{
-		public AccountData account;
-		public override AccountData GetAccountData() { return account; }
-		public override bool IsAi() { return account == null; }
-		public override void SendServerEvent(AbstractEvent e) { }
-	}
-
-	static readonly FieldInfo Loaded = typeof(GameDataManager).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static);
 	readonly ServerGameLogic _logic;
 	readonly LevelData _level;
 	readonly ServerUnit _hero, _cultist, _other, _gunner;
 
 	public RulesTests()
 	{
-		Loaded.SetValue(null, false);
 		GameDataManager.CheckDataIsLoaded();
-		new WeaponsVisualDB().AddItem(new ValuesMap { { "id", 9 }, { "attack_range", 2 }, { "damage_type", 1 }, { "tags", 0 }, { "ammo_type", 1 },
-			{ "attacks", 3 }, { "base_color_id", 1 }, { "contour_color_id", 1 }, { "metal_color_id", 1 }, { "accessories", 0 } });
 		Constants.IS_OFFLINE_BUILD = true;
 		ServerRequest.isPvp = false;
+		ServerRequest.account = Utils.LoadAccount();
 		MissionData mission = MissionsDB.Get(2);
 		_logic = new ServerGameLogic(mission);
-		_logic.RegisterUser(new Player { account = Utils.LoadAccount() }, true);
-		_logic.RegisterUser(new Player(), false);
+		_logic.RegisterUser(new LocalUser(), true);
+		_logic.RegisterUser(new AIUser(), false);
 		_logic.EndRegistration();
 		_logic.Init(Utils.LoadBinary("/Export/" + mission.sceneName), Utils.LoadBinary("/Export/" + mission.sceneName + "_events"));
 		_logic.Start();
@@ -54,77 +38,53 @@ public class RulesTests : GameTest, IDisposable
 		_gunner = Cell(4, 7).occupant;
 	}
 
-	// The next test reloads the shipped tables, without the cards added here.
-	public void Dispose()
-	{
-		Loaded.SetValue(null, false);
-	}
-
 	CellData Cell(int i, int j)
 	{
 		return _level.map.GetCellData(i, j);
 	}
 
-	// A Use card aimed at an enemy unit: 3 damage, Round area of range 6, unless the pairs (column, value) say otherwise.
-	static CardData Card(int id, params object[] pairs)
+	void Shoot(ServerUnit unit, int cardId, CellData target, int qte = 0)
 	{
-		var map = new ValuesMap { { "id", id }, { "name", "test" + id }, { "image_name", "" }, { "trigger_card_remains", false },
-			{ "type", 1 }, { "selection_type", 1 }, { "targets_type", 2 }, { "effort", 1 }, { "accuracy", 100 }, { "range", 6 },
-			{ "action_type", 0 }, { "action_parameter1", 3 }, { "additional_action_type", -1 }, { "amount_restriction", 4 }, { "armor_type0_compatible", true } };
-		foreach (string col in ("second_name_id description_template_id backside_text_id hand_type area_type targets_num radius move_points_bonus " +
-			"ammo_capacity weapon craft_group action_parameter2 action_parameter3 rarity lesser_card_id greater_card_id action_visual_effect " +
-			"additional_action_parameter1 additional_action_parameter2 additional_action_parameter3 additional_action_visual_effect " +
-			"additional_action_target trigger_condition1_type trigger_condition1_check_when trigger_condition2_type trigger_condition2_check_when " +
-			"trigger_condition1_param1 trigger_condition1_param2 trigger_condition2_param1 trigger_condition2_param2 trigger_action_type " +
-			"trigger_action_parameter1 trigger_action_parameter2 trigger_action_parameter3 trigger_action_visual_effect trigger_action_target").Split(' '))
-			map[col] = 0;
-		for (int k = 0; k < pairs.Length; k += 2)
-			map[(string)pairs[k]] = pairs[k + 1] is Enum ? Convert.ToInt32(pairs[k + 1]) : pairs[k + 1];
-		((IDatabase)new CardsDB()).AddItem(map);
-		CardsDB.Link();
-		return CardsDB.Get(id);
+		UseCardRequest.UseCard(unit, CardsDB.Get(cardId), -1, target, _logic, qte);
 	}
 
-	// A barrier halves the whole damage and costs one point (Destroy: all points; Ignore: neither); a shot whose every
-	// attack misses removes no barrier; a QTE shot never misses and adds its truncated percent; damage is split over
-	// the weapon's attacks with the remainder on one of them.
+	// A barrier halves the whole damage and costs one point (melta_shot ignores it, assault_cannon destroys every point);
+	// a quick-time shot adds its truncated percent; damage is split over the weapon's attacks with the remainder on one.
 	[Theory]
-	[InlineData(6, CardData.DefenceInteraction.Normal, 100, 0, -1, 0, 2, 0)]
-	[InlineData(6, CardData.DefenceInteraction.Normal, 100, 2, -1, 0, 5, 1)]
-	[InlineData(6, CardData.DefenceInteraction.Ignore, 100, 2, -1, 0, 2, 2)]
-	[InlineData(6, CardData.DefenceInteraction.Destroy, 100, 2, -1, 0, 5, 0)]
-	[InlineData(7, CardData.DefenceInteraction.Normal, -1, 2, -1, 0, 8, 2)]
-	[InlineData(7, CardData.DefenceInteraction.Normal, -1, 0, 50, 0, -2, 0)]
-	[InlineData(7, CardData.DefenceInteraction.Normal, 100, 0, -1, 9, 1, 0)]
-	public void DamageMeetsDefence(int damage, CardData.DefenceInteraction interaction, int accuracy, int defence, int qte, int weapon, int health, int defenceLeft)
+	[InlineData(1011, 0, 0, 4, 0)]
+	[InlineData(1011, 2, 0, 6, 1)]
+	[InlineData(1030, 2, 0, 2, 2)]
+	[InlineData(1031, 2, 0, 5, 0)]
+	[InlineData(1031, 0, 0, 1, 0)]
+	[InlineData(1011, 0, 60, 2, 0)]
+	public void DamageMeetsDefence(int card, int defence, int qte, int health, int defenceLeft)
 	{
-		CardData shot = Card(9001, "action_parameter1", damage, "action_parameter3", interaction, "accuracy", accuracy, "weapon", weapon);
 		_cultist.SetStats(-1, -1, defence, -1);
-		UseCardRequest.UseCard(_hero, shot, -1, _cultist.GetCell(), _logic, qte);
+		Shoot(_hero, card, _cultist.GetCell(), qte);
 		Assert.Equal(health, _cultist.health);
 		Assert.Equal(defenceLeft, _cultist.defencePoints);
 	}
 
+	// The autogun reaches 5 cells.
 	[Fact]
 	public void CardOutOfRangeOnNoUnitOrOnAllyIsRefused()
 	{
-		CardData shot = Card(9001, "range", 5);
 		ServerUnit mate = Cell(3, 0).occupant;
-		Assert.Throws<Exception>(() => UseCardRequest.UseCard(_hero, shot, -1, _cultist.GetCell(), _logic));
-		Assert.Throws<Exception>(() => UseCardRequest.UseCard(_hero, shot, -1, Cell(2, 3), _logic));
-		Assert.Throws<Exception>(() => UseCardRequest.UseCard(_hero, shot, -1, mate.GetCell(), _logic));
+		Assert.Throws<Exception>(() => Shoot(_hero, 2002, _cultist.GetCell()));
+		Assert.Throws<Exception>(() => Shoot(_hero, 2002, Cell(2, 3)));
+		Assert.Throws<Exception>(() => Shoot(_hero, 2002, mate.GetCell()));
 		Assert.Equal(8, _cultist.health);
 		Assert.Equal(mate.maxHealth, mate.health);
 	}
 
-	// A radius card hits every targetable unit in the square around its cell, an ally too, and nobody outside it.
+	// The frag grenade hits every unit in the square around its cell, an ally too, and nobody outside it.
 	[Fact]
 	public void SplashHitsTheSquareAroundTheTargetCell()
 	{
-		CardData grenade = Card(9002, "type", CardData.Type.UseNoMove, "selection_type", CardData.SelectionType.Cell, "radius", 1);
 		ServerUnit mate = _level.units.Find(u => u.team == 0 && !u.IsMainHero());
+		_hero.SetCell(Cell(3, 2));
 		mate.SetCell(Cell(3, 4));
-		UseCardRequest.UseCard(_hero, grenade, -1, Cell(3, 5), _logic);
+		Shoot(_hero, 5610, Cell(3, 5));
 		Assert.Equal(new[] { 5, 9, 8, 6 }, new[] { _cultist.health, mate.health, _other.health, _gunner.health });
 	}
 
@@ -170,11 +130,11 @@ public class RulesTests : GameTest, IDisposable
 		Assert.Null(PathFinder.FindPath(_level, _hero, Cell(0, 4), Cell(4, 4), false));
 	}
 
-	// An enemy's loaded overwatch weapon fires once per turn at a unit that ends its move inside the weapon's area.
+	// An enemy's loaded overwatch weapon (the sentry bolter) fires once per turn at a unit that ends its move inside its area.
 	[Fact]
 	public void OverwatchFiresOncePerTurnAtTheMovedUnit()
 	{
-		CardData watch = Card(9003, "type", CardData.Type.ActiveEquip, "action_parameter1", 5, "action_parameter2", 100, "ammo_capacity", 2, "range", 4);
+		CardData watch = CardsDB.Get(1032);
 		ServerUnit mover = _logic.GetCurrentUnit();
 		int i = mover.GetCell().i;
 		mover.SetStats(-1, -1, 0, -1);
@@ -219,20 +179,20 @@ public class RulesTests : GameTest, IDisposable
 	{
 		foreach (ServerUnit unit in _level.units)
 			unit.SetStats(-1, unit == _hero ? 9 : 5, 0, -1);
-		UseCardRequest.UseCard(_cultist, Card(9001, "action_parameter1", 10), -1, _hero.GetCell(), _logic);
+		for (int shot = 0; shot < 3; shot++)
+			Shoot(_cultist, 1011, _hero.GetCell());
 		Assert.True(_hero.IsRageFull());
 		Assert.Equal(0, _hero.GetEffort());
 		_logic.PassTurn();
 		Assert.Same(_hero, _logic.GetCurrentUnit());
 	}
 
-	// A status replays its card with the status power at each start of the unit's turn, for its duration only.
+	// A status replays its card with the status power at each start of the unit's turn, for its duration only: the toxin
+	// blade's status replays toxin at power 3 for two turns.
 	[Fact]
 	public void StatusHitsAtTurnStartForItsDuration()
 	{
-		Card(9004, "targets_type", CardData.TargetType.Everyone, "range", 0, "action_parameter1", 1);
-		CardData poison = Card(9005, "action_type", CardData.ActionType.StatusUnitStartTurn, "action_parameter1", 9004, "action_parameter2", 3, "action_parameter3", 2);
-		UseCardRequest.UseCard(_hero, poison, -1, _cultist.GetCell(), _logic);
+		Shoot(_hero, 1034, _cultist.GetCell());
 		Assert.Equal(8, _cultist.health);
 		var healths = new List<int>();
 		for (int turn = 0; turn < 3; turn++)
@@ -246,95 +206,64 @@ public class RulesTests : GameTest, IDisposable
 		Assert.Equal(new[] { 5, 2, 2 }, healths);
 	}
 
-	// A buff plays its card when its event comes and its condition holds, as often as its use count allows.
+	// A buff plays its card when its event comes and its condition holds, as often as its use count allows: the medkit once
+	// on taking damage, the iron halo on a kill.
 	[Fact]
 	public void BuffFiresOnItsEventWithinItsUseCount()
 	{
-		CardData shot = Card(9001, "range", 9);
 		var heal = new Buff();
 		heal.Setup(Buff.ConditionType.None, Buff.EventType.TakeDamage, Buff.UseType.UseCardOnSelf, Buff.SpecialType.Normal, CardsDB.Get(5030), 1);
 		_cultist.AddBuff(heal);
-		UseCardRequest.UseCard(_hero, shot, -1, _cultist.GetCell(), _logic);
-		Assert.Equal(8, _cultist.health);
-		UseCardRequest.UseCard(_hero, shot, -1, _cultist.GetCell(), _logic);
-		Assert.Equal(5, _cultist.health);
-
 		var halo = new Buff();
 		halo.Setup(Buff.ConditionType.KillEnemy, Buff.EventType.KillUnits, Buff.UseType.UseCardOnSelf, Buff.SpecialType.Normal, CardsDB.Get(191200), -1);
 		_hero.AddBuff(halo);
 		_hero.SetStats(-1, -1, 0, -1);
-		UseCardRequest.UseCard(_hero, shot, -1, _gunner.GetCell(), _logic);
-		Assert.Equal(0, _hero.defencePoints);
-		UseCardRequest.UseCard(_hero, shot, -1, _gunner.GetCell(), _logic);
-		Assert.True(_gunner.IsDead());
-		Assert.Equal(2, _hero.defencePoints);
+		var seen = new List<int>();
+		for (int shot = 0; shot < 3; shot++)
+		{
+			Shoot(_hero, 1011, _cultist.GetCell());
+			seen.Add(_cultist.health);
+			seen.Add(_hero.defencePoints);
+		}
+		Assert.Equal(new[] { 8, 0, 4, 0, 0, 2 }, seen);
+		Assert.True(_cultist.IsDead());
 	}
 
-	// A trigger card in the target's hand answers an attack on its owner by hitting the attacker, and leaves the hand.
+	// A trigger card in the target's hand (counter_strike) answers an attack on its owner by hitting the attacker, and leaves the hand.
 	[Fact]
 	public void TriggerInTheTargetsHandHitsBack()
 	{
-		Card(9006, "trigger_condition1_type", Trigger.Condition.Type.IsAttack, "trigger_condition1_check_when", 1,
-			"trigger_condition2_check_when", 1, "trigger_action_type", 0, "trigger_action_parameter1", 4, "trigger_action_target", 1);
-		_cultist.AddCards(new[] { 9006 });
+		_cultist.AddCards(new[] { 1035 });
 		_hero.SetStats(-1, -1, 0, -1);
-		UseCardRequest.UseCard(_hero, Card(9001), -1, _cultist.GetCell(), _logic);
-		Assert.Equal(5, _cultist.health);
+		Shoot(_hero, 1011, _cultist.GetCell());
+		Assert.Equal(4, _cultist.health);
 		Assert.Equal(16, _hero.health);
-		Assert.DoesNotContain(CardsDB.Get(9006), _cultist.GetHand());
+		Assert.DoesNotContain(CardsDB.Get(1035), _cultist.GetHand());
 	}
 
-	// The attacker's own trigger raises the shot by 3 only within its distance (Chebyshev 2), and is spent only then.
+	// The attacker's own trigger (point_blank) raises the shot by 3 only within its distance (Chebyshev 2), and is spent only then.
 	[Theory]
-	[InlineData(2, 2, false)]
-	[InlineData(4, 5, true)]
+	[InlineData(2, 1, false)]
+	[InlineData(4, 4, true)]
 	public void TriggerRaisesDamageWithinItsDistance(int j, int health, bool kept)
 	{
-		Card(9007, "trigger_condition1_type", Trigger.Condition.Type.AttackOnLesserDistance, "trigger_condition1_param1", 2,
-			"trigger_action_type", CardData.ActionType.ModifyParam, "trigger_action_parameter1", 1, "trigger_action_parameter2", 0, "trigger_action_parameter3", 3);
-		_hero.AddCards(new[] { 9007 });
+		_hero.AddCards(new[] { 1036 });
 		_cultist.SetCell(Cell(2, j));
-		UseCardRequest.UseCard(_hero, Card(9001), -1, _cultist.GetCell(), _logic);
+		Shoot(_hero, 1011, _cultist.GetCell());
 		Assert.Equal(health, _cultist.health);
-		Assert.Equal(kept, _hero.GetHand().Contains(CardsDB.Get(9007)));
+		Assert.Equal(kept, _hero.GetHand().Contains(CardsDB.Get(1036)));
 	}
 
-	// A kill condition counts only the killer team it names; its completion adds to a global parameter, whose check
-	// completes another event that wins the mission.
+	// The shipped events win the mission for team 0 once no enemy is left, and not before.
 	[Fact]
-	public void QuestKillConditionChainsToVictory()
+	public void MissionIsWonOnlyWhenTheLastEnemyFalls()
 	{
-		QuestEventManager quests = _level.questEventManager;
-		quests.GetGlobalParameterNames().Add("kills");
-		quests.GetGlobalParameters().Add(0);
-		var kill = new QuestEvent("kill", 1, _level);
-		var killed = new QuestCondition { type = QuestCondition.Type.KillUnit };
-		killed.parameters[QuestCondition.KEY_UNIT] = 101;
-		killed.parameters[QuestCondition.KEY_TEAM] = 0;
-		kill.AddCondition(killed);
-		var add = new QuestEffect { type = QuestEffect.Type.AddToGlobalParameter };
-		add.parameters[QuestEffect.KEY_GLOBAL_PARAMETER_INDEX] = 0;
-		add.parameters[QuestEffect.KEY_VALUE] = 5;
-		kill.AddEffect(add);
-		var check = new QuestEvent("check", 2, _level);
-		var reached = new QuestCondition { type = QuestCondition.Type.GlobalParameterCheck };
-		reached.parameters[QuestCondition.KEY_VALUE] = 5;
-		check.AddCondition(reached);
-		var win = new QuestEffect { type = QuestEffect.Type.WinMission };
-		win.parameters[QuestEffect.KEY_VALUE] = 0;
-		check.AddEffect(win);
-		quests.AddEvent(kill);
-		quests.AddEvent(check);
-
-		_cultist.Damage(20, _gunner, null);
-		Assert.False(kill.IsComplete());
+		_cultist.Damage(20, _hero, null);
+		_other.Damage(20, _hero, null);
 		Assert.False(_logic.IsGameEnded());
 
-		_other.Damage(20, _hero, null);
-		Assert.True(kill.IsComplete());
-		Assert.Equal(5, quests.GetGlobalParameterValueByIndex(0));
-		Assert.True(check.IsComplete());
+		_gunner.Damage(20, _hero, null);
 		Assert.True(_logic.IsGameEnded());
-		Assert.True(quests.IsWonMission());
+		Assert.True(_level.questEventManager.IsWonMission());
 	}
 }

@@ -29,6 +29,25 @@ static class MakeData
 	static readonly string[] CardNames = { "move", "bolter_shot", "bolter_shot_2", "chainsword_strike", "medkit", "frag_grenade",
 		"iron_halo", "targeting_auspex", "plasma_pistol", "claws", "autogun" };
 
+	// Cards only the battle rules use (craft group -1: never crafted, dealt or swapped in), same columns: a melta shot
+	// ignores barriers, the assault cannon (three attacks) destroys them, the sentry bolter always fires on overwatch, the
+	// toxin blade's status replays toxin at each turn start; counter_strike and point_blank are trigger cards.
+	static readonly int[][] RuleCards = {
+		new[] { 1030, 1, 1, 2, 0, 2, 85, 0, 6, 0, 0, 0, 3, -1, 0, 6, 0, 1, 2, 0, 0 },
+		new[] { 1031, 1, 1, 2, 0, 3, 75, 0, 6, 0, 0, 0, 6, -1, 0, 7, 0, 2, 3, 0, 0 },
+		new[] { 1032, 3, 1, 2, 0, 2, 100, 0, 4, 0, 0, 2, 1, -1, 0, 5, 100, 0, 2, 0, 0 },
+		new[] { 1033, 1, 1, 0, 0, 1, 100, 0, 0, 0, 0, 0, 0, -1, 0, 1, 0, 0, 0, 0, 0 },
+		new[] { 1034, 1, 1, 2, 0, 2, 100, 0, 6, 0, 0, 0, 0, -1, 8, 1033, 3, 2, 2, 0, 0 },
+		new[] { 1035, 1, 1, 2, 0, 1, 100, 0, 1, 0, 0, 0, 0, -1, 0, 3, 0, 0, 2, 0, 0 },
+		new[] { 1036, 1, 1, 2, 0, 1, 100, 0, 6, 0, 0, 0, 0, -1, 0, 3, 0, 0, 2, 0, 0 },
+	};
+	static readonly string[] RuleCardNames = { "melta_shot", "assault_cannon", "sentry_bolter", "toxin", "toxin_blade", "counter_strike", "point_blank" };
+	// counter_strike hits an attacker of its holder for 4; point_blank adds 3 to its holder's attack within distance 2.
+	static readonly string[] TriggerColumns = ("trigger_condition1_type trigger_condition1_check_when trigger_condition1_param1 " +
+		"trigger_condition2_check_when trigger_action_type trigger_action_parameter1 trigger_action_parameter2 trigger_action_parameter3 trigger_action_target").Split(' ');
+	static readonly Dictionary<int, int[]> Triggers = new Dictionary<int, int[]> {
+		{ 1035, new[] { 12, 1, 0, 1, 0, 4, 0, 0, 1 } }, { 1036, new[] { 1, 0, 2, 0, 4, 1, 0, 3, 0 } } };
+
 	static readonly string Parameters = "min_deck_size=10 max_deck_size=30 prefab_powerarmor=1 prefab_terminator=2 prefab_scout=3 " +
 		"mate1_prefab=11 mate2_prefab=12 mate3_prefab=13 mate4_prefab=14 mate5_prefab=15 free_deck_powerarmor=1 free_deck_terminator=2 " +
 		"free_deck_scout=3 free_cards_deck_id=4 craft1_cost=50 craft2_cost=100 craft3_cost=200 craft4_cost=400 booster_cards_count=5 " +
@@ -52,10 +71,10 @@ static class MakeData
 
 		Table(new GameParameters(), "name value", Parameters.Split(' ').Select(p => p.Split('='))
 			.Select(p => new object[] { p[0], int.Parse(p[1]) }).ToArray());
-		Table(new CardsDB(), null, Cards.Select((c, n) => new object[] { Card(c, CardNames[n]) }).ToArray());
+		Table(new CardsDB(), null, Cards.Concat(RuleCards).Zip(CardNames.Concat(RuleCardNames), (c, name) => new object[] { Card(c, name) }).ToArray());
 		Table(new WeaponsVisualDB(), "id attack_range damage_type tags ammo_type attacks base_color_id contour_color_id metal_color_id accessories",
 			R(1, 2, 1, 0, 1, 1, 1, 2, 3, 0), R(2, 1, 1, 0, 6, 1, 2, 1, 3, 0), R(3, 2, 3, 0, 11, 1, 3, 2, 1, 0),
-			R(4, 1, 1, 0, 0, 1, 1, 1, 1, 0), R(5, 2, 1, 0, 1, 1, 2, 2, 2, 0));
+			R(4, 1, 1, 0, 0, 1, 1, 1, 1, 0), R(5, 2, 1, 0, 1, 1, 2, 2, 2, 0), R(6, 2, 1, 0, 14, 3, 3, 1, 2, 0));
 		Table(new DecksDB(), "id is_shuffle card_ids",
 			R(1, true, Deck(1001, 4, 1010, 4, 1020, 2, 5030, 2)), R(2, true, Deck(1001, 4, 1020, 4, 5600, 1, 191200, 1, 5030, 2)),
 			R(3, true, Deck(1001, 4, 1010, 4, 5610, 2, 5030, 2)), R(4, false, Deck(1001, 1, 1010, 1, 1020, 1)),
@@ -136,8 +155,10 @@ static class MakeData
 		string[] cols = ("id type selection_type targets_type hand_type effort accuracy area_type range radius move_points_bonus ammo_capacity " +
 			"weapon craft_group action_type action_parameter1 action_parameter2 action_parameter3 rarity lesser_card_id greater_card_id").Split(' ');
 		for (int k = 0; k < cols.Length; k++) map[cols[k]] = c[k];
-		foreach (string col in "second_name_id description_template_id backside_text_id targets_num action_visual_effect additional_action_parameter1 additional_action_parameter2 additional_action_parameter3 additional_action_visual_effect additional_action_target trigger_condition1_type trigger_condition1_check_when trigger_condition2_type trigger_condition2_check_when".Split(' '))
+		foreach (string col in "second_name_id description_template_id backside_text_id targets_num action_visual_effect additional_action_parameter1 additional_action_parameter2 additional_action_parameter3 additional_action_visual_effect additional_action_target trigger_condition1_type trigger_condition1_check_when trigger_condition2_type trigger_condition2_check_when trigger_condition1_param2 trigger_condition2_param1 trigger_condition2_param2 trigger_action_visual_effect".Split(' '))
 			map[col] = 0;
+		foreach (string col in TriggerColumns)
+			map[col] = Triggers.ContainsKey(c[0]) ? Triggers[c[0]][Array.IndexOf(TriggerColumns, col)] : 0;
 		map["additional_action_type"] = -1;
 		map["amount_restriction"] = 4;
 		for (int k = 0; k < AccountData.ARMORS_COUNT; k++) map["armor_type" + k + "_compatible"] = true;
