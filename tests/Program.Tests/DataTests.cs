@@ -21,11 +21,11 @@ public class DataTests : GameTest
 		typeof(GameDataManager).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		GameDataManager.CheckDataIsLoaded();
 
-		var tables = typeof(IDatabase).Assembly.GetTypes().Where(t => t.BaseType != null && t.BaseType.IsGenericType
-			&& t.BaseType.GetGenericTypeDefinition() == typeof(AbstractDB<,>)).ToList();
-		Assert.Equal(21, tables.Count);
-		Assert.All(tables, t => Assert.True((int)t.GetMethod("Count", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
-			.Invoke(null, null) > 0, t.Name + " is empty"));
+		// Every table that GameDataManager loads is read from its shipped file, and every shipped table file is loaded.
+		var levelFiles = MissionsDB.Iterator().Cast<MissionData>().SelectMany(m => new[] { m.sceneName, m.sceneName + "_events" });
+		var tableFiles = Directory.GetFiles(Path.Combine(EngineLoop.dataFolder, "Export")).Select(Path.GetFileNameWithoutExtension)
+			.Except(levelFiles).Except(new[] { Constants.FAKE_ACCOUNT_FILE });
+		Assert.Equal(tableFiles.OrderBy(f => f), GameDataManager.GetDataHashes().Keys.OrderBy(f => f));
 		Assert.True(DecksDB.Contains(GameParameters.GetArmorFreeDeckId(AccountData.ArmorType.Scout)));
 
 		var armed = CardsDB.Iterator().Where(c => c.weaponId != 0).ToList();

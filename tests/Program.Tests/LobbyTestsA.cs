@@ -23,9 +23,14 @@ public abstract class OfflineLobbyTest : GameTest, IDisposable
 		ServerRequest.isOfflinePlay = true;
 		ServerRequest.isTutorial = ServerRequest.isPvp = false;
 		ServerRequest.account = null;
+		QuietRequests();
+		GameDataManager.CheckDataIsLoaded();
+	}
+
+	protected static void QuietRequests()
+	{
 		ServerRequest.SetOneTimeResponseListener(null);
 		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		GameDataManager.CheckDataIsLoaded();
 	}
 
 	public void Dispose()
@@ -411,13 +416,12 @@ public class LobbyTestsA : OfflineLobbyTest
 	}
 
 	[Theory]
-	[InlineData(false, false, 5030)]
-	[InlineData(true, false, 191200)]
-	public void CraftGivesTheTutorialCardsUntilBothCraftTutorialsAreDone(bool firstDone, bool secondDone, int card)
+	[InlineData(false, 5030)]
+	[InlineData(true, 191200)]
+	public void CraftGivesTheTutorialCardsUntilBothCraftTutorialsAreDone(bool firstDone, int card)
 	{
 		ServerRequest.account = Utils.LoadAccount();
 		if (firstDone) GameUtils.SetTutorialCompleted(Account, 3);
-		if (secondDone) GameUtils.SetTutorialCompleted(Account, 4);
 		Assert.Equal(card, Craft(AccountUtils.CraftLevel.Level1, true));
 	}
 

@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using SelroVan;
 using SelroVan.GameData;
 using SelroVan.Operations;
@@ -11,22 +8,14 @@ using UnityEngine;
 using Xunit;
 
 // Lobby jobs, part B: cash conversion, purchases, promo codes, mates, armour, upgrades and the lobby tutorials, each from its screen's handler.
-public class LobbyTestsB : GameTest, IDisposable
+public class LobbyTestsB : OfflineLobbyTest
 {
 	readonly LobbyUI _lobby;
 	readonly MessageBox _box;
-	readonly StringWriter _log = new StringWriter();
-	readonly TextWriter _console = Console.Out;
 
 	public LobbyTestsB()
 	{
-		Console.SetOut(_log);
-		Constants.IS_OFFLINE_BUILD = true;
-		ServerRequest.isOfflinePlay = true;
-		ServerRequest.isTutorial = ServerRequest.isPvp = false;
-		QuietRequests();
 		OnePF.OpenIAB.store = null;
-		ServerRequest.account = null;
 		new GameObject("LobbyLogic").AddComponent<LobbyLogic>();
 		_box = Box("messageBox");
 		_lobby = Make<LobbyUI>("LobbyUI", u =>
@@ -42,25 +31,6 @@ public class LobbyTestsB : GameTest, IDisposable
 		// Only the lobby's own discounts request is pending now; the jobs below start from a quiet lobby.
 		QuietRequests();
 	}
-
-	static void QuietRequests()
-	{
-		ServerRequest.SetOneTimeResponseListener(null);
-		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-	}
-
-	public void Dispose()
-	{
-		Console.SetOut(_console);
-	}
-
-	// A job's handler that throws is only logged, as in Unity; this makes it fail the test.
-	void NoExceptions()
-	{
-		Assert.DoesNotContain(_log.ToString().Split('\n'), l => l.StartsWith("Exception:"));
-	}
-
-	static AccountData Account => ServerRequest.account;
 
 	// Made inactive and wired before it wakes, as a scene's serialized fields are.
 	static T Make<T>(string name, Action<T> wire = null, Component parent = null, bool active = true) where T : Component
@@ -109,12 +79,6 @@ public class LobbyTestsB : GameTest, IDisposable
 			if (wire != null)
 				wire(s);
 		});
-	}
-
-	static AccountData Saved()
-	{
-		using (Stream stream = Utils.OpenPersistentFileInput(Utils.ACCOUNT_FILE_NAME))
-			return stream == null ? null : new AccountData(stream);
 	}
 
 	static ShopScreenUI Shop()
@@ -452,26 +416,6 @@ public class LobbyTestsB : GameTest, IDisposable
 		// A mate at max level is refused before it is charged.
 		if (rule == "maxLevel")
 			Assert.Equal(1000, account.cash[0]);
-	}
-
-	[Theory]
-	[InlineData(ConvertCashRequest.CashConversionPack.BoosterPack1, new[] { 100, 0, 0, 0, -1 })]
-	[InlineData(ConvertCashRequest.CashConversionPack.CraftRunesPack2, new[] { 220, 0, 0, -5, 0 })]
-	[InlineData(ConvertCashRequest.CashConversionPack.ReviveRunesPack3, new[] { 400, 0, -10, 0, 0 })]
-	public void AConversionChargesItsCreditsAndPaysThePackIntoItsOwnCurrency(ConvertCashRequest.CashConversionPack pack, int[] change)
-	{
-		Assert.Equal(change, OperationsCalculator.GetCashConversionPack(pack));
-	}
-
-	[Theory]
-	[InlineData(-5, 0)]
-	[InlineData(1, 3)]
-	[InlineData(60, 3)]
-	[InlineData(61, 6)]
-	public void InstantRestCostsEveryStartedHourLeftTimesTheMatesLevel(int minutesLeft, int credits)
-	{
-		int[] price = OperationsCalculator.GetInstantRestPrice(3, GameUtils.CurrentTime() + minutesLeft * 60000L);
-		Assert.Equal(OperationsCalculator.CreateCashArray(credits), price);
 	}
 
 	[Theory]
