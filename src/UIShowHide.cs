@@ -5,6 +5,8 @@ using UnityEngine;
 public class UIShowHide : MonoBehaviour
 {
 	public bool isActivated = true;
+	// Off for a panel whose own scripts go on after a hide: it stays active, hidden by its tweens.
+	public bool deactivateOnHide = true;
 
 	private bool _hiding;
 
@@ -17,7 +19,7 @@ public class UIShowHide : MonoBehaviour
 		if (!UIUtils.PlayTweens(gameObject, show, false))
 			NGUITools.SetActive(gameObject, show);
 		else
-			_hiding = !show;
+			_hiding = !show && deactivateOnHide;
 	}
 
 	private void Update()

@@ -110,7 +110,7 @@ public class LobbyTestsA : OfflineLobbyTest
 		if (c is CardsCollectionUI)
 		{
 			go.AddComponent<UIPanel>();
-			go.AddComponent<UIShowHide>();
+			go.AddComponent<UIShowHide>().deactivateOnHide = false;
 			((CardsCollectionUI)c).selectedCardsRoot.AddComponent<UIShowHide>();
 		}
 		return c;
@@ -284,14 +284,27 @@ public class LobbyTestsA : OfflineLobbyTest
 	{
 		LobbyUI ui = Lobby();
 		CardsScreenUI screen = Make<CardsScreenUI>(ui.switchableScreens);
-		screen.cardsTable.numCol = 2;
-		screen.cardsTable.numRow = 1;
+		CardsCollectionUI table = screen.cardsTable;
+		table.numCol = 2;
+		table.numRow = 1;
+		// The page panel slides out and in, the end of its slide calling for the next page; the group view scales open and shut.
+		table.gameObject.AddComponent<TweenPosition>().onFinished.Add(new EventDelegate(table, "OnEndDisappearAnim"));
+		table.selectedCardsRoot.AddComponent<TweenScale>();
 		screen.BeginActivation();
-		CardsCollectionData collection = screen.cardsTable.GetCollection();
-		Assert.Equal(4, collection.GetPagesCount());
-		Assert.Equal(new[] { 1001, 1010 }, collection.GetCurrentPage().Select(c => c.GetInitialCard().id));
-		Assert.True(screen.cardsTable.NextPage());
-		Assert.Equal(2, collection.GetCurrentPageIndex());
+		table.GetCardLevelContainers()[0].SendMessage("OnContainerClick");
+		Assert.True(table.CloseSelectedCard());
+		Frames(40);
+		Assert.False(table.selectedCardsRoot.activeSelf);
+		for (int n = 0; n < 2; n++)
+		{
+			table.OnPress(true);
+			table.OnDrag(new Vector2(-Screen.width * 0.2f, 0f));
+			table.OnPress(false);
+		}
+		Frames(80);
+		Assert.Equal("3/4", table.pageNumberLabel.text);
+		Assert.Equal(new[] { 5600, 5610 }, table.GetCardLevelContainers().Where(c => c.gameObject.activeInHierarchy).Select(c => c.GetInitialCard().id));
+		CardsCollectionData collection = table.GetCollection();
 		collection.SetSortType(CardsCollectionData.SortType.Move, -1);
 		Assert.Equal(new[] { 1001 }, collection.GetCurrentPage().Select(c => c.GetInitialCard().id));
 		NoExceptions();
