@@ -218,7 +218,7 @@ public class SettingsUI : MonoBehaviour
     {        
         Application.OpenURL("https://twitter.com/examplegamepage");
 
-        SingletonCrossScene<AnalyticsHelper>.Instance().OnOpenSocialNetwork(AnalyticsHelper.SocialNetworks.Facebook);
+        SingletonCrossScene<AnalyticsHelper>.Instance().OnOpenSocialNetwork(AnalyticsHelper.SocialNetworks.Twitter);
     }
 
     public void OnCloseSettingsClick()

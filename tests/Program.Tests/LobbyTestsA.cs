@@ -311,6 +311,16 @@ public class LobbyTestsA : OfflineLobbyTest
 	}
 
 	[Fact]
+	public void TheTwitterButtonLogsTwitterAsTheSocialNetwork()
+	{
+		Make<SettingsUI>().OnTwitterClick();
+		IList queue = (IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		object queued = queue[queue.Count - 1];
+		var log = (LogEventRequest)queued.GetType().GetField("request").GetValue(queued);
+		Assert.Equal("Twitter", log.parameters["NetworkName"]);
+	}
+
+	[Fact]
 	public void EvolvingTurnsTwoCopiesIntoTheGreaterCard()
 	{
 		LobbyUI ui = Lobby();
