@@ -173,16 +173,26 @@ public class LobbyTestsB : GameTest, IDisposable
 		NoExceptions();
 	}
 
-	[Fact]
-	public void TheStarterPackIsNotGrantedWhileTheStoreAnswersUnpaid()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TheStarterPackGrantsTheCreditsItsOfferShowsOnlyWhenTheStoreReportsItPaid(bool paid)
 	{
-		var pack = Screen<StarterPackScreenUI>(s => s.Timer = Make<UITimer>("timer", t => t.label = Label(), new GameObject("timerRoot").transform));
+		var pack = _lobby.screenStarterPack = Screen<StarterPackScreenUI>(s =>
+		{
+			s.Timer = Make<UITimer>("timer", t => t.label = Label(), new GameObject("timerRoot").transform);
+			s.CreditsLabel = Label();
+		});
 		pack.OnDataResponse(new SuggestionState { strId = "suggestion.starter.pack", expirationTimeSec = 60 }, false);
+		if (paid)
+			OnePF.OpenIAB.store = sku => new OnePF.Purchase { Sku = sku, OriginalJson = "{}", Signature = "s" };
 		pack.OnBuyButtonClick();
 		Frames(3);
-		Assert.Equal(new[] { 1000, 100, 3, 3, 1 }, Account.cash);
-		Assert.Null(Saved());
-		Assert.True(_box.gameObject.activeSelf);
+		OnePF.OpenIAB.store = null;
+		int[] cash = { paid ? 1000 + int.Parse(pack.CreditsLabel.text) : 1000, 100, 3, 3, 1 };
+		Assert.Equal(cash, Account.cash);
+		Assert.Equal(paid ? cash : null, Saved()?.cash);
+		Assert.Equal(!paid, _box.gameObject.activeSelf);
 		NoExceptions();
 	}
 
@@ -287,18 +297,18 @@ public class LobbyTestsB : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void LevellingUpAMateChargesByLevelAndGrantsTheNextLevelsUpgrade()
+	public void LevellingUpAMateChargesByLevelAndLeavesItsUpgradeSlotLocked()
 	{
 		SquadUpgradeScreenUI screen = MateUpgrades(AccountData.Mate.Mate1);
 		screen.OnLevelUpClick();
 		Confirm();
 		Frames(3);
-		// Level 1 costs 50 credits; level 2 brings Mate1's first upgrade (id 9).
+		// Level 1 costs 50 credits; no upgrade comes with level 2, whose slot is unlocked for its own price.
 		foreach (AccountData account in new[] { Account, Saved() })
 		{
 			Assert.Equal(2, account.GetMateData(AccountData.Mate.Mate1).level);
 			Assert.Equal(950, account.cash[0]);
-			Assert.Equal(new[] { 9 }, account.upgrades);
+			Assert.Empty(account.upgrades);
 		}
 		NoExceptions();
 	}
@@ -315,14 +325,55 @@ public class LobbyTestsB : GameTest, IDisposable
 		screen.OnUnlockSlot(slot);
 		if (suitable)
 			Confirm();
-		// Mate1's slot 0 offers upgrades 9 and 10; unlocking takes 9, choosing the second swaps it for 10.
+		// Mate1's slot 0 offers upgrades 9 and 10 (cards 1010 and 1020); unlocking takes 9, choosing the second swaps it for 10.
 		screen.OnSelectSlot(slot, false);
+		Assert.Equal(1020, screen.secondCard.GetCard().id);
 		screen.OnBackClick();
 		Frames(3);
 		Assert.Equal(suitable ? new[] { 10 } : new int[0], Account.upgrades);
 		Assert.Equal(suitable ? 900 : 1000, Account.cash[0]);
 		Assert.Equal(suitable ? new[] { 10 } : null, Saved()?.upgrades);
 		Assert.Equal(suitable ? "" : "dialog_text_low_level", _lobby.popupMessage.textLabel.text);
+		NoExceptions();
+	}
+
+	// The armoury's hub opens these for the hero, as the scene holds them: inactive, with two tiers each.
+	static T HeroUpgrades<T>() where T : UpgradeScreenUI
+	{
+		return Make<T>(typeof(T).Name, s =>
+		{
+			s.upgradeSlots = new[] { UpgradeSlot(), UpgradeSlot() };
+			s.infoImage = Make<UISprite>("infoImage");
+			s.infoHeader = Label("upgrade_name_0");
+			s.infoText = Label("upgrade_text_0");
+			s.infoWhenNoUpgrade = new GameObject("noUpgrade");
+			s.unitLevelLabel = Label();
+		}, null, false);
+	}
+
+	[Fact]
+	public void TheHerosGeneAndArmourScreensUnlockATierAndKeepTheChosenUpgrade()
+	{
+		var gene = HeroUpgrades<GeneUpgradeScreenUI>();
+		var armour = HeroUpgrades<ArmorUpgradeScreenUI>();
+		var hub = Screen<UpgradesAndBonusesScreenUI>(h => { h.geneUpgradeScreen = gene; h.armorUpgradeScreen = armour; });
+		foreach (var (open, screen) in new (Action, UpgradeScreenUI)[] { (hub.OnOpenGeneUpgrade, gene), (hub.OnOpenArmorUpgrade, armour) })
+		{
+			open();
+			_lobby.OnFadeFinished();
+			screen.OnUnlockSlot(screen.upgradeSlots[0]);
+			Confirm();
+			screen.OnSelectSlot(screen.upgradeSlots[0], false);
+			screen.OnBackClick();
+			_lobby.OnFadeFinished();
+		}
+		Frames(3);
+		// Tier 0 offers upgrades 1 and 2 for the genes, 3 and 4 for the selected power armour; each unlock costs 100.
+		foreach (AccountData account in new[] { Account, Saved() })
+		{
+			Assert.Equal(new[] { 2, 4 }, account.upgrades);
+			Assert.Equal(800, account.cash[0]);
+		}
 		NoExceptions();
 	}
 

@@ -97,16 +97,20 @@ static class MakeData
 		Table(new RewardsDB(), "id reward_id quest_id link_type type value",
 			R(1, 1, "0_01_jungle_victory", 0, 2, 100), R(2, 1, "0_01_jungle_victory", 0, 1, 1010),
 			R(3, 2, "1_01_jungle_victory", 0, 2, 150), R(4, 2, "1_01_jungle_victory", 0, 0, 0),
-			R(5, 3, "base_game", 1, 2, 100), R(6, 4, "starter_pack", 0, 1, 5600), R(7, 4, "starter_pack", 0, 2, 500),
+			R(5, 3, "base_game", 1, 2, 100), R(7, 4, "starter_pack", 0, 2, 500),
 			R(8, 5, "promo_site", 0, 2, 50));
-		// Every target gets one slot at level 2 with two choices: extra cards or a buff.
+		// Every target gets slot 0 with two choices of extra cards (the only bonus a mate's screen takes); the hero's genetic
+		// and armour targets (0-3) get slot 1 too (ids 19-26). The hero's slot 0 opens at level 1, every other slot at level 2.
+		// An upgrade's own level is the one its cards count from: 1, which no mate reaches by levelling up (that would grant it).
 		Table(new UpgradesDB(), "id target_type slot_index level bonus_type value value2 visual_bonus image_name",
-			Enumerable.Range(0, 18).Select(n => R(n + 1, n / 2, 0, 2, n % 2, n % 2 == 0 ? 1010 : 1, 1, -1, n % 2 == 0 ? "upgrade_cards" : "upgrade_buff")).ToArray());
-		Table(new UpgradeSlotsDB(), "id target_type slot_index level price", Enumerable.Range(0, 9).Select(n => R(n + 1, n, 0, 2, 100)).ToArray());
+			Enumerable.Range(0, 26).Select(n => R(n + 1, n < 18 ? n / 2 : n / 2 - 9, n < 18 ? 0 : 1, 1, 0, n % 2 == 0 ? 1010 : 1020, 1, -1, "upgrade_cards")).ToArray());
+		Table(new UpgradeSlotsDB(), "id target_type slot_index level price",
+			Enumerable.Range(0, 13).Select(n => R(n + 1, n < 9 ? n : n - 9, n < 9 ? 0 : 1, n < 4 ? 1 : 2, 100)).ToArray());
 		Table(new PvpGroupsDB(), "id group_index subgroup_index required_rating victory_credits",
 			R(0, 0, 0, 2000, 100), R(1, 1, 0, 1000, 60), R(2, 2, 0, 0, 30));
+		// A paid in-app grants its credits only: the starter pack's (product 5) are all that its offer, reward 4, holds.
 		Table(new InappsDB(), "id product product_id credits", Enumerable.Range(0, 6)
-			.Select(n => R(n, n, n < 5 ? "credits_pack" + (n + 1) : "starter_pack", new[] { 500, 1200, 2500, 6500, 14000, 1000 }[n])).ToArray());
+			.Select(n => R(n, n, n < 5 ? "credits_pack" + (n + 1) : "starter_pack", new[] { 500, 1200, 2500, 6500, 14000, 500 }[n])).ToArray());
 		Table(new DailyRewardsDB(), "id credits parts revive_runes craft_runes boosters required_days expiration_days chance_multiplier",
 			R(1, 50, 0, 0, 0, 0, 0, 0, 10), R(2, 0, 20, 0, 0, 0, 0, 0, 5), R(3, 0, 0, 1, 0, 0, 1, 0, 3), R(4, 0, 0, 0, 0, 1, 3, 0, 1));
 		Table(new SuggestionsDB(), "id str_id inapp_id discount reward_id", R(1, "suggestion.starter.pack", 5, 50, 4));
