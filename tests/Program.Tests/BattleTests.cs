@@ -189,21 +189,27 @@ public class BattleTests : GameTest
 
 	static ServerGameLogic Server => (ServerGameLogic)typeof(ServerRequest).GetField("_serverGameLogic", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-	// Loads the mission's scene as the lobby does and runs frames until the first of the player's units has its turn.
+	// Starts the mission from the lobby and runs frames until the first of the player's units has its turn.
 	static GameLogic Play(int missionId, params int[] deck)
 	{
 		if (deck.Length > 0)
 			ServerRequest.account.decks[(int)ServerRequest.account.selectedArmor].cards =
 				deck.Select(id => new AccountData.DeckCard { cardId = id, count = 10 }).ToList();
-		ServerRequest.missionData = MissionsDB.Get(missionId);
-		string scene = ServerRequest.missionData.sceneName;
-		EngineLoop.scenes = new Dictionary<string, Type[]> {
-			{ scene, new[] { typeof(LevelScene), typeof(GameLogic) } }, { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "Lobby", new[] { typeof(LobbyLogic) } } };
-		Application.LoadLevel(scene);
-		Frames(1);
-		var game = GameLogic.Instance();
+		var game = Start(missionId);
 		Until(() => PlayersTurn(game));
 		return game;
+	}
+
+	// In the lobby, starts the mission with the account's squad as the mission config screen does, until its level is loaded.
+	internal static GameLogic Start(int missionId)
+	{
+		EngineLoop.scenes = new Dictionary<string, Type[]> { { MissionsDB.Get(missionId).sceneName, new[] { typeof(LevelScene), typeof(GameLogic) } },
+			{ "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "Lobby", new[] { typeof(LobbyLogic) } } };
+		Application.LoadLevel("Lobby");
+		Frames(1);
+		ServerRequest.StartGame(missionId, ServerRequest.account.selectedMates, ServerRequest.account.selectedArmor);
+		Until(() => GameLogic.IsExists());
+		return GameLogic.Instance();
 	}
 
 	static bool PlayersTurn(GameLogic game) =>

@@ -53,7 +53,7 @@ public class LobbyTestsA : OfflineLobbyTest
 	public LobbyTestsA()
 	{
 		ServerRequest.currentDiscounts = null;
-		EngineLoop.scenes = new Dictionary<string, Type[]> { { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "1_01_jungle", new Type[0] } };
+		EngineLoop.scenes = new Dictionary<string, Type[]> { { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "0_01_jungle", new Type[0] }, { "1_01_jungle", new Type[0] } };
 	}
 
 	// Stands in for the scene: every unset object field of a component gets a child holding that component, depth levels down.
@@ -258,6 +258,25 @@ public class LobbyTestsA : OfflineLobbyTest
 		Assert.Equal(AccountData.ArmorType.Scout, Account.selectedArmor);
 		Assert.Equal(mates, Account.selectedMates);
 		Assert.Equal(2, Account.savedMissionId);
+		NoExceptions();
+	}
+
+	// Started from the config screen, each mission plays with its own row of the missions table, also after another one.
+	[Fact]
+	public void AMissionStartedAfterAnotherPlaysWithItsOwnMissionsRow()
+	{
+		foreach (int missionId in new[] { 1, 2 })
+		{
+			LobbyUI ui = Lobby();
+			MissionConfigScreenUI config = MissionConfig(ui.switchableScreens);
+			config.Setup(missionId);
+			ui.ActivateScreen(config);
+			ui.OnFadeFinished();
+			config.SendMessage("OnPlayClick");
+			Frames(5);
+			Assert.Equal(MissionsDB.Get(missionId).sceneName, Application.loadedLevelName);
+			Assert.Same(MissionsDB.Get(missionId), ServerRequest.missionData);
+		}
 		NoExceptions();
 	}
 

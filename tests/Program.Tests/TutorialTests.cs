@@ -153,16 +153,12 @@ public class TutorialTests : OfflineLobbyTest
 		ServerRequest.account = Utils.LoadAccount();
 		ServerRequest.account.decks[(int)ServerRequest.account.selectedArmor].cards = new List<AccountData.DeckCard> { new AccountData.DeckCard { cardId = 1010, count = 10 } };
 		GameLogic.savedGame = null;
-		ServerRequest.missionData = MissionsDB.Get(2);
-		EngineLoop.scenes = new Dictionary<string, Type[]> { { ServerRequest.missionData.sceneName, new[] { typeof(BattleTests.LevelScene), typeof(GameLogic) } } };
-		Application.LoadLevel(ServerRequest.missionData.sceneName);
-		Frames(1);
+		GameLogic game = BattleTests.Start(2);
 		// The scene builder's own slips are BattleTests' concern; from here on the log must stay clean.
 		_log.GetStringBuilder().Clear();
 		var effort = new GameObject("effortTutorial").AddComponent<EffortTutorial>();
 		var choose = new GameObject("chooseCardTutorial").AddComponent<ChooseCardTutorial>();
 		Manager(7, effort, choose);
-		GameLogic game = GameLogic.Instance();
 		for (int i = 0; i < 3000 && !choose.IsStarted; i++)
 		{
 			Frames(1);

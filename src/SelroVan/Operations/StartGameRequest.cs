@@ -28,6 +28,7 @@ namespace SelroVan.Operations
             // loaded.
             CheckInput(account, missionId, selectedMates, selectedArmor, isPvp);
             
+            ServerRequest.missionData = MissionsDB.Get(missionId);
             SceneLoaderLogic.LoadScene(MissionsDB.Get(missionId).sceneName);
         }
 
