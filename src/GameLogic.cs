@@ -1404,6 +1404,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener, SelroVan
     {
         _winnerTeam = e.winnerTeamId;
         _missionEnded = true;
+        ServerRequest.DeleteSavedGame();
     }
 
     public Unit GetCurrentUnit()

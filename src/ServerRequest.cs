@@ -167,13 +167,18 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
     }
 
     /// <summary>
-    /// Acts only when a Photon client exists and outside the tutorial. On pause the flag is set. On
+    /// On pause an offline battle outside the tutorial is saved, unless it has ended. The rest acts
+    /// only when a Photon client exists and outside the tutorial. On pause the flag is set. On
     /// resume it stays true for five more seconds, and the timer restarts if it was already
     /// running. StopCoroutine by name works here because the coroutine is started by name.
     /// </summary>
     public new void OnApplicationPause(bool paused)
     {
         Debug.Log("OnApplicationPause " + paused);
+        if (paused && isOfflinePlay && !isTutorial && SingletonOneScene<GameLogic>.IsExists() && !_serverGameLogic.IsGameEnded())
+        {
+            SaveGame();
+        }
         if (_photonClient != null && !ServerRequest.isTutorial)
         {
             DeviceInfo.deviceWakeupFromSleep = paused;
@@ -279,7 +284,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
         Stream file = Utils.OpenPersistentFileInput(ApplicationWrapper.loadedLevelName + "_saved_game");
         if (file == null)
         {
-            Debug.LogError("No saved game for level: " + ApplicationWrapper.loadedLevelName);
+            Debug.Log("No saved game for level: " + ApplicationWrapper.loadedLevelName);
             return;
         }
         file.Close();
@@ -535,19 +540,21 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
 
     /// <summary>
     /// Pending offline requests are discarded so they cannot run after the abort; only the abort
-    /// itself is queued.
+    /// itself is queued. The level's saved game goes with it.
     /// </summary>
     public static void AbortGame()
     {        
+        DeleteSavedGame();
         _delayedRequests.Clear();
         ExecuteGameOperation(new AbortGameRequest());
     }
 
     /// <summary>
-    /// As in AbortGame, queued offline requests are discarded first.
+    /// As in AbortGame, the saved game and the queued offline requests are discarded first.
     /// </summary>
     public static void RestartGame()
     {
+        DeleteSavedGame();
         _delayedRequests.Clear();
         ExecuteGameOperation(new RestartGameRequest());
     }

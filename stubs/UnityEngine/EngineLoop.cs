@@ -18,12 +18,14 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
 		static readonly List<Load> loads = new List<Load>();
 		static readonly Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
+		static bool paused;
 
 		internal class Invocation { public MonoBehaviour owner; public string method; public float time; }
 		class Load { public string name; public bool additive; public AsyncOperation op; }
 
 		public static void RunFrame(float deltaTime = 1f / 30f)
 		{
+			if (paused) return;
 			Time.Advance(deltaTime);
 			foreach (var mb in behaviours.ToArray())
 				if (!mb.started && !mb.destroyed && mb.isActiveAndEnabled) { mb.started = true; Call(mb, "Start"); }
@@ -44,6 +46,7 @@ namespace UnityEngine
 			for (int pass = 0; pass < 3 && objects.Count > 0; pass++)
 				foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
 			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
+			paused = false;
 			PlayerPrefs.Forget();
 			Time.Restart();
 			Application.loadedLevelName = "";
@@ -53,6 +56,14 @@ namespace UnityEngine
 		{
 			foreach (var mb in behaviours.ToArray())
 				if (!mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, message, arg);
+		}
+
+		// The player going to the background (true) and back (false): OnApplicationPause to the behaviours; no frames run
+		// meanwhile.
+		public static void Pause(bool pause)
+		{
+			paused = pause;
+			Broadcast("OnApplicationPause", pause);
 		}
 
 		static void Send(string message)

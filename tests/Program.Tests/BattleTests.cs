@@ -499,18 +499,6 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
-	public void RestartReloadsTheMissionFromItsStart()
-	{
-		var game = Play(1);
-		game.PassTurn();
-		Frames(5);
-		game.gameUi.OnRestartClick();
-		game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
-		Until(() => GameLogic.IsExists() && GameLogic.Instance() != game && PlayersTurn(GameLogic.Instance()));
-		Assert.Equal(1, Server.UnitTurnIndex);
-	}
-
-	[Fact]
 	public void AbortSavesTheAccountAndGoesToTheLobby()
 	{
 		var game = Play(1);
@@ -520,18 +508,24 @@ public class BattleTests : GameTest
 		Assert.NotNull(Utils.OpenPersistentFileInput("account"));
 	}
 
+	// The application paused on the second unit's turn saves the battle: the level started again from the lobby comes back
+	// to that unit and hand; a restart deletes the save and starts the mission afresh.
 	[Fact]
-	public void SavedBattleResumesWithTheSameTurnAndHand()
+	public void PauseSavesTheBattleTheLobbyResumesItAndARestartStartsFresh()
 	{
 		var game = Play(1);
+		game.PassTurn();
+		Until(() => PlayersTurn(game) && Server.UnitTurnIndex > 1 && game.GetCurrentUnit().id == Server.GetCurrentUnit().id);
 		int unit = game.GetCurrentUnit().id;
 		var hand = game.GetCurrentUnit().GetHand().Select(c => c.id).ToArray();
-		ServerRequest.SaveGame();
-		Application.LoadLevel(Application.loadedLevelName);
-		Frames(1);
-		game = GameLogic.Instance();
-		Until(() => PlayersTurn(game));
+		EngineLoop.Pause(true);
+		EngineLoop.Pause(false);
+		game = Play(1);
 		Assert.Equal(unit, game.GetCurrentUnit().id);
 		Assert.Equal(hand, game.GetCurrentUnit().GetHand().Select(c => c.id));
+		game.gameUi.OnRestartClick();
+		game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
+		Until(() => GameLogic.IsExists() && GameLogic.Instance() != game && PlayersTurn(GameLogic.Instance()));
+		Assert.Equal(1, Server.UnitTurnIndex);
 	}
 }
