@@ -63,6 +63,9 @@ public class BattleTests : GameTest
 					view.mainCamera.gameObject.tag = "MainCamera";
 					view.mainCamera.transform.parent = view.rootTransform;
 					view.mainCamera.transform.localPosition = new Vector3(0f, 12f, -8f);
+					// The zoom range as its check reads it (lowest height, highest), around that height.
+					view.minZoom = 8f;
+					view.maxZoom = 20.75f;
 					view.mainCamera.gameObject.AddComponent<QuickTimeEventScreenEffectsController>();
 				}
 			}
@@ -282,6 +285,31 @@ public class BattleTests : GameTest
 		ServerRequest.SetUnitDirection(SelroVan.ServerUnit.Direction.Right);
 		Frames(5);
 		Assert.Equal(SelroVan.ServerUnit.Direction.Left, ServerUnit(unit.id).direction);
+	}
+
+	// Two fingers spread apart bring the battle camera down; two fingers turned by 30 degrees turn it by as much.
+	[Fact]
+	public void APinchZoomsAndATwistTurnsTheBattleCamera()
+	{
+		var view = Play(1).GetCameraMovement();
+		float height = view.mainCamera.transform.position.y, yaw = view.rootTransform.rotation.eulerAngles.y;
+		Vector2 center = new Vector2(640f, 360f), apart = new Vector2(50f, 0f), turned = new Vector2(86.6f, 50f);
+		Touch(center, apart);
+		Touch(center, 2f * apart);
+		Input.SetTouches();
+		Assert.True(view.mainCamera.transform.position.y < height - 1f);
+		Frames(2);
+		Touch(center, 2f * apart);
+		Touch(center, turned);
+		Input.SetTouches();
+		Assert.Equal(30.0, (view.rootTransform.rotation.eulerAngles.y - yaw + 360f) % 360f, 1);
+	}
+
+	// Two fingers on the screen, mirrored about the center, for two frames (the camera reads the last frame's input).
+	static void Touch(Vector2 center, Vector2 offset)
+	{
+		Input.SetTouches(center - offset, center + offset);
+		Frames(2);
 	}
 
 	// The tutorial's objectives: the victory condition's text on the label and the panel; a medkit completes the
