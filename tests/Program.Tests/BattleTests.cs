@@ -63,6 +63,9 @@ public class BattleTests : GameTest
 					view.mainCamera.gameObject.tag = "MainCamera";
 					view.mainCamera.transform.parent = view.rootTransform;
 					view.mainCamera.transform.localPosition = new Vector3(0f, 12f, -8f);
+					// The zoom range as its check reads it (lowest height, highest), around that height.
+					view.minZoom = 8f;
+					view.maxZoom = 20.75f;
 					view.mainCamera.gameObject.AddComponent<QuickTimeEventScreenEffectsController>();
 				}
 			}
@@ -189,21 +192,27 @@ public class BattleTests : GameTest
 
 	static ServerGameLogic Server => (ServerGameLogic)typeof(ServerRequest).GetField("_serverGameLogic", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-	// Loads the mission's scene as the lobby does and runs frames until the first of the player's units has its turn.
+	// Starts the mission from the lobby and runs frames until the first of the player's units has its turn.
 	static GameLogic Play(int missionId, params int[] deck)
 	{
 		if (deck.Length > 0)
 			ServerRequest.account.decks[(int)ServerRequest.account.selectedArmor].cards =
 				deck.Select(id => new AccountData.DeckCard { cardId = id, count = 10 }).ToList();
-		ServerRequest.missionData = MissionsDB.Get(missionId);
-		string scene = ServerRequest.missionData.sceneName;
-		EngineLoop.scenes = new Dictionary<string, Type[]> {
-			{ scene, new[] { typeof(LevelScene), typeof(GameLogic) } }, { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "Lobby", new[] { typeof(LobbyLogic) } } };
-		Application.LoadLevel(scene);
-		Frames(1);
-		var game = GameLogic.Instance();
+		var game = Start(missionId);
 		Until(() => PlayersTurn(game));
 		return game;
+	}
+
+	// In the lobby, starts the mission with the account's squad as the mission config screen does, until its level is loaded.
+	internal static GameLogic Start(int missionId)
+	{
+		EngineLoop.scenes = new Dictionary<string, Type[]> { { MissionsDB.Get(missionId).sceneName, new[] { typeof(LevelScene), typeof(GameLogic) } },
+			{ "LoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "Lobby", new[] { typeof(LobbyLogic) } } };
+		Application.LoadLevel("Lobby");
+		Frames(1);
+		ServerRequest.StartGame(missionId, ServerRequest.account.selectedMates, ServerRequest.account.selectedArmor);
+		Until(() => GameLogic.IsExists());
+		return GameLogic.Instance();
 	}
 
 	static bool PlayersTurn(GameLogic game) =>
@@ -276,6 +285,31 @@ public class BattleTests : GameTest
 		ServerRequest.SetUnitDirection(SelroVan.ServerUnit.Direction.Right);
 		Frames(5);
 		Assert.Equal(SelroVan.ServerUnit.Direction.Left, ServerUnit(unit.id).direction);
+	}
+
+	// Two fingers spread apart bring the battle camera down; two fingers turned by 30 degrees turn it by as much.
+	[Fact]
+	public void APinchZoomsAndATwistTurnsTheBattleCamera()
+	{
+		var view = Play(1).GetCameraMovement();
+		float height = view.mainCamera.transform.position.y, yaw = view.rootTransform.rotation.eulerAngles.y;
+		Vector2 center = new Vector2(640f, 360f), apart = new Vector2(50f, 0f), turned = new Vector2(86.6f, 50f);
+		Touch(center, apart);
+		Touch(center, 2f * apart);
+		Input.SetTouches();
+		Assert.True(view.mainCamera.transform.position.y < height - 1f);
+		Frames(2);
+		Touch(center, 2f * apart);
+		Touch(center, turned);
+		Input.SetTouches();
+		Assert.Equal(30.0, (view.rootTransform.rotation.eulerAngles.y - yaw + 360f) % 360f, 1);
+	}
+
+	// Two fingers on the screen, mirrored about the center, for two frames (the camera reads the last frame's input).
+	static void Touch(Vector2 center, Vector2 offset)
+	{
+		Input.SetTouches(center - offset, center + offset);
+		Frames(2);
 	}
 
 	// The tutorial's objectives: the victory condition's text on the label and the panel; a medkit completes the
@@ -493,18 +527,6 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
-	public void RestartReloadsTheMissionFromItsStart()
-	{
-		var game = Play(1);
-		game.PassTurn();
-		Frames(5);
-		game.gameUi.OnRestartClick();
-		game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
-		Until(() => GameLogic.IsExists() && GameLogic.Instance() != game && PlayersTurn(GameLogic.Instance()));
-		Assert.Equal(1, Server.UnitTurnIndex);
-	}
-
-	[Fact]
 	public void AbortSavesTheAccountAndGoesToTheLobby()
 	{
 		var game = Play(1);
@@ -514,18 +536,24 @@ public class BattleTests : GameTest
 		Assert.NotNull(Utils.OpenPersistentFileInput("account"));
 	}
 
+	// The application paused on the second unit's turn saves the battle: the level started again from the lobby comes back
+	// to that unit and hand; a restart deletes the save and starts the mission afresh.
 	[Fact]
-	public void SavedBattleResumesWithTheSameTurnAndHand()
+	public void PauseSavesTheBattleTheLobbyResumesItAndARestartStartsFresh()
 	{
 		var game = Play(1);
+		game.PassTurn();
+		Until(() => PlayersTurn(game) && Server.UnitTurnIndex > 1 && game.GetCurrentUnit().id == Server.GetCurrentUnit().id);
 		int unit = game.GetCurrentUnit().id;
 		var hand = game.GetCurrentUnit().GetHand().Select(c => c.id).ToArray();
-		ServerRequest.SaveGame();
-		Application.LoadLevel(Application.loadedLevelName);
-		Frames(1);
-		game = GameLogic.Instance();
-		Until(() => PlayersTurn(game));
+		EngineLoop.Pause(true);
+		EngineLoop.Pause(false);
+		game = Play(1);
 		Assert.Equal(unit, game.GetCurrentUnit().id);
 		Assert.Equal(hand, game.GetCurrentUnit().GetHand().Select(c => c.id));
+		game.gameUi.OnRestartClick();
+		game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
+		Until(() => GameLogic.IsExists() && GameLogic.Instance() != game && PlayersTurn(GameLogic.Instance()));
+		Assert.Equal(1, Server.UnitTurnIndex);
 	}
 }
