@@ -184,7 +184,7 @@ public class BattleTests : GameTest
 		ServerRequest.isOfflinePlay = true;
 		ServerRequest.isTutorial = ServerRequest.isPvp = ServerRequest.isPlayingFromLobby = false;
 		ServerRequest.SetOneTimeResponseListener(null);
-		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		DelayedRequests().Clear();
 		GameLogic.savedGame = null;
 		GameDataManager.CheckDataIsLoaded();
 		ServerRequest.account = Utils.LoadAccount();

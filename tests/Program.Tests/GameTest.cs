@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +16,12 @@ public abstract class GameTest
 		EngineLoop.dataFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 		Application.persistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
 		EngineLoop.prefsFolder = Directory.CreateTempSubdirectory("prefs").FullName;
+	}
+
+	// ServerRequest's queue of offline requests, waiting for LocalUpdate.
+	protected static IList DelayedRequests()
+	{
+		return (IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 	}
 
 	protected static void Frames(int count)

@@ -30,7 +30,7 @@ public abstract class OfflineLobbyTest : GameTest, IDisposable
 	protected static void QuietRequests()
 	{
 		ServerRequest.SetOneTimeResponseListener(null);
-		((IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		DelayedRequests().Clear();
 	}
 
 	public void Dispose()
@@ -338,7 +338,7 @@ public class LobbyTestsA : OfflineLobbyTest
 	public void TheTwitterButtonLogsTwitterAsTheSocialNetwork()
 	{
 		Make<SettingsUI>().OnTwitterClick();
-		IList queue = (IList)typeof(ServerRequest).GetField("_delayedRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		IList queue = DelayedRequests();
 		object queued = queue[queue.Count - 1];
 		var log = (LogEventRequest)queued.GetType().GetField("request").GetValue(queued);
 		Assert.Equal("Twitter", log.parameters["NetworkName"]);

@@ -29,7 +29,7 @@ public class OnlineTests : GameTest
 		ServerRequest.isTutorial = ServerRequest.isPvp = false;
 		ServerRequest.SetOneTimeResponseListener(null);
 		// Requests that earlier tests left in the offline queue would answer this test's listeners.
-		((IList)typeof(ServerRequest).GetField("_delayedRequests", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+		DelayedRequests().Clear();
 		EngineLoop.scenes = new Dictionary<string, Type[]> {
 			{ "ConnectionScene", new[] { typeof(ConnectionLogic) } }, { "LoadingScreen", new[] { typeof(SceneLoaderLogic) } },
 			{ "PvpLoadingScreen", new[] { typeof(SceneLoaderLogic) } }, { "Lobby", new Type[0] }, { "0_01_jungle", new Type[0] } };

@@ -161,8 +161,8 @@ static class MakeData
 		for (int k = 0; k < cols.Length; k++) map[cols[k]] = c[k];
 		foreach (string col in "second_name_id description_template_id backside_text_id targets_num action_visual_effect additional_action_parameter1 additional_action_parameter2 additional_action_parameter3 additional_action_visual_effect additional_action_target trigger_condition1_type trigger_condition1_check_when trigger_condition2_type trigger_condition2_check_when trigger_condition1_param2 trigger_condition2_param1 trigger_condition2_param2 trigger_action_visual_effect".Split(' '))
 			map[col] = 0;
-		foreach (string col in TriggerColumns)
-			map[col] = Triggers.ContainsKey(c[0]) ? Triggers[c[0]][Array.IndexOf(TriggerColumns, col)] : 0;
+		int[] trigger = Triggers.ContainsKey(c[0]) ? Triggers[c[0]] : new int[TriggerColumns.Length];
+		for (int k = 0; k < TriggerColumns.Length; k++) map[TriggerColumns[k]] = trigger[k];
 		map["additional_action_type"] = -1;
 		map["amount_restriction"] = 4;
 		for (int k = 0; k < AccountData.ARMORS_COUNT; k++) map["armor_type" + k + "_compatible"] = true;
