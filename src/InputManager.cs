@@ -36,7 +36,8 @@ public class InputManager : SingletonOneScene<InputManager>
 		_pressed = pressed;
 
 		// A pinch scrolls by the change of the fingers' distance (in inches) and a twist turns by their angle, both
-		// counted from the frame the second finger came down; the angle stays until the next two-finger gesture.
+		// counted from the frame the second finger came down (that frame only resets them); the angle stays until the
+		// next two-finger gesture.
 		_scrollDelta = Input.GetAxis("Mouse ScrollWheel");
 		if (Input.touchCount == 2)
 		{
@@ -46,12 +47,16 @@ public class InputManager : SingletonOneScene<InputManager>
 			Vector2 lastSpan = span - second.deltaPosition + first.deltaPosition;
 			if (_touchCount != 2)
 			{
+				_scrollDelta = 0f;
 				_pinch = 0f;
 				_angle = 0f;
 			}
-			_scrollDelta = (span.magnitude - lastSpan.magnitude) / Screen.dpi;
-			_pinch += span.magnitude - lastSpan.magnitude;
-			_angle += Vector3.Angle(lastSpan, span) * (Vector3.Cross(lastSpan, span).z < 0f ? -1f : 1f);
+			else
+			{
+				_scrollDelta = (span.magnitude - lastSpan.magnitude) / Screen.dpi;
+				_pinch += span.magnitude - lastSpan.magnitude;
+				_angle += Vector3.Angle(lastSpan, span) * (Vector3.Cross(lastSpan, span).z < 0f ? -1f : 1f);
+			}
 		}
 		_touchCount = Input.touchCount;
 	}

@@ -1,4 +1,4 @@
-// Stand-in for OpenIAB's (OnePF) Inventory: the details of the products a set store lists.
+// Stand-in for OpenIAB's (OnePF) Inventory: the details of the products the store is asked for, at one price.
 using System.Collections.Generic;
 
 namespace OnePF

@@ -1,6 +1,6 @@
-// Stand-in for the OpenIAB billing plugin (OnePF): no store answers here, so billing is not supported and every
-// purchase fails unpaid. Only a test's own call may set `store`, which answers a purchase as a store would. The store's
-// inventory lists no product details while no store is set; a set store lists every product at one test price.
+// Stand-in for the OpenIAB billing plugin (OnePF): a store that is there but is never paid. Billing is supported and
+// the store's inventory lists every product the game asks for at one price; a purchase fails unpaid. Only a test's own
+// call may set `store`, which answers a purchase as a paying store would.
 using System;
 using System.Collections.Generic;
 
@@ -13,12 +13,11 @@ namespace OnePF
 		// Purchases the store has paid and the game has not consumed yet.
 		public static readonly List<Purchase> owned = new List<Purchase>();
 
-		public static bool billingSupported { get { return store != null; } }
+		public static bool billingSupported { get { return true; } }
 
 		public static void queryInventory(string[] skus, Action<Inventory, string> done)
 		{
-			Inventory inventory = store != null ? new Inventory(skus) : null;
-			done(inventory, inventory != null ? null : "Billing not supported");
+			done(new Inventory(skus), null);
 		}
 
 		public static void purchaseProduct(string sku, Action<Purchase, string> done)
@@ -26,7 +25,7 @@ namespace OnePF
 			Purchase purchase = store != null ? store(sku) : null;
 			if (purchase != null)
 				owned.Add(purchase);
-			done(purchase, purchase != null ? null : "Billing not supported");
+			done(purchase, purchase != null ? null : "Payment was not made");
 		}
 
 		public static void consumeProduct(Purchase purchase)

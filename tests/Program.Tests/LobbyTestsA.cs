@@ -112,6 +112,9 @@ public class LobbyTestsA : OfflineLobbyTest
 		Wire(c, depth);
 		if (c is Frame) ((Frame)c).topCeneter = new GameObject("top").AddComponent<TweenPosition>().transform;
 		if (c is UIScrollView) go.AddComponent<UIPanel>();
+		// The starter pack's sale label sits on its sale badge.
+		if (c is StarterPackScreenUI)
+			((StarterPackScreenUI)c).SaleLabel.transform.parent = new GameObject("saleBadge") { transform = { parent = go.transform } }.transform;
 		if (c is CardsCollectionUI)
 		{
 			go.AddComponent<UIPanel>();

@@ -66,7 +66,7 @@ public class LobbyTestsB : OfflineLobbyTest
 	}
 
 	// A lobby screen with its window frame, as the scene wires them.
-	static T Screen<T>(Action<T> wire = null) where T : SwitchableScreen
+	static T Screen<T>(Action<T> wire = null, bool active = true) where T : SwitchableScreen
 	{
 		var frame = Make<Frame>("frame", f =>
 		{
@@ -78,7 +78,7 @@ public class LobbyTestsB : OfflineLobbyTest
 			s.windowFramePrefab = frame;
 			if (wire != null)
 				wire(s);
-		});
+		}, null, active);
 	}
 
 	static ShopScreenUI Shop()
@@ -149,8 +149,10 @@ public class LobbyTestsB : OfflineLobbyTest
 		{
 			s.Timer = Make<UITimer>("timer", t => t.label = Label(), new GameObject("timerRoot").transform);
 			s.CreditsLabel = Label();
-		});
+			s.ActualPriceLabel = Label();
+		}, false);
 		pack.OnDataResponse(new SuggestionState { strId = "suggestion.starter.pack", expirationTimeSec = 60 }, false);
+		Assert.Equal("$0.99", pack.ActualPriceLabel.text);
 		if (paid)
 			OnePF.OpenIAB.store = sku => new OnePF.Purchase { Sku = sku, OriginalJson = "{}", Signature = "s" };
 		pack.OnBuyButtonClick();
@@ -182,8 +184,8 @@ public class LobbyTestsB : OfflineLobbyTest
 		NoExceptions();
 	}
 
-	[Fact]
-	public void FinishingAMatesRestClearsItsTimerAndChargesCreditsPerStartedHourAndLevel()
+	// Mate2's row on the squad screen, level 3 with 2.5 hours of rest left.
+	SquadScreenMateUI RestingMate2()
 	{
 		AccountData.MateConfig mate = Account.GetMateData(AccountData.Mate.Mate2);
 		mate.level = 3;
@@ -198,6 +200,14 @@ public class LobbyTestsB : OfflineLobbyTest
 			m.armorLock = Make<ObjectReference>("armorLock", r => r.prefab = Make<ArmorLockUI>("lock", null, null, false).gameObject);
 		});
 		row.Setup(null, AccountData.Mate.Mate2);
+		return row;
+	}
+
+	[Fact]
+	public void FinishingAMatesRestClearsItsTimerAndChargesCreditsPerStartedHourAndLevel()
+	{
+		AccountData.MateConfig mate = Account.GetMateData(AccountData.Mate.Mate2);
+		SquadScreenMateUI row = RestingMate2();
 		row.OnFinishClick();
 		Confirm();
 		Frames(3);
@@ -208,6 +218,24 @@ public class LobbyTestsB : OfflineLobbyTest
 		Assert.Equal(991, saved.cash[0]);
 		Assert.Equal(0, saved.GetMateData(AccountData.Mate.Mate2).timeWhenRested);
 		Assert.False(row.restTimePanel.activeSelf);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void ShortOfCreditsAMatesRestOffersTheStoresPackWhoseUnpaidPurchaseChargesAndGrantsNothing()
+	{
+		Account.cash[0] = 5;
+		SquadScreenMateUI row = RestingMate2();
+		row.OnFinishClick();
+		Confirm();
+		Assert.Equal("Not enough: ¾ 4. Buy ¾ 500 for $0.99?", _box.textLabel.text);
+		Confirm();
+		Frames(3);
+		Assert.Equal("Purchase failed: Payment was not made", _box.textLabel.text);
+		Assert.Equal(new[] { 5, 100, 3, 3, 1 }, Account.cash);
+		Assert.NotEqual(0, Account.GetMateData(AccountData.Mate.Mate2).timeWhenRested);
+		Assert.Null(Saved());
+		Assert.True(row.restTimePanel.activeSelf);
 		NoExceptions();
 	}
 
@@ -415,11 +443,9 @@ public class LobbyTestsB : OfflineLobbyTest
 	{
 		int[] price = new int[OperationsCalculator.CASH_SIZE];
 		price[slot] = amount;
-		// The credits offer names the price that the store lists; this store never pays.
-		OnePF.OpenIAB.store = sku => null;
+		// The credits offer names the price that the store lists.
 		bool ran = false;
 		CreditsUtil.CheckEnoughCash(price, () => ran = true);
-		OnePF.OpenIAB.store = null;
 		Assert.Equal(runs, ran);
 		Assert.Equal(offer != null, _box.gameObject.activeSelf);
 		if (offer != null)
