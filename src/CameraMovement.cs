@@ -520,7 +520,7 @@ public void MoveTo(Vector3 position, bool force = false, bool dropVelocity = tru
 					{
 						dist = 0.00000001f;
 					}
-                    result /= (dist * 10);    
+                    result /= Mathf.Max(dist * 10, 1f);    
 				}
 				rootTransform.Translate(result);
 				if (IsInsideBox(rootTransform.position))
@@ -710,8 +710,8 @@ public void MoveTo(Vector3 position, bool force = false, bool dropVelocity = tru
 
     private bool IsInsideZoomRange()
     {
-        return mainCamera.transform.localPosition.y > minZoom &&
-                mainCamera.transform.localPosition.y < maxZoom;
+        return mainCamera.transform.localPosition.y > Mathf.Min(minZoom, maxZoom) &&
+                mainCamera.transform.localPosition.y < Mathf.Max(minZoom, maxZoom);
     }
 
 	private void InputGoToPosition(Vector3 position, bool force)

@@ -63,9 +63,6 @@ public class BattleTests : GameTest
 					view.mainCamera.gameObject.tag = "MainCamera";
 					view.mainCamera.transform.parent = view.rootTransform;
 					view.mainCamera.transform.localPosition = new Vector3(0f, 12f, -8f);
-					// The zoom range as its check reads it (lowest height, highest), around that height.
-					view.minZoom = 8f;
-					view.maxZoom = 20.75f;
 					view.mainCamera.gameObject.AddComponent<QuickTimeEventScreenEffectsController>();
 				}
 			}
@@ -287,7 +284,7 @@ public class BattleTests : GameTest
 		Assert.Equal(SelroVan.ServerUnit.Direction.Left, ServerUnit(unit.id).direction);
 	}
 
-	// Two fingers spread apart bring the battle camera down; two fingers turned by 30 degrees turn it by as much.
+	// Two fingers spread apart bring the battle camera down, within its zoom range, where it stays; two fingers turned by 30 degrees turn it by as much.
 	[Fact]
 	public void APinchZoomsAndATwistTurnsTheBattleCamera()
 	{
@@ -298,7 +295,8 @@ public class BattleTests : GameTest
 		Touch(center, 2f * apart);
 		Input.SetTouches();
 		Assert.True(view.mainCamera.transform.position.y < height - 1f);
-		Frames(2);
+		Frames(10);
+		Assert.True(view.mainCamera.transform.position.y < height - 1f);
 		Touch(center, 2f * apart);
 		Touch(center, turned);
 		Input.SetTouches();
