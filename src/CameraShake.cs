@@ -46,10 +46,13 @@ public class CameraShake : MonoBehaviour
 
 	public void Shake(float duration)
 	{
+		if (_timer <= 0)
+		{
+			_originPosition = camera.transform.position;
+			_originRotation = camera.transform.rotation;
+		}
 		_timer = duration;
 		_duration = duration;
-		_originPosition = camera.transform.position;
-        _originRotation = camera.transform.rotation;
         
 		enabled = true;
 	}
