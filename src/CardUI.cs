@@ -161,6 +161,10 @@ public class CardUI : MonoBehaviour
 		}
 
 		SetupText(_card);
+		if (effort != null && _card != null)
+		{
+			effort.text = _card.effort.ToString();
+		}
 		SetupActionType(_card, bigHeader != null && bigHeader.activeSelf);
 	}
 
