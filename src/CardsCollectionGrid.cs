@@ -374,8 +374,8 @@ public class CardsCollectionGrid : UIGrid
 		{
 			return 0f;
 		}
-		// Rows use integer division, and maxPerLine 0 counts as one row.
-		float num = ((maxPerLine > 0) ? ((float)(childCount / maxPerLine)) : 1f);
+		// Height is capped at one column of maxPerLine cells, and maxPerLine 0 counts as one row.
+		float num = ((maxPerLine > 0) ? ((float)Mathf.Min(childCount, maxPerLine)) : 1f);
 		float num2 = num * 0.5f * (0f - cellHeight) + cellHeight * 0.5f;
 		if (alignment == Alignment.CenteredIfFits)
 		{
@@ -383,7 +383,7 @@ public class CardsCollectionGrid : UIGrid
 			float num3 = ((baseClipRegion.w == 0f) ? ((float)Screen.height) : baseClipRegion.w);
 			if (num * cellHeight > num3)
 			{
-				num2 = baseClipRegion.y - num3 * 0.5f + cellHeight * 0.5f;
+				num2 = 0f - baseClipRegion.y - num3 * 0.5f + cellHeight * 0.5f;
 			}
 		}
 		return num2;
