@@ -483,7 +483,7 @@ public class CardsCollectionUI : MonoBehaviour, CardsCollectionData.IListener
 			
 			if (itemsOnPageY * cellHeight > panelHeight)
 			{
-				startPositionY = clipRegion.y - (panelHeight * 0.5f) + cellHeight * 0.5f;
+				startPositionY = -clipRegion.y - (panelHeight * 0.5f) + cellHeight * 0.5f;
 			}
 		}
 		
