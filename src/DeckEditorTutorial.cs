@@ -105,6 +105,11 @@ public class DeckEditorTutorial : AbstractTutorial
             screen.deckTable.SetSpecialFirstCardId(-1);
             screen.deckScrollView.enabled = true;
         }
+        if (screen != null && screen.cardsTable != null && cardToAddId != -1)
+        {
+            screen.cardsTable.GetCollection().SetSpecialFirstCardId(-1);
+            screen.cardsTable.SetDragDisabled(false);
+        }
 
         UICamera.genericEventHandler = null;
         UICamera.fixedInputHandler = null;
