@@ -1371,16 +1371,16 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener, SelroVan
 
         if (e.cardIndex == -1)
         {
-            _currentUnit.AddEffort(card.effort);
+            user.AddEffort(card.effort);
         }
         else
         {
-            _currentUnit.CardUsed(e.cardIndex, e.action);
+            user.CardUsed(e.cardIndex, e.action);
         }
         _logicProcessor.Add(e);
-        if (_currentUnit.GetServerUnit() != null)
+        if (user.GetServerUnit() != null)
         {
-            _currentUnit.GetServerUnit().SendUnitUseCard(card.id, e.action);
+            user.GetServerUnit().SendUnitUseCard(card.id, e.action);
         }
         else
         {
