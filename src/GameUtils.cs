@@ -386,7 +386,7 @@ public static class GameUtils
 	/// </summary>
 	public static void ApplyUpgrades(AccountData.ArmorType heroArmor, IEnumerable<int> upgrades, ServerUnit unit)
 	{
-		if (unit.playerUnitType != AccountData.PlayerUnits.None && unit.playerUnitType != AccountData.PlayerUnits.ForcedMate)
+		if (unit.playerUnitType != AccountData.PlayerUnits.None && unit.playerUnitType != AccountData.PlayerUnits.ForcedMate && unit.playerUnitType != AccountData.PlayerUnits.Hero)
 		{
 			ApplyUpgrades(heroArmor, upgrades, AccountData.GetUnitTargetType(unit.playerUnitType), unit);
 		}

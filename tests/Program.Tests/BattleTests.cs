@@ -246,6 +246,16 @@ public class BattleTests : GameTest
 		Assert.Equal(Server.GetCurrentUnit().GetHand().Count, game.GetCurrentUnit().GetHandSize());
 	}
 
+	// The hero's gene upgrade 2 (one card 1020) joins its deck once, whichever the hero's own and hero-targeted passes.
+	[Fact]
+	public void TheHerosUpgradeAddsItsCardOnce()
+	{
+		ServerRequest.account.upgrades.Add(2);
+		var game = Play(2, 1010);
+		var hero = Server.GetLevel().units.Find(u => u.IsMainHero());
+		Assert.Single(hero.GetHand().Concat(hero.GetDeck()), c => c.id != 1010);
+	}
+
 	// Points at the spot on screen and presses Fire1 for one frame, as the player's tap.
 	static void Click(Vector3 world)
 	{
