@@ -200,6 +200,13 @@ public class MissionsMapScreenUI : SwitchableScreen
 				{
 					relation = new int[_account.randomMissions.Count];
 				}
+				for (int i = 0; i < _account.randomMissions.Count; i++)
+				{
+					if (relation[i] != 0 && SelroVan.GameData.MissionsDB.Get(_account.randomMissions[i]).chapter - 1 == chapterIndex)
+					{
+						availablePositions.Remove(relation[i]);
+					}
+				}
 
 				bool newRelationCreated = false;
 				for (int i = 0; i < _account.randomMissions.Count; i++)
