@@ -186,10 +186,13 @@ public class MoveLogic : AbstractLogic {
 		if(_select != null)
 			_select.Clear();
 
-		if (_isJump)
-			_unit.EndUseWeapon();
+		// A server event whose unit was not found ends the logic with no unit.
+		if (_unit != null) {
+			if (_isJump)
+				_unit.EndUseWeapon();
 
-		_unit.SetHighlightVisible(true);
+			_unit.SetHighlightVisible(true);
+		}
 		SetUnitsStatsVisible(true, false);
 		_killedByOverwatch = false;
 	}
@@ -358,7 +361,10 @@ public class MoveLogic : AbstractLogic {
 	private void UpdateSelectCell()
 	{
 		if (_select == null) {
-			EndMove();
+			if (_unit != null)
+				EndMove();
+			else
+				_isEnd = true;
 			return;
 		}
 
