@@ -203,7 +203,7 @@ public class QuickTimeEventUI : MonoBehaviour
         float percentCoef = ConvertPercent(_currentPercent) / sectorPercent;
         
         int prevPercentReached = (int)_currentSectorPercent;
-        _currentSectorPercent = _minPercent + Mathf.FloorToInt(percentCoef) * (int)sectorPercent;
+        _currentSectorPercent = _minPercent + Mathf.FloorToInt(percentCoef) * (int)sectorPercent * (_maxPercent - _minPercent) / 100.0f;
         if (percentSectorReachedLabel != null)
         {
             percentSectorReachedLabel.text = ((int)_currentSectorPercent).ToString();
