@@ -208,6 +208,10 @@ public class SelectMateUI : MonoBehaviour {
         }
         _centeredMateIndex++;
       }
+      // A current button made unselectable here has left the table, so the first child is centered.
+      if ( _centeredMateIndex == buttonCount ) {
+        _centeredMateIndex = 0;
+      }
     }
     int offsetIndex = buttonCount / 2;
     for ( int i = 0; i < buttonCount; i++ ) {
