@@ -136,11 +136,12 @@ namespace SelroVan.Actions
 
 
         /// <summary>
-        /// Room is reserved for Num card ids after MaxParam.
+        /// Room is reserved for the larger of Num and AltNum card ids after MaxParam.
         /// </summary>
         protected override int GetMaxParameter()
         {
-            return (int) DrawParam.MaxParam + GetParameter((int) CardActionParam.Num);
+            return (int) DrawParam.MaxParam + System.Math.Max(GetParameter((int) CardActionParam.Num),
+                GetParameter((int) CardActionParam.AltNum));
         }
 
 
