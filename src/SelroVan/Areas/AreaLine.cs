@@ -64,7 +64,7 @@ namespace SelroVan.Areas
         {
             // Two ints per cell.
             var cellsNum = _range*2;
-            if (_cells == null || _cells.Length < cellsNum)
+            if (_cells == null || _cells.Length != cellsNum)
             {
                 _cells = new int[cellsNum];
             }
