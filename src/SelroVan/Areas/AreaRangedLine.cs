@@ -64,7 +64,7 @@ namespace SelroVan.Areas
         {
             // Three lines of range cells at two ints each, so range 2 needs 12 ints.
             var cellsNum = LINES_NUMBER * _range*2;
-            if (_cells == null || _cells.Length < cellsNum)
+            if (_cells == null || _cells.Length != cellsNum)
             {
                 _cells = new int[cellsNum];
             }
