@@ -914,10 +914,10 @@ namespace SelroVan.GameData
 		public PvpGroupData GetPvpGroup()
 		{
 			// The cached group stays valid while the rating sits between its own requiredRating
-			// and that of group id - 1, the next group up. The check needs that neighbour, so it
-			// runs only for ids above 0.
-			if( pvpGroup != null && pvpGroup.id > 0 ) {
-				if( pvpRating < pvpGroup.requiredRating || pvpRating > PvpGroupsDB.Get( pvpGroup.id - 1 ).requiredRating ) {
+			// and that of group id - 1, the next group up. The upper check needs that neighbour, so
+			// it runs only for ids above 0.
+			if( pvpGroup != null ) {
+				if( pvpRating < pvpGroup.requiredRating || ( pvpGroup.id > 0 && pvpRating > PvpGroupsDB.Get( pvpGroup.id - 1 ).requiredRating ) ) {
 					pvpGroup = null;
 				}
 			}
