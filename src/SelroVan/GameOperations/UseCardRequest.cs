@@ -115,12 +115,14 @@ namespace SelroVan.GameOperations
                 {
                     // Walks the path in order; the first cell whose VisitCell returns true becomes
                     // the stop cell and ends the walk.
+                    prevCell = unit.GetCell();
                     foreach (var curCell in path)
                     {
                         if (level.VisitCell(unit, curCell, curCell.Equals(target)))
                         {
                             unit.SetCell(curCell);
-                            unit.SetDirection(GameUtils.GetDirection(prevCell, curCell));
+                            if (curCell != prevCell)
+                                unit.SetDirection(GameUtils.GetDirection(prevCell, curCell));
                             isMoved = true;
                             prevCell = curCell;
                             break;
