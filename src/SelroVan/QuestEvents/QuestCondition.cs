@@ -332,7 +332,7 @@ namespace SelroVan.QuestEvents
                     var zone = level.triggerZones.Find(obj => obj.questObjectId == questObjectId);
                     if (zone == null || questObjectId == 0)
                     {
-                        new System.Exception("QuestEvent name: " +_owner.name + ": condition: " + _type + " missing triggerZone with questObjectId: " + questObjectId);
+                        throw new System.Exception("QuestEvent name: " +_owner.name + ": condition: " + _type + " missing triggerZone with questObjectId: " + questObjectId);
                     }
                     break;
                 case Type.IsMainPlayerSpawner:
@@ -340,7 +340,7 @@ namespace SelroVan.QuestEvents
                     var spawner = level.spawners.Find(obj => obj.questObjectId == mainPlayerSpawnerQuestObjectId);
                     if (spawner == null || !spawner.isPlayerSpawn || mainPlayerSpawnerQuestObjectId == 0)
                     {
-                        new System.Exception("QuestEvent name: " +_owner.name + ": condition: " + _type + " missing playerSpawner with questObjectId: " + mainPlayerSpawnerQuestObjectId);
+                        throw new System.Exception("QuestEvent name: " +_owner.name + ": condition: " + _type + " missing playerSpawner with questObjectId: " + mainPlayerSpawnerQuestObjectId);
                     }
                     break;
             }
