@@ -250,6 +250,11 @@ namespace SelroVan.QuestEvents
                     {
                         var triggeZoneId = (int)parameters[2];
                         var zones = level.triggerZones.Find(zone => zone.questObjectId == triggeZoneId);
+                        if (zones == null)
+                        {
+                            Log.Error("QuestEffect: missing triggerZone with id: " + triggeZoneId);
+                            break;
+                        }
                         foreach (var cell in zones.cells)
                         {
                             if(type == Type.MakeTriggerZoneImpassable)
