@@ -313,7 +313,7 @@ namespace SelroVan.QuestEvents {
 				return null;
 			}
 
-			if(_reward == null || _reward.cards == null || _reward.cards.Length == 0) {
+			if(_reward == null) {
 				return null;
 			}
 
