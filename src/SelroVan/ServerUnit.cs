@@ -1176,7 +1176,7 @@ namespace SelroVan
 
 			foreach (int index in cardsToDrop)
 			{
-				if (index < 0 || index >= _hand.Count)
+				if (index < 0 || index >= _hand.Count || Array.IndexOf(cardsToDrop, index) != Array.LastIndexOf(cardsToDrop, index))
 				{
 					throw new Exception("Invalid drop cards index: " + index + ", handSize=" + _hand.Count);
 				}
@@ -1849,7 +1849,12 @@ namespace SelroVan
 				int cardId = reader.ReadInt32();
 				// 0 marks an empty slot, and Save writes no ammo or improvement for it.
 				if (cardId == 0)
+				{
+					slot.card = null;
+					slot.ammoCapacity = 0;
+					slot.weaponImprovement = null;
 					continue;
+				}
 					
 				slot.card = CardsDB.Get(cardId);
 				slot.ammoCapacity = reader.ReadInt32();
