@@ -289,12 +289,12 @@ namespace SelroVan.Triggers
 						Boolean isOurTeam = condition.param1 == 1;
 						foreach (var cell in _cardOwner.GetCell().neighbours)
 						{
-							// As written, param1 of 1 skips the owner's team and counts other
-							// teams. Any other value counts only the owner's team. Empty and
+							// param1 of 1 counts only the owner's team. Any other value skips
+							// the owner's team and counts other teams. Empty and
 							// non-movable cells never count.
 							if (cell == null || cell.occupant == null || !cell.occupant.IsMovable() || 
-								(!isOurTeam && cell.occupant.team != _cardOwner.team 
-								|| isOurTeam && cell.occupant.team == _cardOwner.team))
+								(!isOurTeam && cell.occupant.team == _cardOwner.team 
+								|| isOurTeam && cell.occupant.team != _cardOwner.team))
 								continue;
 
 							num++;
