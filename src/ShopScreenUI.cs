@@ -211,6 +211,7 @@ public class ShopScreenUI : SwitchableScreen
 
     if ( promoCodeDialog.activeSelf ) {
       UIUtils.SetActive( promoCodeDialog, false, false );
+      return;
     }
     base.OnBackClick();
   }
