@@ -542,12 +542,16 @@ public class SoundManager : SingletonOneScene<SoundManager>
 
     private void OnSmoothPitchChange(float val)
     {
-        // Music and pooled one-shot sources share the slow-motion pitch.
+        // Music, pooled one-shot and loop sources share the slow-motion pitch.
         foreach (var source in _audioSources)
             source.pitch = val;
 
         foreach (var source in _oneShotSources)
             source.pitch = val;
+
+        foreach (var pair in _loopSources)
+            foreach (var source in pair.Value)
+                source.pitch = val;
     }
 
     private static bool IsListenerMuted()
