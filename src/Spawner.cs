@@ -96,6 +96,7 @@ public class Spawner : QuestObject
             if (cell.isBusy)
             {
                 Debug.LogError("Spawner: Cell is busy " + cell.name + " unitIndex " + unitIndex);
+                Destroy(newUnitGo);
                 return null;
             }
 
