@@ -26,7 +26,8 @@ public class StarterPackScreenUI : SwitchableScreen
 		windowFrame.SetLeftButtonListener(this.gameObject, BACK_FUNCTION_NAME);
 		windowFrame.SetHexBorderVisible(false);
 		
-		windowFrame.AttachToCorner(3, Timer.transform.parent.gameObject);
+		if (Timer != null)
+			windowFrame.AttachToCorner(3, Timer.transform.parent.gameObject);
 	}
 
 	protected override void OnActivated()
