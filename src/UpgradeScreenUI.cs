@@ -65,9 +65,10 @@ public abstract class UpgradeScreenUI : SwitchableScreen, UpgradeContainerUI.ILi
 			UpdateUpgradeInfo();
 			return;
 		}
-		// Entries are addressed by tier index, so the list must hold one id per tier, in tier
-		// order, up to this one.
-		_selectedUpgrades[_selectedSlot] = _selectedUpgrade;
+		// The list holds at most one id per tier, so the tier's other upgrade is dropped first.
+		_selectedUpgrades.Remove(container.GetUpgrade(!first));
+		if (!_selectedUpgrades.Contains(_selectedUpgrade))
+			_selectedUpgrades.Add(_selectedUpgrade);
 		upgradeSlots[_selectedSlot].UpdateSelection(_selectedUpgrades);
 		UpgradeSelected();
 	}
