@@ -113,6 +113,11 @@ public class UsedCardsUI : MonoBehaviour, CardUI.IListener
         _isRageAttack = isRageAttack;
         // The |= keeps an already running animation enabled. The result is false only if nothing
         // was queued and it was idle.
+        if (HasAnimatedCard()) {
+            // Update spawns the next queued card once the current one finishes.
+            enabled = true;
+            return enabled;
+        }
         enabled |= SpawnCard();
         return enabled;
     }
