@@ -398,7 +398,7 @@ public static class Utils
 	{
 		string filePath = Application.persistentDataPath + "/" + fileName;
 		
-		FileStream file = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
+		FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.Write);
 		
 		return file;
 	}
@@ -705,7 +705,7 @@ public static class Utils
 			return 0;
 		}
 		
-		return int.Parse(cashString.Substring(2));
+		return int.Parse(cashString.Substring(cashString.IndexOf(' ') + 1));
 	}
 	
 	public static T GetComponentInChildren<T>(Transform parent) where T : Component

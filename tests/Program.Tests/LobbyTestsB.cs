@@ -72,6 +72,8 @@ public class LobbyTestsB : OfflineLobbyTest
 		{
 			f.topCeneter = Make<TweenAlpha>("top", null, f).transform;
 			f.leftButton = Make<ButtonReference>("back", null, f);
+			f.cashOverlay = Make<UIWidget>("cash", null, f).gameObject;
+			f.cashLabels = Enumerable.Range(0, 5).Select(n => Make<UILabel>("cash" + n, null, f.cashOverlay.transform)).ToArray();
 		}, null, false);
 		return Make<T>(typeof(T).Name, s =>
 		{
@@ -81,7 +83,7 @@ public class LobbyTestsB : OfflineLobbyTest
 		}, null, active);
 	}
 
-	static ShopScreenUI Shop()
+	static ShopScreenUI Shop(bool active = true)
 	{
 		return Screen<ShopScreenUI>(s =>
 		{
@@ -93,7 +95,7 @@ public class LobbyTestsB : OfflineLobbyTest
 			s.promoCodeDialog = new GameObject("promoCodeDialog");
 			s.promoCodeInput = Make<UIInput>("promoCodeInput", i => { i.label = Label(); i.gameObject.AddComponent<UILocalize>().key = "label_promo_code"; });
 			s.rewardsScreen = Make<RewardsScreenUI>("rewards", null, null, false);
-		});
+		}, active);
 	}
 
 	// Pressing the current dialog's left button, the confirm in every dialog these jobs open.
@@ -107,13 +109,17 @@ public class LobbyTestsB : OfflineLobbyTest
 	[Fact]
 	public void ConvertingCashChargesCreditsForTheBoostersAndSavesIt()
 	{
-		ShopScreenUI shop = Shop();
+		ShopScreenUI shop = Shop(false);
+		_lobby.ActivateScreen(shop);
+		_lobby.OnFadeFinished();
+		Frames(3);
 		shop.OnConversionPackClick(shop.conversionButtons[(int)ConvertCashRequest.CashConversionPack.BoosterPack2]);
 		Confirm();
 		Frames(3);
 		int[] cash = { 720, 100, 3, 3, 4 };
 		Assert.Equal(cash, Account.cash);
 		Assert.Equal(cash, Saved().cash);
+		Assert.Equal(" 4", shop.GetFrameInstance().cashLabels[4].text);
 		Assert.False(_box.gameObject.activeSelf);
 		NoExceptions();
 	}
