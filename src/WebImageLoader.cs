@@ -13,6 +13,6 @@ public class WebImageLoader : MonoBehaviour
 		WWW www = new WWW(url);    
 		yield return www;    
 		if(callback != null)
-			callback(www.texture);
+			callback(string.IsNullOrEmpty(www.error) ? www.texture : null);
     }
 }
