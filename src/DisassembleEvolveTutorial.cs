@@ -135,6 +135,13 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 
     protected override void OnEnd()
     {
+        // Undoes the collection pin and the drag lock, as the tutorial can end on the open screen.
+        if (screen != null && screen.cardsTable != null)
+        {
+            if (cardId != -1)
+                screen.cardsTable.GetCollection().SetSpecialFirstCardId(-1);
+            screen.cardsTable.SetDragDisabled(false);
+        }
         UICamera.genericEventHandler = null;
         UICamera.fixedInputHandler = null;
     }
