@@ -63,9 +63,6 @@ public class BattleTests : GameTest
 					view.mainCamera.gameObject.tag = "MainCamera";
 					view.mainCamera.transform.parent = view.rootTransform;
 					view.mainCamera.transform.localPosition = new Vector3(0f, 12f, -8f);
-					// The zoom range as its check reads it (lowest height, highest), around that height.
-					view.minZoom = 8f;
-					view.maxZoom = 20.75f;
 					view.mainCamera.gameObject.AddComponent<QuickTimeEventScreenEffectsController>();
 				}
 			}
@@ -249,6 +246,16 @@ public class BattleTests : GameTest
 		Assert.Equal(Server.GetCurrentUnit().GetHand().Count, game.GetCurrentUnit().GetHandSize());
 	}
 
+	// The hero's gene upgrade 2 (one card 1020) joins its deck once, whichever the hero's own and hero-targeted passes.
+	[Fact]
+	public void TheHerosUpgradeAddsItsCardOnce()
+	{
+		ServerRequest.account.upgrades.Add(2);
+		var game = Play(2, 1010);
+		var hero = Server.GetLevel().units.Find(u => u.IsMainHero());
+		Assert.Single(hero.GetHand().Concat(hero.GetDeck()), c => c.id != 1010);
+	}
+
 	// Points at the spot on screen and presses Fire1 for one frame, as the player's tap.
 	static void Click(Vector3 world)
 	{
@@ -287,7 +294,7 @@ public class BattleTests : GameTest
 		Assert.Equal(SelroVan.ServerUnit.Direction.Left, ServerUnit(unit.id).direction);
 	}
 
-	// Two fingers spread apart bring the battle camera down; two fingers turned by 30 degrees turn it by as much.
+	// Two fingers spread apart bring the battle camera down, within its zoom range, where it stays; two fingers turned by 30 degrees turn it by as much.
 	[Fact]
 	public void APinchZoomsAndATwistTurnsTheBattleCamera()
 	{
@@ -298,7 +305,8 @@ public class BattleTests : GameTest
 		Touch(center, 2f * apart);
 		Input.SetTouches();
 		Assert.True(view.mainCamera.transform.position.y < height - 1f);
-		Frames(2);
+		Frames(10);
+		Assert.True(view.mainCamera.transform.position.y < height - 1f);
 		Touch(center, 2f * apart);
 		Touch(center, turned);
 		Input.SetTouches();
