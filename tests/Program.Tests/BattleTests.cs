@@ -10,7 +10,7 @@ using SelroVan.GameData;
 using UnityEngine;
 using Xunit;
 
-// Issue 4: the battle jobs played offline on the shipped missions, through GameLogic, GameUI and ServerRequest's local game.
+// The battle jobs played offline on the shipped missions, through GameLogic, GameUI and ServerRequest's local game.
 public class BattleTests : GameTest
 {
 	// The level scene's objects that the editor would hold: the map's cells, the player spawner with its unit

@@ -52,7 +52,7 @@ public abstract class OfflineLobbyTest : GameTest, IDisposable
 	}
 }
 
-// Issue 5, lobby jobs part A: the hub, the missions, decks and the cards screens, crafting and boosters, in the offline build.
+// Lobby jobs, part A: the hub, the missions, decks and the cards screens, crafting and boosters, in the offline build.
 public class LobbyTestsA : OfflineLobbyTest
 {
 	public LobbyTestsA()

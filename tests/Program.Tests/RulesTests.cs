@@ -9,7 +9,7 @@ using SelroVan.GameOperations;
 using SelroVan.PathFind;
 using Xunit;
 
-// Issue 4: the rules the battle jobs rest on, played on the shipped mission 1_01_jungle (8x8 open map; hero and two
+// The rules the battle jobs rest on, played on the shipped mission 1_01_jungle (8x8 open map; hero and two
 // mates of team 0 at (2,0), (3,0), (4,0); cultists 101 of team 1 at (2,6) and (5,6), gunner 102 at (4,7)) with the
 // shipped cards. A shot given a quick-time percent (0 adds nothing) never misses.
 public class RulesTests : GameTest

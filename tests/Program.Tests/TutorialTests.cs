@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using static LobbyTestsA;
 
-// Issue 5: the lobby tutorials and the battle's effort tutorial, each run by a TutorialManager and advanced by the player's clicks on what it highlights.
+// The lobby tutorials and the battle's effort tutorial, each run by a TutorialManager and advanced by the player's clicks on what it highlights.
 public class TutorialTests : OfflineLobbyTest
 {
 	public TutorialTests()
