@@ -612,7 +612,8 @@ public class Unit : QuestObjects.QuestObject, UnitAnimation.IListener, ServerUni
 
 	public void Rotate(Quaternion rotation, bool withAnim, bool force = false)
 	{
-		// A forced rotation snaps the transform and leaves _isRotate and the rotator untouched.
+		// A forced rotation, or a unit without animation, snaps the transform and leaves _isRotate
+		// and the rotator untouched.
 		if (force || _animation == null)
 		{
 			GetTransform().rotation = rotation;

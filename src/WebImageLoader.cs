@@ -6,7 +6,7 @@ public class WebImageLoader : MonoBehaviour
 {
     /// <summary>
     /// Must be started as a coroutine. The callback, which may be null, runs once the request
-    /// completes.
+    /// completes, with null when it failed.
     /// </summary>
     public IEnumerator LoadImage(string url, Action<Texture> callback) 
     {    
