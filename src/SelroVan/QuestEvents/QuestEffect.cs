@@ -203,28 +203,28 @@ namespace SelroVan.QuestEvents
 	        switch (type)
 	        {
 		        case Type.WinMission:
-			        level.questEventManager.WonMission((int)parameters[8]);
+			        level.questEventManager.WonMission((int)parameters[KEY_VALUE]);
 			        break;
 		        case Type.LoseMission:
 			        level.questEventManager.LostMission();
 			        break;
 		        case Type.ActivateQuestEvent:
-			        level.questEventManager.SetEventActive((int)parameters[0], true);
+			        level.questEventManager.SetEventActive((int)parameters[KEY_EVENT_ID], true);
 			        break;
 		        case Type.DeactivateQuestEvent:
-			        level.questEventManager.SetEventActive((int)parameters[0], false);
+			        level.questEventManager.SetEventActive((int)parameters[KEY_EVENT_ID], false);
 			        break;
 		        case Type.GameMessage:
-                    this.SendGameEvent(level, new GameMessageEvent((int)parameters[1], (string)parameters[4]));
+                    this.SendGameEvent(level, new GameMessageEvent((int)parameters[KEY_CHARACTER_ID], (string)parameters[KEY_STR_TEXT]));
 			        break;
 		        case Type.ActivateQuestObject:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.ActivateQuestObject, (int)parameters[2], -1));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.ActivateQuestObject, (int)parameters[KEY_QUEST_OBJECT_ID], -1));
 			        break;
 		        case Type.SpawnUnits:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.SpawnUnits, (int)parameters[2], -1));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.SpawnUnits, (int)parameters[KEY_QUEST_OBJECT_ID], -1));
 			        break;
 		        case Type.AggressiveBehavior:
-			        var spawnerId = (int)parameters[2];
+			        var spawnerId = (int)parameters[KEY_QUEST_OBJECT_ID];
 			        // The spawner's position in level.spawners selects the creep group, not its
 			        // quest object id. If no spawner matches, nothing changes.
 			        var spawnerIndex = level.spawners.FindIndex(spawner => spawner.questObjectId == spawnerId);
@@ -234,21 +234,21 @@ namespace SelroVan.QuestEvents
 			        }
 			        break;
 	            case Type.AddToGlobalParameter:
-                    this.SendGameEvent(level, new GameQuestGlobalParameterEvent(GameEventType.ChangeQuestGlobalParam, (int)parameters[KEY_GLOBAL_PARAMETER_INDEX], (int)parameters[8]));
+                    this.SendGameEvent(level, new GameQuestGlobalParameterEvent(GameEventType.ChangeQuestGlobalParam, (int)parameters[KEY_GLOBAL_PARAMETER_INDEX], (int)parameters[KEY_VALUE]));
 		            break;
 	            case Type.DeactivateQuestObject:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.DeactivateQuestObject, (int)parameters[2], -1));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.DeactivateQuestObject, (int)parameters[KEY_QUEST_OBJECT_ID], -1));
 		            break;
                 case Type.KillUnitsInTriggerZone:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsInTriggerZone, (int)parameters[2], (int)parameters[8]));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsInTriggerZone, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[KEY_VALUE]));
 		            break;
                 case Type.KillUnitsWithQuestObjectId:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsWithQuestObjectId, (int)parameters[2], (int)parameters[8]));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsWithQuestObjectId, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[KEY_VALUE]));
                     break;
                 case Type.MakeTriggerZoneImpassable:
                 case Type.MakeTriggerZonePassable:
                     {
-                        var triggeZoneId = (int)parameters[2];
+                        var triggeZoneId = (int)parameters[KEY_QUEST_OBJECT_ID];
                         var zones = level.triggerZones.Find(zone => zone.questObjectId == triggeZoneId);
                         if (zones == null)
                         {
@@ -272,16 +272,16 @@ namespace SelroVan.QuestEvents
                     }
                     break;
                 case Type.KillUnitsInTriggerZoneNoRevive:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsInTriggerZoneNoRevive, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[8]));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsInTriggerZoneNoRevive, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[KEY_VALUE]));
                     break;
                 case Type.KillUnitsInTriggerZoneInstantly:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsInTriggerZoneInstantly, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[8]));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsInTriggerZoneInstantly, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[KEY_VALUE]));
                     break;
                 case Type.KillUnitsWithQuestObjectIdNoRevive:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsWithQuestObjectIdNoRevive, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[8]));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.KillUnitsWithQuestObjectIdNoRevive, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[KEY_VALUE]));
                     break;
                 case Type.DamageUnitsWithQuestObjectId:
-                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.DamageUnitsWithQuestObjectId, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[8]));
+                    this.SendGameEvent(level, new GameQuestObjectEvent(GameEventType.DamageUnitsWithQuestObjectId, (int)parameters[KEY_QUEST_OBJECT_ID], (int)parameters[KEY_VALUE]));
                     break;
                 case Type.SetUnitStatsWithQuestObjectId:
                     this.ProcessSetUnitStats(level);
@@ -489,14 +489,14 @@ namespace SelroVan.QuestEvents
                 case Type.KillUnitsWithQuestObjectIdNoRevive:
                 case Type.DamageUnitsWithQuestObjectId:
                     parameters [KEY_QUEST_OBJECT_ID] = 0;
-                    parameters[8] = -1;
+                    parameters[KEY_VALUE] = -1;
                     break;
                 case Type.MakeTriggerZoneImpassable:
                 case Type.MakeTriggerZonePassable:
                     parameters[KEY_QUEST_OBJECT_ID] = 0;
                     break;
                 case Type.WinMission:
-                    parameters[8] = 0;
+                    parameters[KEY_VALUE] = 0;
                     break;
                 case Type.SetUnitStatsWithQuestObjectId:
                     parameters[KEY_QUEST_OBJECT_ID] = 0;
