@@ -40,7 +40,7 @@ public static class Utils
 					cash[reward.GetCashIndex()] -= reward.value;
 				}
 			}
-			account.cash = new int[5];
+			account.cash = new int[OperationsCalculator.CASH_SIZE];
 			account.SetCash(cash);
 			account.level = 1;
 		}

@@ -90,7 +90,7 @@ namespace SelroVan.GameData
 			isNecronAddonPurchased = reader.ReadBoolean();
 			// The cash array is always five long. Extra stored values are still read so the stream
 			// stays aligned, then discarded; missing ones stay zero.
-			cash = new int[5];
+			cash = new int[OperationsCalculator.CASH_SIZE];
 			for( int i = 0, cashCount = reader.ReadInt32(); i < cashCount; i++ ) {
 				int cashValue = reader.ReadInt32();
 				if( i < cash.Length ) {

@@ -320,7 +320,7 @@ namespace SelroVan.QuestEvents {
 			bool isFoundCashReward = false;
 			// There are five cash slots picked by GetCashIndex, and amounts for the same slot are
 			// summed. The method returns null if every amount found is zero.
-			int[] cashReward = new int[5];
+			int[] cashReward = new int[OperationsCalculator.CASH_SIZE];
 			List<QuestEffect> effects = questEvent.GetEffects();
 			foreach(QuestEffect effect in effects) {
 				if(effect.type != QuestEffect.Type.Reward) {
