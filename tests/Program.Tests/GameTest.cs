@@ -16,6 +16,8 @@ public abstract class GameTest
 		EngineLoop.dataFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 		Application.persistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
 		EngineLoop.prefsFolder = Directory.CreateTempSubdirectory("prefs").FullName;
+		// A new process has no listener yet; the last test's scene is gone with its GameLogic.
+		ServerRequest.SetPhotonListener(null);
 	}
 
 	// ServerRequest's queue of offline requests, waiting for LocalUpdate.
