@@ -32,16 +32,16 @@ public class CardsCollectionGrid : UIGrid
 		if (this.NeedUseCardsPanel())
 		{
 			// The background covers exactly one full row: maxPerLine cells wide, one cell high.
-			int num = (int)((float)maxPerLine * cellWidth);
-			int num2 = (int)cellHeight;
+			int rowWidth = (int)(maxPerLine * cellWidth);
+			int rowHeight = (int)cellHeight;
 			if (this.cardsBackground != null)
 			{
-				cardsBackground.width = num;
-				cardsBackground.height = num2;
+				cardsBackground.width = rowWidth;
+				cardsBackground.height = rowHeight;
 			}
 			Vector4 baseClipRegion = cardsBackgroundPanel.baseClipRegion;
-			baseClipRegion.z = num;
-			baseClipRegion.w = num2;
+			baseClipRegion.z = rowWidth;
+			baseClipRegion.w = rowHeight;
 			cardsBackgroundPanel.baseClipRegion = baseClipRegion;
 		}
 	}
@@ -113,47 +113,48 @@ public class CardsCollectionGrid : UIGrid
 			Init();
 		}
 		mReposition = false;
-		List<Transform> list = new List<Transform>();
+		List<Transform> slots = new List<Transform>();
 		_collection.ForEach(delegate(CardLevelsContainer o)
 		{
 			if (o.gameObject.activeSelf)
 			{
-				list.Add(o.transform);
+				slots.Add(o.transform);
 			}
 		});
 		if (sorted)
 		{
-			Sort(list);
+			Sort(slots);
 		}
 		if (_currentSelectedContainer != null)
 		{
 			// A hidden selected group gives index -1, so its cards go in from the first slot.
-			int num = list.IndexOf(_currentSelectedContainer.transform);
-			num++;
+			int afterSelected = slots.IndexOf(_currentSelectedContainer.transform);
+			afterSelected++;
 			_currentSelectedContainer.SetParentForCards(GetCardsParent(), activate: true);
 			if (maxPerLine == 0)
 			{
-				list.InsertRange(num, _currentSelectedContainer.GetCards().ConvertAll((CardContainer o) => o.transform));
+				slots.InsertRange(afterSelected, _currentSelectedContainer.GetCards().ConvertAll((CardContainer o) => o.transform));
 			}
 			else
 			{
 				// The selected group's cards start on the next free row. With maxPerLine 4 and the
-				// group at index 5: num is 6, num2 is 2 and num3 is 8, the start of the third row.
-				int num2 = num % maxPerLine;
-				int num3 = ((num2 == 0) ? num : (num + maxPerLine - num2));
-				if (num3 > list.Count)
+				// group at index 5: afterSelected is 6, offsetInLine is 2 and insertAt is 8, the
+				// start of the third row.
+				int offsetInLine = afterSelected % maxPerLine;
+				int insertAt = ((offsetInLine == 0) ? afterSelected : (afterSelected + maxPerLine - offsetInLine));
+				if (insertAt > slots.Count)
 				{
-					list.AddRange(Enumerable.Repeat((Transform)null, num3 - list.Count));
+					slots.AddRange(Enumerable.Repeat((Transform)null, insertAt - slots.Count));
 				}
-				list.InsertRange(num3, _currentSelectedContainer.GetCards().ConvertAll((CardContainer o) => o.transform));
-				num3 += _currentSelectedContainer.GetCards().Count;
+				slots.InsertRange(insertAt, _currentSelectedContainer.GetCards().ConvertAll((CardContainer o) => o.transform));
+				insertAt += _currentSelectedContainer.GetCards().Count;
 				// Nulls fill the rest of the card row so later groups start on a new row. Three
 				// cards inserted at 8 end at 11, and 11 % 4 = 3 adds one null. Nothing is padded
 				// when no groups follow.
-				if (list.Count > num3 && num3 % maxPerLine != 0)
+				if (slots.Count > insertAt && insertAt % maxPerLine != 0)
 				{
-					num2 = num3 % maxPerLine;
-					list.InsertRange(num3, Enumerable.Repeat((Transform)null, maxPerLine - num2));
+					offsetInLine = insertAt % maxPerLine;
+					slots.InsertRange(insertAt, Enumerable.Repeat((Transform)null, maxPerLine - offsetInLine));
 				}
 			}
 		}
@@ -161,19 +162,19 @@ public class CardsCollectionGrid : UIGrid
 		{
 			cardsBackgroundPanel.gameObject.SetActive(_currentSelectedContainer != null);
 		}
-		UIScrollView uIScrollView = NGUITools.FindInParents<UIScrollView>(base.gameObject);
+		UIScrollView scrollView = NGUITools.FindInParents<UIScrollView>(base.gameObject);
 		Bounds bounds = default(Bounds);
-		bool flag = true;
-		List<GameObject> list2 = null;
-		if (uIScrollView != null && _currentSelectedContainer != null)
+		bool firstBounds = true;
+		List<GameObject> selectedObjects = null;
+		if (scrollView != null && _currentSelectedContainer != null)
 		{
-			list2 = _currentSelectedContainer.GetCards().ConvertAll((CardContainer o) => o.gameObject);
-			list2.Add(_currentSelectedContainer.gameObject);
+			selectedObjects = _currentSelectedContainer.GetCards().ConvertAll((CardContainer o) => o.gameObject);
+			selectedObjects.Add(_currentSelectedContainer.gameObject);
 		}
-		int num4 = 0;
-		int num5 = 0;
-		float num6 = ((arrangement == Arrangement.Horizontal) ? CalcStartPositionX(list.Count) : CalcStartPositionY(list.Count));
-		foreach (Transform item in list)
+		int indexInLine = 0;
+		int lineIndex = 0;
+		float startOffset = ((arrangement == Arrangement.Horizontal) ? CalcStartPositionX(slots.Count) : CalcStartPositionY(slots.Count));
+		foreach (Transform item in slots)
 		{
 			Transform transform = item;
 			if (item != null)
@@ -183,50 +184,50 @@ public class CardsCollectionGrid : UIGrid
 					continue;
 				}
 				float z = transform.localPosition.z;
-				Vector3 vector = ((arrangement == Arrangement.Horizontal) ? new Vector3(num6 + cellWidth * (float)num4, (0f - cellHeight) * (float)num5, z) : new Vector3(cellWidth * (float)num5, (0f - num6) - cellHeight * (float)num4, z));
-				if (list2 != null && list2.Contains(transform.gameObject))
+				Vector3 targetPosition = ((arrangement == Arrangement.Horizontal) ? new Vector3(startOffset + cellWidth * indexInLine, (0f - cellHeight) * lineIndex, z) : new Vector3(cellWidth * lineIndex, (0f - startOffset) - cellHeight * indexInLine, z));
+				if (selectedObjects != null && selectedObjects.Contains(transform.gameObject))
 				{
 					// The item is moved to its target only to measure scroll bounds, then put back
 					// so the spring starts from the old position.
-					Vector3 localPosition = transform.localPosition;
-					transform.localPosition = vector;
-					if (flag)
+					Vector3 oldPosition = transform.localPosition;
+					transform.localPosition = targetPosition;
+					if (firstBounds)
 					{
-						bounds = NGUIMath.CalculateRelativeWidgetBounds(uIScrollView.transform, transform);
-						flag = false;
+						bounds = NGUIMath.CalculateRelativeWidgetBounds(scrollView.transform, transform);
+						firstBounds = false;
 					}
 					else
 					{
-						bounds.Encapsulate(NGUIMath.CalculateRelativeWidgetBounds(uIScrollView.transform, transform));
+						bounds.Encapsulate(NGUIMath.CalculateRelativeWidgetBounds(scrollView.transform, transform));
 					}
-					transform.localPosition = localPosition;
+					transform.localPosition = oldPosition;
 				}
 				// The arrangement axis is set at once; with animation on, only the other axis is
 				// left to the spring.
-				Vector3 localPosition2 = transform.localPosition;
+				Vector3 position = transform.localPosition;
 				if (arrangement == Arrangement.Horizontal)
 				{
-					localPosition2.x = vector.x;
+					position.x = targetPosition.x;
 				}
 				else
 				{
-					localPosition2.y = vector.y;
+					position.y = targetPosition.y;
 				}
-				transform.localPosition = localPosition2;
+				transform.localPosition = position;
 				if (animateSmoothly && Application.isPlaying)
 				{
-					SpringPosition.Begin(transform.gameObject, vector, 15f).updateScrollView = true;
+					SpringPosition.Begin(transform.gameObject, targetPosition, 15f).updateScrollView = true;
 				}
 				else
 				{
-					transform.localPosition = vector;
+					transform.localPosition = targetPosition;
 				}
 			}
 			// Null slots still advance the column, so they act as empty cells.
-			if (++num4 >= maxPerLine && maxPerLine > 0)
+			if (++indexInLine >= maxPerLine && maxPerLine > 0)
 			{
-				num4 = 0;
-				num5++;
+				indexInLine = 0;
+				lineIndex++;
 			}
 		}
 		if (this.NeedUseCardsPanel())
@@ -240,27 +241,27 @@ public class CardsCollectionGrid : UIGrid
 				List<CardContainer> cards = _currentSelectedContainer.GetCards();
 				if (cards.Count > 0)
 				{
-					int num7 = list.FindIndex((Transform o) => o == cards[0].transform);
-					Vector3 zero = Vector3.zero;
-					zero.x = num6 - cellWidth * 0.5f;
-					// num7 counts the padding nulls, so num7 / maxPerLine is the card row's grid
-					// row. The background's corner sits half a cell up and left of that row's
-					// first cell.
-					zero.y = (0f - cellHeight) * (float)(num7 / maxPerLine) + cellHeight * 0.5f;
+					int firstCardIndex = slots.FindIndex((Transform o) => o == cards[0].transform);
+					Vector3 backgroundPosition = Vector3.zero;
+					backgroundPosition.x = startOffset - cellWidth * 0.5f;
+					// firstCardIndex counts the padding nulls, so firstCardIndex / maxPerLine is the
+					// card row's grid row. The background's corner sits half a cell up and left of
+					// that row's first cell.
+					backgroundPosition.y = (0f - cellHeight) * (firstCardIndex / maxPerLine) + cellHeight * 0.5f;
 					if (cardsBackground != null)
 					{
-						cardsBackground.transform.localPosition = zero;
+						cardsBackground.transform.localPosition = backgroundPosition;
 					}
 					Vector2 clipOffset = cardsBackgroundPanel.clipOffset;
-					clipOffset.x = zero.x + (float)maxPerLine * cellWidth * 0.5f;
-					clipOffset.y = zero.y - cellHeight * 0.5f;
+					clipOffset.x = backgroundPosition.x + maxPerLine * cellWidth * 0.5f;
+					clipOffset.y = backgroundPosition.y - cellHeight * 0.5f;
 					cardsBackgroundPanel.clipOffset = clipOffset;
 				}
 			}
 		}
-		if (_currentSelectedContainer != null && uIScrollView != null)
+		if (_currentSelectedContainer != null && scrollView != null)
 		{
-			UIUtils.MakeBoundVisibleInScrollView(uIScrollView, bounds, 10f);
+			UIUtils.MakeBoundVisibleInScrollView(scrollView, bounds, 10f);
 		}
 		else if (mPanel != null && keepWithinPanel)
 		{
@@ -276,8 +277,8 @@ public class CardsCollectionGrid : UIGrid
 	{
 		// A transform without CardLevelsContainer compares equal to everything; sorting is by the
 		// initial card id.
-		List<CardLevelsContainer> list2 = list.ConvertAll((Transform o) => o.GetComponent<CardLevelsContainer>());
-		list2.Sort(delegate(CardLevelsContainer first, CardLevelsContainer second)
+		List<CardLevelsContainer> containers = list.ConvertAll((Transform o) => o.GetComponent<CardLevelsContainer>());
+		containers.Sort(delegate(CardLevelsContainer first, CardLevelsContainer second)
 		{
 			if (first == null || second == null)
 			{
@@ -285,9 +286,9 @@ public class CardsCollectionGrid : UIGrid
 			}
 			return first.GetInitialCard().id.CompareTo(second.GetInitialCard().id);
 		});
-		for (int i = 0; i < list2.Count; i++)
+		for (int i = 0; i < containers.Count; i++)
 		{
-			list[i] = list2[i].transform;
+			list[i] = containers[i].transform;
 		}
 	}
 
@@ -311,9 +312,9 @@ public class CardsCollectionGrid : UIGrid
 		else
 		{
 			_currentSelectedContainer = null;
-			foreach (CardLevelsContainer item2 in _collection)
+			foreach (CardLevelsContainer item in _collection)
 			{
-				item2.SetDimmed(dimmed: false);
+				item.SetDimmed(dimmed: false);
 			}
 		}
 		Reposition();
@@ -352,20 +353,20 @@ public class CardsCollectionGrid : UIGrid
 		}
 		// Width is capped at one row. For 3 cells of width 100 the start is -100, giving -100, 0
 		// and 100.
-		int num = ((!((float)childCount > (float)maxPerLine) || maxPerLine <= 0) ? childCount : maxPerLine);
-		float num2 = (float)num * 0.5f * (0f - cellWidth) + cellWidth * 0.5f;
+		int columnCount = ((!((float)childCount > maxPerLine) || maxPerLine <= 0) ? childCount : maxPerLine);
+		float startX = columnCount * 0.5f * (0f - cellWidth) + cellWidth * 0.5f;
 		if (alignment == Alignment.CenteredIfFits)
 		{
 			Vector4 baseClipRegion = mPanel.baseClipRegion;
 			// A clip width of zero falls back to the screen width; a grid too wide for it is
 			// left-aligned.
-			float num3 = ((baseClipRegion.z == 0f) ? (float)Screen.width : baseClipRegion.z);
-			if ((float)num * cellWidth > num3)
+			float viewWidth = ((baseClipRegion.z == 0f) ? Screen.width : baseClipRegion.z);
+			if (columnCount * cellWidth > viewWidth)
 			{
-				num2 = baseClipRegion.x - num3 * 0.5f + cellWidth * 0.5f;
+				startX = baseClipRegion.x - viewWidth * 0.5f + cellWidth * 0.5f;
 			}
 		}
-		return num2;
+		return startX;
 	}
 
 	private float CalcStartPositionY(int childCount)
@@ -375,17 +376,17 @@ public class CardsCollectionGrid : UIGrid
 			return 0f;
 		}
 		// Height is capped at one column of maxPerLine cells, and maxPerLine 0 counts as one row.
-		float num = ((maxPerLine > 0) ? ((float)Mathf.Min(childCount, maxPerLine)) : 1f);
-		float num2 = num * 0.5f * (0f - cellHeight) + cellHeight * 0.5f;
+		float rowCount = ((maxPerLine > 0) ? Mathf.Min(childCount, maxPerLine) : 1f);
+		float startY = rowCount * 0.5f * (0f - cellHeight) + cellHeight * 0.5f;
 		if (alignment == Alignment.CenteredIfFits)
 		{
 			Vector4 baseClipRegion = mPanel.baseClipRegion;
-			float num3 = ((baseClipRegion.w == 0f) ? ((float)Screen.height) : baseClipRegion.w);
-			if (num * cellHeight > num3)
+			float viewHeight = ((baseClipRegion.w == 0f) ? Screen.height : baseClipRegion.w);
+			if (rowCount * cellHeight > viewHeight)
 			{
-				num2 = 0f - baseClipRegion.y - num3 * 0.5f + cellHeight * 0.5f;
+				startY = 0f - baseClipRegion.y - viewHeight * 0.5f + cellHeight * 0.5f;
 			}
 		}
-		return num2;
+		return startY;
 	}
 }
