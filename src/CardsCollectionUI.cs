@@ -386,12 +386,12 @@ public class CardsCollectionUI : MonoBehaviour, CardsCollectionData.IListener
 
 		List<CardLevelsContainerData> containers = _collecton.GetCurrentPage();
 		
-		int num = 0;
+		int containerIndex = 0;
 		foreach (CardLevelsContainerData data in containers)
 		{
-			if (num >= _cardLevelsContainers.Count) break;
+			if (containerIndex >= _cardLevelsContainers.Count) break;
 
-			CardLevelsContainer container = _cardLevelsContainers[num];
+			CardLevelsContainer container = _cardLevelsContainers[containerIndex];
 			container.Setup(data);
 			if (_currentArmorType != -1)
 			{
@@ -405,7 +405,7 @@ public class CardsCollectionUI : MonoBehaviour, CardsCollectionData.IListener
 			
 			container.transform.localPosition = offset;
 			
-			num++;
+			containerIndex++;
 			if (++x >= numCol)
 			{
 				x = 0;
@@ -418,7 +418,7 @@ public class CardsCollectionUI : MonoBehaviour, CardsCollectionData.IListener
 		// ones.
 		for (int i = 0; i < _cardLevelsContainers.Count; i++)
 		{
-			_cardLevelsContainers[i].gameObject.SetActive(i < num);
+			_cardLevelsContainers[i].gameObject.SetActive(i < containerIndex);
 		}
 
 		if (_selectedCardLevelsContainer != null)

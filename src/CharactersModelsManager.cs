@@ -14,9 +14,9 @@ public class CharactersModelsManager : SingletonOneScene<CharactersModelsManager
 	public void DestroyModel(int unitDataId, int unitLevel = -1, bool forUi = true) {
 		int hash = CalculateHash(unitDataId, unitLevel, forUi);
 		if (_models.ContainsKey(hash)) {
-			GameObject obj = _models[hash];
+			GameObject model = _models[hash];
 			_models.Remove(hash);
-			DestroyImmediate(obj);
+			DestroyImmediate(model);
 		}
 	}
 

@@ -75,35 +75,35 @@ public class DailyRewardContainerUI : MonoBehaviour
 		UIUtils.SetActive(iconReviveRunes, false, false);
 		UIUtils.SetActive(iconCraftRunes, false, false);
 		UIUtils.SetActive(iconBoosters, false, false);
-		string text = string.Empty;
+		string amountText = string.Empty;
 		// Only the first nonzero kind is shown, in order credits, parts, revive runes, craft
 		// runes, boosters. If all are zero, the label is empty and no icon shows.
 		if (rewardData.credits != 0)
 		{
-			text = rewardData.credits.ToString();
+			amountText = rewardData.credits.ToString();
 			UIUtils.SetActive(iconCredits, true, false);
 		}
 		else if (rewardData.parts != 0)
 		{
-			text = rewardData.parts.ToString();
+			amountText = rewardData.parts.ToString();
 			UIUtils.SetActive(iconParts, true, false);
 		}
 		else if (rewardData.reviveRunes != 0)
 		{
-			text = rewardData.reviveRunes.ToString();
+			amountText = rewardData.reviveRunes.ToString();
 			UIUtils.SetActive(iconReviveRunes, true, false);
 		}
 		else if (rewardData.craftRunes != 0)
 		{
-			text = rewardData.craftRunes.ToString();
+			amountText = rewardData.craftRunes.ToString();
 			UIUtils.SetActive(iconCraftRunes, true, false);
 		}
 		else if (rewardData.boosters != 0)
 		{
-			text = rewardData.boosters.ToString();
+			amountText = rewardData.boosters.ToString();
 			UIUtils.SetActive(iconBoosters, true, false);
 		}
-		rewardText.text = text;
+		rewardText.text = amountText;
 		if (loginNumText != null)
 		{
 			loginNumText.text = LocalizationUtils.LocalizeText("label_daily_logins_num", rewardData.requiredDays);
@@ -130,10 +130,10 @@ public class DailyRewardContainerUI : MonoBehaviour
 		}
 		UIUtils.PlayTweens(base.gameObject, true, true, true);
 		_onAnimationFinished = onAnimationFinished;
-		UIPlaySound component = GetComponent<UIPlaySound>();
-		if (component != null)
+		UIPlaySound playSound = GetComponent<UIPlaySound>();
+		if (playSound != null)
 		{
-			component.Play();
+			playSound.Play();
 		}
 	}
 

@@ -44,9 +44,9 @@ public class DailyRewardsListUI : MonoBehaviour
 		}
 		if (_containers != null)
 		{
-			_containers.ForEach(delegate(DailyRewardContainerUI obj)
+			_containers.ForEach(delegate(DailyRewardContainerUI container)
 			{
-				UnityEngine.Object.DestroyImmediate(obj.gameObject);
+				UnityEngine.Object.DestroyImmediate(container.gameObject);
 			});
 			_containers.Clear();
 		}
@@ -57,11 +57,11 @@ public class DailyRewardsListUI : MonoBehaviour
 		_tweenDuration = 0f;
 		foreach (DailyRewardData item in AbstractDB<DailyRewardsDB, DailyRewardData>.Iterator())
 		{
-			DailyRewardContainerUI obj2 = UnityEngine.Object.Instantiate(containerPrefab);
-			Utils.ParentTo(obj2.gameObject, rewardsGrid.transform);
-			obj2.name = "reward_container_" + item.id;
-			obj2.Setup(item, account);
-			_containers.Add(obj2);
+			DailyRewardContainerUI newContainer = UnityEngine.Object.Instantiate(containerPrefab);
+			Utils.ParentTo(newContainer.gameObject, rewardsGrid.transform);
+			newContainer.name = "reward_container_" + item.id;
+			newContainer.Setup(item, account);
+			_containers.Add(newContainer);
 		}
 		rewardsGrid.repositionNow = true;
 	}
@@ -102,7 +102,7 @@ public class DailyRewardsListUI : MonoBehaviour
 		}
 		int index = _containers.FindIndex((DailyRewardContainerUI o) => o == container);
 		int i = 0;
-		int num = 0;
+		int steps = 0;
 		i = index + 1;
 		// Skips unavailable tiles with wraparound; the cap of 100 steps ends the search when no
 		// tile is available.
@@ -117,7 +117,7 @@ public class DailyRewardsListUI : MonoBehaviour
 			{
 				i = _containers.Count - 1;
 			}
-			if (++num > 100)
+			if (++steps > 100)
 			{
 				break;
 			}
@@ -143,10 +143,10 @@ public class DailyRewardsListUI : MonoBehaviour
 			i = GameUtils.Clamp(i, 0, _containers.Count);
 			_containers[i].RunAnimation();
 			finalReward.Setup(AbstractDB<DailyRewardsDB, DailyRewardData>.Get(_stopOnRewardWithId), ServerRequest.account);
-			TweenPosition component = finalReward.GetComponent<TweenPosition>();
-			if (component != null)
+			TweenPosition finalRewardTween = finalReward.GetComponent<TweenPosition>();
+			if (finalRewardTween != null)
 			{
-				component.from = _containers[i].transform.localPosition;
+				finalRewardTween.from = _containers[i].transform.localPosition;
 			}
 			UIUtils.SetActive(rewardPanel.gameObject, true, false);
 		}

@@ -242,9 +242,9 @@ public class DamageTextSpawner : MonoBehaviour
     {
         if (index < 0 || index >= _textSpawnQueue.Count) return;
 
-        SpawnText obj = _textSpawnQueue[index];
+        SpawnText entry = _textSpawnQueue[index];
 
-        ForceSpawn(obj.GetText(_colorTemplate));
+        ForceSpawn(entry.GetText(_colorTemplate));
         // Removed even when hidden, so texts dequeued while invisible are dropped.
         _textSpawnQueue.RemoveAt(index);
 

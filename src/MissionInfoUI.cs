@@ -71,10 +71,10 @@ public class MissionInfoUI : MonoBehaviour
 				// non-empty.
 				if (qEvent.IsVictoryQuest())
 				{
-					string str = Utils.CreateMissionObjectiveForMissionInfo(questEvents);
-					if (!string.IsNullOrEmpty(str))
+					string objective = Utils.CreateMissionObjectiveForMissionInfo(questEvents);
+					if (!string.IsNullOrEmpty(objective))
 					{
-						description = str;
+						description = objective;
 					}
 				}
 				

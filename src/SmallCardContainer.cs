@@ -61,13 +61,13 @@ public class SmallCardContainer : MonoBehaviour
         if (tween != null)
         {
             // Uses the current x for both tween ends, so hiding never moves the slot sideways.
-            Vector3 vector = tween.from;
-            vector.x = transform.localPosition.x;
-            tween.from = vector;
+            Vector3 tweenPoint = tween.from;
+            tweenPoint.x = transform.localPosition.x;
+            tween.from = tweenPoint;
 
-            vector = tween.to;
-            vector.x = transform.localPosition.x;
-            tween.to = vector;
+            tweenPoint = tween.to;
+            tweenPoint.x = transform.localPosition.x;
+            tween.to = tweenPoint;
         }
 
         UIUtils.PlayTweens(gameObject, true, true);

@@ -378,8 +378,8 @@ public class UIUtils
             Bounds bound = NGUIMath.CalculateRelativeWidgetBounds(view.transform, objects[0].transform);
             for(int i = 1; i < objects.Count; i++)
             {
-                Bounds bound2 = NGUIMath.CalculateRelativeWidgetBounds(view.transform, objects[i].transform);
-                bound.Encapsulate(bound2);
+                Bounds objectBound = NGUIMath.CalculateRelativeWidgetBounds(view.transform, objects[i].transform);
+                bound.Encapsulate(objectBound);
             }
             MakeBoundVisibleInScrollView(view, bound, springStrength);
         }

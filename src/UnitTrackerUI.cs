@@ -57,11 +57,11 @@ public class UnitTrackerUI : MonoBehaviour
         }
         float x = viewportPoint.x * Camera.main.pixelWidth;
         float y = viewportPoint.y * Camera.main.pixelHeight;
-        Vector2 point2 = ProjectToEdge(x, y);
+        Vector2 edgePoint = ProjectToEdge(x, y);
         // The arrow angle is measured from the screen centre to the edge point, not to the raw
         // projected point.
-        float angle = CalculateAngle(Camera.main.pixelWidth * 0.5f, Camera.main.pixelHeight * 0.5f, point2.x, point2.y);
-        viewportPoint = Camera.main.ScreenToViewportPoint((Vector3)point2);
+        float angle = CalculateAngle(Camera.main.pixelWidth * 0.5f, Camera.main.pixelHeight * 0.5f, edgePoint.x, edgePoint.y);
+        viewportPoint = Camera.main.ScreenToViewportPoint(edgePoint);
         // Clamping guards against float overshoot past the border.
         viewportPoint.x = Mathf.Clamp01(viewportPoint.x);
         viewportPoint.y = Mathf.Clamp01(viewportPoint.y);

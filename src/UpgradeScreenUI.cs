@@ -88,8 +88,8 @@ public abstract class UpgradeScreenUI : SwitchableScreen, UpgradeContainerUI.ILi
 		if (!_account.IsSuitable(slotData, _targetType))
 		{
 			Debug.Log("Account is not suitable: targetType=" + _targetType + ", level=" + _account.GetLevelOf(_targetType) + ", requiredLevel=" + slotData.level);
-			string text = LocalizationUtils.LocalizeText("dialog_text_low_level", slotData.level);
-			LobbyUI.ShowPopup(text, true);
+			string lowLevelMessage = LocalizationUtils.LocalizeText("dialog_text_low_level", slotData.level);
+			LobbyUI.ShowPopup(lowLevelMessage, true);
 			return;
 		}
 		if (_account.IsUpgradeSlotUnlocked(_selectedUpgrade))

@@ -16,9 +16,8 @@ public class WeaponManager : SingletonOneScene<WeaponManager>
             return null;
         }
 
-        Weapon obj = System.Array.Find(weapons,
-            delegate(Weapon obj1) { return obj1.gameObject.name == weaponName; });
-        return obj;
+        return System.Array.Find(weapons,
+            delegate(Weapon weapon) { return weapon.gameObject.name == weaponName; });
     }
 
     public Weapon GetWeapon(CardData card)
@@ -28,9 +27,8 @@ public class WeaponManager : SingletonOneScene<WeaponManager>
         // A card without a weapon looks up int.MinValue, which matches only a weapon with that id.
         int dataId = card.weapon != null ? card.weapon.id : int.MinValue;
 
-        Weapon obj = System.Array.Find(weapons,
-            obj1 => { return obj1.id == dataId; });
-        return obj;
+        return System.Array.Find(weapons,
+            weapon => { return weapon.id == dataId; });
     }
 
     public Weapon GetWeapon(int id)

@@ -48,7 +48,7 @@ namespace SelroVan.QuestEvents {
 			_version = version;
 
 			int count = reader.ReadInt32();
-			for(int count0 = 0; count0 < count; count0++) {
+			for(int i = 0; i < count; i++) {
 				QuestEvent newEvent = new QuestEvent(reader, version, _level);
 				// Challenges the account has already completed are loaded inactive, so they cannot
 				// fire again.
@@ -65,8 +65,8 @@ namespace SelroVan.QuestEvents {
 			// Files at version 8 or lower have no counter block, so both counter lists stay as
 			// they were.
 			if(version > 8) {
-				int count2 = reader.ReadInt32();
-				for(int count1 = 0; count1 < count2; count1++) {
+				int parameterCount = reader.ReadInt32();
+				for(int i = 0; i < parameterCount; i++) {
 					_globalParameterNames.Add(reader.ReadString());
 					_globalParameters.Add(reader.ReadInt32());
 				}
@@ -74,9 +74,9 @@ namespace SelroVan.QuestEvents {
 			// Files before version 15 have no completion block, and _completedEvents keeps its
 			// current contents.
 			if(version > 14) {
-				int count3 = reader.ReadInt32();
+				int completedCount = reader.ReadInt32();
 				_completedEvents.Clear();
-				for(int count0 = 0; count0 < count3; count0++) {
+				for(int i = 0; i < completedCount; i++) {
 					_completedEvents.Add(reader.ReadInt32());
 				}
 
