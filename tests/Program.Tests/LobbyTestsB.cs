@@ -73,7 +73,7 @@ public class LobbyTestsB : OfflineLobbyTest
 			f.topCeneter = Make<TweenAlpha>("top", null, f).transform;
 			f.leftButton = Make<ButtonReference>("back", null, f);
 			f.cashOverlay = Make<UIWidget>("cash", null, f).gameObject;
-			f.cashLabels = Enumerable.Range(0, 5).Select(n => Make<UILabel>("cash" + n, null, f.cashOverlay.transform)).ToArray();
+			f.cashLabels = Enumerable.Range(0, OperationsCalculator.CASH_SIZE).Select(n => Make<UILabel>("cash" + n, null, f.cashOverlay.transform)).ToArray();
 		}, null, false);
 		return Make<T>(typeof(T).Name, s =>
 		{
