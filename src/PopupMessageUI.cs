@@ -14,8 +14,8 @@ public class PopupMessageUI : MonoBehaviour
         else
             textLabel.text = text;
         
-        UIUtils.SetActive(gameObject, true);
         UIUtils.SetActive(gameObject, false);
+        UIUtils.SetActive(gameObject, true);
     }
 
     public void Close()

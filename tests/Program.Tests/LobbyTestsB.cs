@@ -21,7 +21,7 @@ public class LobbyTestsB : OfflineLobbyTest
 		_lobby = Make<LobbyUI>("LobbyUI", u =>
 		{
 			u.messageBox = _box;
-			u.popupMessage = Make<PopupMessageUI>("popup", p => p.textLabel = Label());
+			u.popupMessage = Make<PopupMessageUI>("popup", p => p.textLabel = Label(), null, false);
 			u.cardContainerPrefab = Make<CardContainer>("card", null, null, false);
 			u.cardLevelsContainerPrefab = Make<CardLevelsContainer>("cardLevels", null, null, false);
 			u.switchableScreens = new GameObject("screens").transform;
@@ -335,6 +335,7 @@ public class LobbyTestsB : OfflineLobbyTest
 		Assert.Equal(suitable ? 900 : 1000, Account.cash[0]);
 		Assert.Equal(suitable ? new[] { 10 } : null, Saved()?.upgrades);
 		Assert.Equal(suitable ? "" : "Needs level 2.", _lobby.popupMessage.textLabel.text);
+		Assert.Equal(!suitable, _lobby.popupMessage.gameObject.activeSelf);
 		NoExceptions();
 	}
 
