@@ -185,12 +185,13 @@ public class MissionsMapScreenUI : SwitchableScreen
 					return;
 				}
 				// Every random slot is hidden first, and every child position starts out free.
+				// Positions count children from 1, so a stored 0 can only mean unassigned.
 				List<int> availablePositions = new List<int>();
 				int position = 0;
 				foreach (Transform mission in randomMissionsContainer)
 				{
 					mission.gameObject.SetActive(false);
-					availablePositions.Add(position++);
+					availablePositions.Add(++position);
 				}
 
 				// Each entry maps the account's random mission at that index to a child position.
@@ -228,7 +229,7 @@ public class MissionsMapScreenUI : SwitchableScreen
 						newRelationCreated = true;
 					}
 
-					Transform randomMission = randomMissionsContainer.GetChild(missionPositionId);
+					Transform randomMission = randomMissionsContainer.GetChild(missionPositionId - 1);
 					randomMission.gameObject.SetActive(true);
 					// The mission id becomes the child's name so OnMissionClick can parse it back.
 					randomMission.name = missionId.ToString(CultureInfo.InvariantCulture);
